@@ -1,0 +1,8 @@
+using JalbeVio;
+
+public sealed class AIModifiersComponent : ModifiersComponent<AI>
+{
+    public AIModifiersComponent(AI owner)
+        : base(owner)
+    { }
+}

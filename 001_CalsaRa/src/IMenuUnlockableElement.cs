@@ -1,0 +1,7 @@
+/// <summary>
+/// A menu entry that exposes its IUnlockableElement.
+/// </summary>
+public interface IMenuUnlockableElement:IMenuElement
+{
+    IUnlockableElement UnlockedElement { get;}
+}

@@ -1,0 +1,4 @@
+public sealed class IdleState : AIState
+{
+	public IdleState() { }
+}

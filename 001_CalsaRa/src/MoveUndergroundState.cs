@@ -1,0 +1,8 @@
+using UnityEngine;
+using JalbeVio;
+
+public sealed class MoveUndergroundState : AIState
+{
+	public MoveUndergroundState() { }
+	
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using JalbeVio;
+
+public class WagonState : BaseState<Wagon>
+{
+	protected WagonState()
+	{
+	}
+}

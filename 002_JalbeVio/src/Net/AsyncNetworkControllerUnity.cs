@@ -1,0 +1,9 @@
+namespace JalbeVio.Net
+{
+	public class AsyncNetworkControllerUnity : AsyncNetworkController
+	{
+		public override void UpdateGame()
+		{
+		}
+	}
+}

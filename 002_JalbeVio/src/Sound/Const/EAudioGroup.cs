@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace JalbeVio.Sound.Const
+{
+  public enum EAudioGroup
+  {
+    Music,
+    Ambient,	// Ambiance sonore du level en cours (moteurs de bagnolle ou oiseaux qui chantent)
+    AmbientFX,
+    SFX,
+    MenuFX,
+    
+    Count,
+  }
+}
