@@ -16,6 +16,7 @@ namespace JalbeVio
 			KeepEmpty = 0,
 			DisplayKey,
 			DefaultString,
+			Count,
 		}
 
 		public enum ECharSituation

@@ -101,7 +101,7 @@ namespace JalbeVio
             return type;
         }
 
-        public static T ParseEnum<T>(string value, T defaultValue) where T : struct
+        public static T ParseEnum<T>(string value, T defaultValue = default(T)) where T : struct
         {
             return ParseEnum(value, defaultValue, false);
         }

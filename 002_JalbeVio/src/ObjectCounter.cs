@@ -42,7 +42,7 @@ namespace JalbeVio
             }
         }
 
-        public static void DisplayCountersSinceLastCall(object reference, bool log)
+        public static void DisplayCountersSinceLastCall(object reference, bool log = true)
         {
             if(!s_Active)
             {

@@ -21,7 +21,8 @@ namespace JalbeVio
 		{
 			Json,
 			Xml,
-			Binary
+			Binary,
+			Encrypted = Binary, // the game's name: the binary form, unreadable as text
 		}
 
 		public delegate object UpgradeKeyDlg( object key, int saveRevision, object saveValue, int patternRevision, object patternValue );
@@ -77,7 +78,7 @@ namespace JalbeVio
 		}
 
 
-		public SaveFile( string saveName, EOutputMode outputMode, int saveRevision )
+		public SaveFile( string saveName, EOutputMode outputMode, int saveRevision = 0 )
 			: this( saveName, outputMode, false, saveRevision, false, true )
 		{
 		}

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using JalbeVio;
-using JalbeVio.Base;
 using JalbeVio.Net;
 
 
@@ -43,6 +42,7 @@ namespace JalbeVio
 			Screen			= 8,
 			Touch			= 16,
 			Gesture			= 64,
+			Device = Motion, ContinuousFinger = 32, MultiFingerGesture = 128, // the game's names
 			All				= 255
 		}
 
@@ -901,6 +901,7 @@ namespace JalbeVio
 			// Summary:
 			//     Uninput only : empty slot.
 			None = 6,
+			Ended = Leave, Canceled = InvalidLeave, // the game's names
 		}
 		public struct STouch
 		{

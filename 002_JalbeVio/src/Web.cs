@@ -10,7 +10,8 @@ namespace JalbeVio
     {
       ErrorURL,
       ErrorTimeOut,
-      ErrorNetwork
+      ErrorNetwork,
+      TimeOut = ErrorTimeOut, NetworkError = ErrorNetwork, // the game's names
     }
 
     public delegate void CallBackWWWSucceed(WWW www, object[] list);

@@ -93,6 +93,16 @@ namespace JalbeVio
             get { return CleanObjectName(name); }
         }
 
+        protected bool Assert_IsNotNull(params object[] objects)
+        {
+            bool ok = true;
+            for (int i = 0; i < objects.Length; i++)
+            {
+                ok &= XKScene.CheckAssertion(objects[i].IsNonNull(), name + ": argument " + i + " of Assert_IsNotNull is null", false);
+            }
+            return ok;
+        }
+
         protected void CleanGameObjectName()
         {
             name = CleanObjectName(name);

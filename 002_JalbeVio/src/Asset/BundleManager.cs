@@ -79,7 +79,7 @@ namespace JalbeVio.Asset
 		#endregion
 	
 		#region Public Methods
-		public void LoadAssetBundle(object reference, string url, AssetBundleEvent success, AssetBundleEvent failure)
+		public void LoadAssetBundle(object reference, string url, AssetBundleEvent success, AssetBundleEvent failure = null)
 		{
 			LoadAssetBundle(reference, url, success, failure, EProcessOrder.CacheThenNet);
 		}
@@ -111,13 +111,13 @@ namespace JalbeVio.Asset
 			}
 		}
 
-		public void RefreshLibrary(AssetBundleEvent success, AssetBundleEvent failure)
+		public void RefreshLibrary(AssetBundleEvent success, AssetBundleEvent failure = null)
 		{
 			m_CoroutineManager.StartCoroutine(ProcessRefreshLibrary(success, failure),
 				EProcess.RefreshLibrary, false);
 		}
 	
-		public void DownloadLibrary(AssetBundleEvent success, AssetBundleEvent failure)
+		public void DownloadLibrary(AssetBundleEvent success, AssetBundleEvent failure = null)
 		{
 			m_CoroutineManager.StartCoroutine(ProcessDownloadLibrary(success, failure),
 				EProcess.RefreshLibrary, false);

@@ -34,7 +34,7 @@ namespace JalbeVio.Battery
 
         private void SetDefaultValues()
         {
-            for (int setting = 0; setting < (int)EPerfSetting.Size; setting++)
+            for (int setting = 0; setting < (int)EPerfSetting.Count; setting++)
             {
                 m_VerticalSync[setting] = 1;
                 m_FramerateCap[setting] = -1;
@@ -59,8 +59,8 @@ namespace JalbeVio.Battery
         }
 
 
-        private int[]  m_VerticalSync = new int[(int)EPerfSetting.Size];
-        private int[]  m_FramerateCap = new int[(int)EPerfSetting.Size];
-        private bool[] m_NoCamera     = new bool[(int)EPerfSetting.Size];
+        private int[]  m_VerticalSync = new int[(int)EPerfSetting.Count];
+        private int[]  m_FramerateCap = new int[(int)EPerfSetting.Count];
+        private bool[] m_NoCamera     = new bool[(int)EPerfSetting.Count];
     }
 }

@@ -4,10 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using JalbeVio.Context;
 using JalbeVio.Context.Message;
-using JalbeVio.Context.State.Context.Global;
 using JalbeVio.AdvancedFSM;
 using JalbeVio.Net;
 using JalbeVio.Data;
+using JalbeVio.Context.Const;
 
 namespace JalbeVio.Context
 {

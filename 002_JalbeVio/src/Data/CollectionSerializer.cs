@@ -30,7 +30,7 @@ namespace JalbeVio.Data
             }
         }
 
-        public static string ToJson(this object obj, bool indent)
+        public static string ToJson(this object obj, bool indent = false)
         {
             return obj.ToJson(indent, -1);
         }

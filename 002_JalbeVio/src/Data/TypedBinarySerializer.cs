@@ -152,7 +152,7 @@ namespace JalbeVio.Data
 			}
 			else
 			{
-				byte[] tab = BinarySerializer.SerializeB( obj );
+				byte[] tab = BinarySerializer.SerializeB( obj ).ToArray();
 				binList.AddRange( tab );
 			}
 			// ---
@@ -183,7 +183,7 @@ namespace JalbeVio.Data
 			}
 			else
 			{
-				byte[] tab = BinarySerializer.SerializeB( obj );
+				byte[] tab = BinarySerializer.SerializeB( obj ).ToArray();
 				binList.AddRange( tab );
 			}
 			// ---
@@ -421,7 +421,7 @@ namespace JalbeVio.Data
 			int i;
 			for( i=0; i<obj.Length; i++ )
 			{
-				byte[] tab = BinarySerializer.SerializeB( obj[i] );
+				byte[] tab = BinarySerializer.SerializeB( obj[i] ).ToArray();
 				binList.AddRange( tab );
 			}
 			// ---

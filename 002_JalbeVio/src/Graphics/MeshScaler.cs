@@ -4,7 +4,6 @@
  * so the edit lands on a per-object copy, then hands that mesh to the Mesh overload.
  */
 using UnityEngine;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Graphics
 {

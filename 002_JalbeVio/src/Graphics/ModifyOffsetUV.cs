@@ -7,8 +7,6 @@
  */
 using UnityEngine;
 using JalbeVio.Pause;
-using JalbeVio.Singletons;
-using JalbeVio.Utils;
 using PauseManager = JalbeVio.Pause.PauseManager;
 
 namespace JalbeVio.Graphics

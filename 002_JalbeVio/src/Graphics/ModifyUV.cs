@@ -11,7 +11,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Graphics
 {

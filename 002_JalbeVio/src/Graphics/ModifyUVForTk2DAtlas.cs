@@ -5,7 +5,6 @@
  * mappings are not undone.
  */
 using UnityEngine;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Graphics
 {

@@ -4,7 +4,6 @@
  * face or set to one averaged direction. AdjustUV is an empty virtual hook for subclasses.
  */
 using UnityEngine;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Graphics
 {

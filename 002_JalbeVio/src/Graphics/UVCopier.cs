@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Graphics
 {

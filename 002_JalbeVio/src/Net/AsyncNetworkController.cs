@@ -434,7 +434,7 @@ namespace JalbeVio.Net
 				this.m_CurrentGame.RemovePlayerInfos(guid);
 			}
 		}
-		protected override void SendPlayerInfos(Const.ENetDirection dir, XKHashtable infos, object senderGuid)
+		protected override void SendPlayerInfos(JalbeVio.Context.Const.ENetDirection dir, XKHashtable infos, object senderGuid)
 		{
 			base.SendPlayerInfos(dir, infos, senderGuid);
 			this.UpdatePlayerInfos(senderGuid, infos);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using JalbeVio.Data;
-using JalbeVio.Debug;
 using JalbeVio.Net.Chat;
 using JalbeVio.Net.Gui;
 
@@ -71,7 +70,7 @@ namespace JalbeVio.Net
             message = CleanMessage(message);
 
             StringUtf16 stMessage = message;
-            NetData data = new NetData("Chat", JalbeVio.Net.Proxy.ERPCMode.All, NetData.ESendType.Immediate);
+            NetData data = new NetData("Chat", ERPCMode.All, NetData.ESendType.Immediate);
             data.PushData(messageType);
             data.PushData(stMessage);
             data.PushData(channel);
@@ -155,7 +154,7 @@ namespace JalbeVio.Net
             {
                 if (!currentClient.IsServer)
                 {
-                    NetData data = new NetData("Chat", JalbeVio.Net.Proxy.ERPCMode.Server, NetData.ESendType.Immediate);
+                    NetData data = new NetData("Chat", ERPCMode.Server, NetData.ESendType.Immediate);
                     data.PushData(EChatMessageType.PreviousMessageRequest);
                     m_NetworkControllerBase.SendNetData(data);
                 }
@@ -198,7 +197,7 @@ namespace JalbeVio.Net
                 for (int i = 0; i < messages.Length; i++)
                     SendPreviousMessageTo(messages[i], client);
             }
-            NetData data = new NetData("Chat", JalbeVio.Net.Proxy.ERPCMode.Others, NetData.ESendType.Immediate, client);
+            NetData data = new NetData("Chat", ERPCMode.Others, NetData.ESendType.Immediate, client);
             data.PushData(EChatMessageType.PreviousMessageEnd);
             m_NetworkControllerBase.SendNetData(data);
         }
@@ -206,7 +205,7 @@ namespace JalbeVio.Net
         private void SendPreviousMessageTo(ChatMessage message, INetworkable client)
         {
             StringUtf16 stMessage = message.Message;
-            NetData data = new NetData("Chat", JalbeVio.Net.Proxy.ERPCMode.Others, NetData.ESendType.Immediate, client);
+            NetData data = new NetData("Chat", ERPCMode.Others, NetData.ESendType.Immediate, client);
             data.PushData(EChatMessageType.PreviousMessageResponse);
             data.PushData(stMessage);
             data.PushData(message.Channel);

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using JalbeVio.Context;
-using JalbeVio.Pool;
-using JalbeVio.Movement;
 
 using UnityEngine;
 using JalbeVio.Context.Const;
@@ -118,7 +116,7 @@ namespace JalbeVio.Net {
             m_PingController = AddSubNetController<PingSubNetController>();
             m_TimeOutController = AddSubNetController<TimeOutSubNetController>();
 
-            for( EDisconnectionReason reason = EDisconnectionReason.ConnectionFailed_JoinServerFailed; reason < EDisconnectionReason.Last; ++reason ) {
+            for( EDisconnectionReason reason = EDisconnectionReason.ConnectionFailed_JoinServerFailed; reason < EDisconnectionReason.Count; ++reason ) {
                 Localization.Contains( reason.ToString() );
             }
         }
@@ -174,7 +172,7 @@ namespace JalbeVio.Net {
 
 
             switch( data.SendType ) {
-                case NetData.ESendType.Synchronized:
+                case NetData.ESendType.WaitForSyncTime:
                     if( m_NetDataToSend.Contains( data.Reference ) ) {
                         NetData alreadyRegisteredData = (NetData) m_NetDataToSend[ data.Reference ];
                         data.SyncTime = alreadyRegisteredData.SyncTime;
@@ -383,7 +381,7 @@ namespace JalbeVio.Net {
 
         protected virtual void SendData( NetData data ) {
 
-            if( data.RPCMode == ERPCMode.RPCServer )
+            if( data.RPCMode == ERPCMode.Server )
                 data.Target = m_ServerPlayer;
         }
 
@@ -870,8 +868,8 @@ namespace JalbeVio.Net {
 
             if( infos == null || senderGuid == null ) return;
 
-            ERPCMode mode = ( dir == ENetDirection.ClientToServer ) ? ERPCMode.RPCServer : ERPCMode.Others;
-            NetData.ESendType sendType = ( dir == ENetDirection.ClientToServer ) ? (NetData.ESendType)infos.State : NetData.ESendType.RPC;
+            ERPCMode mode = ( dir == ENetDirection.ClientToServer ) ? ERPCMode.Server : ERPCMode.Others;
+            NetData.ESendType sendType = ( dir == ENetDirection.ClientToServer ) ? (NetData.ESendType)infos.State : NetData.ESendType.Immediate;
             NetData data = new NetData( c_PlayerInfosRef, mode );
             data.SendType = sendType;
             data.PushData( dir );

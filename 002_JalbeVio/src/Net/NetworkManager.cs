@@ -3,8 +3,6 @@ using System;
 using System.Net.Sockets;
 
 using JalbeVio.Data;
-using JalbeVio.Debug;
-using JalbeVio.Net.Proxy;
 using JalbeVio.Net.Gui;
 
 namespace JalbeVio.Net

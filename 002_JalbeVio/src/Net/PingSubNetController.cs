@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Collections;
 using UnityEngine;
-using JalbeVio.Debug;
 
 namespace JalbeVio.Net
 {
@@ -100,7 +99,7 @@ namespace JalbeVio.Net
                 {
                     float currentMilliSecond = (float)DateTime.Now.TotalMilliseconds(m_BasePingTime);
 
-                    NetData data = new NetData("Ping", JalbeVio.Net.Proxy.ERPCMode.All, NetData.ESendType.Immediate, aliveClient);
+                    NetData data = new NetData("Ping", ERPCMode.All, NetData.ESendType.Immediate, aliveClient);
                     data.PushData(EPingMessage.AskPing);
                     data.PushData(currentMilliSecond);
                     data.PushData(m_CurrentFrame);
@@ -113,7 +112,7 @@ namespace JalbeVio.Net
         {
             if (from.IsServer)
             {
-                NetData data = new NetData("Ping", JalbeVio.Net.Proxy.ERPCMode.Server);
+                NetData data = new NetData("Ping", ERPCMode.Server);
                 data.PushData(EPingMessage.Receipt);
                 data.PushData(date);
                 data.PushData(frame);

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 
 using UnityEngine;
 using JalbeVio.Data;
-using JalbeVio.Debug;
 
 namespace JalbeVio.Net
 {

@@ -1,8 +1,6 @@
 using System;
 using JalbeVio.Data;
-using JalbeVio.Debug;
 using JalbeVio.Net.Gui;
-using JalbeVio.Net.Proxy;
 using ArrayList = System.Collections.ArrayList;
 
 namespace JalbeVio.Net

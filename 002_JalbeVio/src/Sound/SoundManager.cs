@@ -520,7 +520,7 @@ namespace JalbeVio.Sound
 		/// </summary>
 		/// <param name="reference"> Reference used to identify the element.</param>
 		/// <param name="clipPaths"> The path of the audioClips (using Resources).</param>
-		public void AddClipPath(object reference, string[] clipPaths)
+		public void AddClipPath(object reference, params string[] clipPaths)
 		{
 			AddClipPath(reference, clipPaths, true);
 		}

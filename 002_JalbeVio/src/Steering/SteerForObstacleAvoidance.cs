@@ -18,7 +18,7 @@ namespace JalbeVio.Steering
         {
             Vector3 localPos = Vector3.zero;
             RaycastHit rayHit;
-            if (Physics.SphereCast(new Ray(Vehicle.Position, transform.forward), Vehicle.Radius, out rayHit, m_PredictionDistance, m_TestedLayers))
+            if (UnityEngine.Physics.SphereCast(new Ray(Vehicle.Position, transform.forward), Vehicle.Radius, out rayHit, m_PredictionDistance, m_TestedLayers))
             {
                 localPos = transform.worldToLocalMatrix * rayHit.transform.position;
                 localPos.z = 0;

@@ -24,6 +24,7 @@ namespace JalbeVio.Context.Const
 
     StringUtf16,
     UInt,
+    NULL,
 
     Count
   }
@@ -33,7 +34,9 @@ namespace JalbeVio.Context.Const
     ClientToServer,
     ServerToClient,
     NotStored,
-    Stored
+    Stored,
+    ClientToClient,
+    ClientToAll
   }
 
   public enum ENetMessage

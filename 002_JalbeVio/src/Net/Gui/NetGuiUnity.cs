@@ -1,4 +1,3 @@
-using JalbeVio.Net.Steam;
 
 namespace JalbeVio.Net.Gui
 {

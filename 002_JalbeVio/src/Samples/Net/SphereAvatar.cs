@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Net;
-using JalbeVio.Utils;
 
 namespace JalbeVio.Samples.Net
 {

@@ -11,5 +11,6 @@ namespace JalbeVio.Sound.Const
     MenuFX,
     
     Count,
+    Interface = MenuFX, UI = MenuFX, Group03 = SFX, // the game's names
   }
 }

@@ -1,0 +1,24 @@
+// Rand: random numbers drawn from UnityEngine.Random (so that a seeded run repeats).
+using UnityEngine;
+
+namespace JalbeVio
+{
+    public static class Rand
+    {
+        /// <summary>
+        /// A number from 0 to 1.
+        /// </summary>
+        public static float GetRandomNumber()
+        {
+            return Random.value;
+        }
+
+        /// <summary>
+        /// A number from min to max.
+        /// </summary>
+        public static float GetRandomNumber(float min, float max)
+        {
+            return Random.Range(min, max);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for Unity's engine: UnityEngine.TextAsset (a text or binary file loaded as a resource).
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		private readonly byte[] m_Bytes;
+
+		internal TextAsset(string assetName, byte[] bytes)
+		{
+			name = assetName;
+			m_Bytes = bytes ?? new byte[0];
+		}
+
+		public byte[] bytes
+		{
+			get { return m_Bytes; }
+		}
+
+		public string text
+		{
+			get
+			{
+				int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+			}
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+}
