@@ -434,7 +434,7 @@ public abstract class AI : DynamicEntity, IFSMOwner<AI>, ISpawnable, IBlinking
 
 		if (explosion)
 		{
-			this.InGame.ExplosionDestructionAt(transform, 1 + this.ExplosionScaleFactor, explosionName);
+			InGame.ExplosionDestructionAt(transform, 1 + this.ExplosionScaleFactor, explosionName);
 		}
 	}
 

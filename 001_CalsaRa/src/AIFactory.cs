@@ -1,4 +1,6 @@
 using UnityEngine;
+using ITowerOfBabel.IG;
+using ITowerOfBabel.IG.AI;
 
 public sealed class AIFactory : MultiUniqueFactoryBase
 {

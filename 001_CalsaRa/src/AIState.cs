@@ -1,4 +1,3 @@
-using tk2dRuntime.TileMap;
 using JalbeVio;
 
 public abstract class AIState : BaseState<AI>

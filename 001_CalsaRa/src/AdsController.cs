@@ -1,4 +1,4 @@
-using JalbeVio.AdsManager;
+using static JalbeVio.AdsManager;
 using JalbeVio;
 
 public class AdsController : XKObject, IController

@@ -54,7 +54,7 @@ public sealed class AirPlaneBehaviour : AirBaseBehaviour
 		base.InitializeBehaviour();
 		if (m_Weapon == null)
 		{
-			m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.AIRPLANES);
+			m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.AirStrike);
 		}
 		IsStriking = false;
 		m_NextStrikeId = 0;

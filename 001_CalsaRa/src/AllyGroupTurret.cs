@@ -1,4 +1,5 @@
 using UnityEngine;
+using ITowerOfBabel.IG;
 using JalbeVio;
 
 public sealed class AllyGroupTurret : AllyGroup<Turret, AllyGroupTurret>

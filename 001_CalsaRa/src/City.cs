@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using JalbeVio;
+using CalsaRa;
 
 /// <summary>
 /// City/Area in the campaign.

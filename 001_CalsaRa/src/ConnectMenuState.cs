@@ -4,8 +4,7 @@
 using System;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Garbage;
-using JalbeVio.Save;
+using CalsaRa;
 
 public sealed class ConnectMenuState : GameMenuState
 {

@@ -10,6 +10,8 @@ public static class Constants
     public const float SCREEN_WIDTH_REF_REVERSE             =  1f/Constants.SCREEN_WIDTH_REF;      // reversed unit size
     public const float SCREEN_HEIGHT_REF_REVERSE            =  1f/Constants.SCREEN_HEIGHT_REF;     // reversed unit size
     public const float SCREEN_RATIO_REF                     =   Constants.SCREEN_WIDTH_REF/Constants.SCREEN_HEIGHT_REF;  // reference ratio of screen
+    public const float SCREEN_WIDTH                         =   Constants.SCREEN_WIDTH_REF;     // screen width in the tk2d (reference) units
+    public const float SCREEN_HEIGHT                        =   Constants.SCREEN_HEIGHT_REF;    // screen height in the tk2d (reference) units
 
     // INVENTORY
     public const int ITEMS_COUNT_MAX_IN_INVENTORY           =   4;          // 4 is the maximum count in 
@@ -76,6 +78,7 @@ public static class Constants
     public static readonly Vector2 VECTOR2_FAR              =   new Vector2(Constants.FLOAT_FAR,Constants.FLOAT_FAR);
     public static readonly Vector3 VECTOR3_FAR              =   Constants.VECTOR2_FAR;
     public static readonly Vector3 VECTOR3_LEFT             =   new Vector3(-1.0F,0.0F,0.0F);   // for spark
+    public static readonly Vector3 VECTOR3_INVALID          =   new Vector3(float.MaxValue,float.MaxValue,float.MaxValue);   // no position yet
 
     // GAMEOBJECT NAME
     public const string DEFAULT_PLAYER_WORLD                =   "_Player";  // to stick to the root GameObject in Unity2d

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 
 using UnityEngine;
-using tk2dBlendMode = tk2dFakeRenderLayer.tk2dBlendMode;
 
 using JalbeVio;
+using CalsaRa;
 using JalbeVio.Asset;
 using UnitySlippyMap;
 using UnitySlippyMap.Input;
@@ -24,7 +24,7 @@ public sealed class EarthMapState : GameState
 
     private const float c_PosZ = 3f;
 
-    private readonly Map m_SlippyMap;
+    private readonly UnitySlippyMap.Map m_SlippyMap;
     private readonly float m_GUIXScale, m_GUIYScale;
     private readonly Rect m_GUIRect;
 
@@ -76,7 +76,7 @@ public sealed class EarthMapState : GameState
         m_GUIRect = new Rect(16.0f * m_GUIXScale, 4.0f * m_GUIXScale, (Screen.width / m_GUIXScale) - 32f * m_GUIXScale, 32f * m_GUIYScale);
 
         // Create the map
-        m_SlippyMap = Map.Instance;
+        m_SlippyMap = UnitySlippyMap.Map.Instance;
         m_SlippyMap.CurrentCamera = MonoBehaviourPersistantSingleton<GameManager>.Instance.GetCamera(GameManager.ECamera.Map);
         m_SlippyMap.MinZoom = c_MinZoom;
         m_SlippyMap.MaxZoom = c_MaxZoom;
@@ -320,7 +320,7 @@ public sealed class EarthMapState : GameState
         AskForNewState<MainMenuState>();
     }
 
-    private bool Toolbar(Map map)
+    private bool Toolbar(UnitySlippyMap.Map map)
     {
         GUI.matrix = Matrix4x4.Scale(new Vector3(m_GUIXScale, m_GUIXScale, 1f));
 

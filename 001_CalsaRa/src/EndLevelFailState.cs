@@ -4,7 +4,6 @@ using UnityEngine;
 
 using JalbeVio;
 using CalsaRa.Analytics;
-using tk2dBlendMode = tk2dFakeRenderLayer.tk2dBlendMode;
 using AdType = AdState.EAdType;
 
 public sealed class EndLevelFailState : EndLevelState

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using tk2dBlendMode = tk2dFakeRenderLayer.tk2dBlendMode;
 
 using JalbeVio;
 using CalsaRa.Analytics;
@@ -133,7 +132,7 @@ public abstract class EndLevelState : GameMenuState
         }
         else if (AdsManager.IsImageReady)
         {
-            AskForAdState(noAction, AdState.EAdType.UnityAd);
+            AskForAdState(noAction, AdState.EAdType.Image);
         }
         else
         {

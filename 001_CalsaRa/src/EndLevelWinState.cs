@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using JalbeVio;
+using CalsaRa;
 
 public sealed class EndLevelWinState : EndLevelState {
     private const int c_ScorePerfectMap = 100;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
 
 public abstract class Enemy : AI, IHitable, ICompoundableEnemy

@@ -1,8 +1,8 @@
 using System.Collections;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
-using JalbeVio.Utilities;
-using AI;
+using static AI;
 
 /// <summary>
 /// Enemy spawner used in LevelEditor.

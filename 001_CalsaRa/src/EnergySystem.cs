@@ -9,13 +9,9 @@
  */
 using System.Collections.Generic;
 
-using DataBalancing;
 
 using JalbeVio;
 using JalbeVio.Asset;
-using JalbeVio.Global;
-using JalbeVio.Lang;
-using JalbeVio.Math2D;
 using JalbeVio.Pause;
 
 using UnityEngine;

@@ -135,7 +135,7 @@ public abstract class Equipment : XKObject, IFSMOwner<Equipment>, IEnergyConsume
         switch( equipType )
         {
             case EEquipmentType.Laser:
-                return (byte)Misc.ParseEnum<Laser.ELaserType>(name, Laser.ELaserType.Count);
+                return (byte)Misc.ParseEnum<Laser.ELaserType>(name, Laser.ELaserType.None);
 
             case EEquipmentType.Weapon:
                 return (byte)Misc.ParseEnum<Weapon.EWeaponType>(name, Weapon.EWeaponType.Count);

@@ -6,7 +6,7 @@
  * when the position is off the map. The armed state is one bit of the inherited m_BoolsMask, set
  * and cleared through SetBool.
  */
-using AI;
+using static AI;
 using System;
 using UnityEngine;
 using JalbeVio;

@@ -31,7 +31,7 @@ public class ExplosionRepulsive : Explosion, IReleasable
         GameManager gm = JalbeVio.MonoBehaviourPersistantSingleton<GameManager>.Instance;
         if (m_Weapon == null)
         {
-            m_Weapon = gm.Equipments.GetWeapon(Weapon.EWeaponType.Claw);
+            m_Weapon = gm.Equipments.GetWeapon(Weapon.EWeaponType.RepulsiveGaz);
         }
 
         gm.SoundConfig.PlaySound(SoundConfig.EWeaponSound.Gas);

@@ -1,4 +1,5 @@
 using JalbeVio;
+using CalsaRa;
 
 /// <summary>
 /// A fake marker to simulate the Home in the world,

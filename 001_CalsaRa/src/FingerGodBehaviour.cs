@@ -25,7 +25,7 @@ public sealed class FingerGodBehaviour : EquipmentBehaviour
 		{
 			s_FingerGodFactory = MonoBehaviourPersistantSingleton<GameManager>.Instance.EquipBehFact.GetFactoryOfType<FingerGodBehaviour>();
 		}
-		m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.FINGERGOD);
+		m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.FingerGod);
 	}
 
 	protected override void OnReachTarget()

@@ -4,8 +4,9 @@
  * eating starts or ends. When released, it returns itself to the FishStick pool of the game
  * manager's AI factory.
  */
-using AI;
+using static AI;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
 
 public sealed class FishStick : Enemy, IMouth, ICompoundableEnemy

@@ -2,7 +2,6 @@
 using UnityEngine;
 using UnityEngine.Profiling;
 using JalbeVio;
-using JalbeVio.Tweening;
 
 public sealed class GameFSM : FadeFSM<GameManager, Fader>
 {

@@ -17,12 +17,10 @@ using UnityEngine;
 
 using JalbeVio;
 using JalbeVio.Asset;
-using JalbeVio.CasualGame;
-using JalbeVio.CasualGame.Environment;
 using JalbeVio.Net;
 using JalbeVio.Pause;
 using JalbeVio.Sound;
-using JalbeVio.Utility;
+using CalsaRa;
 
 
 
@@ -137,7 +135,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 	private SoundManager						m_SoundManager = null;
 	private PauseManager						m_PauseManager = null;
 	private CoroutineManager					m_CoroutineManager;
-	private Asset.DownloadManager				m_DownloadManager;
+	private JalbeVio.Asset.DownloadManager				m_DownloadManager;
 	private AnalyticsManager					m_AnalyticsManager;
 	private AdsManager							m_AdsManager;
 	private IAPManager							m_IAPManager;
@@ -624,7 +622,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 		Singleton< PauseManager >.GetInstance( out m_PauseManager );
 		Singleton< SoundManager >.GetInstance( out m_SoundManager );
 		Singleton< CoroutineManager >.GetInstance( out m_CoroutineManager );
-		Singleton< Asset.DownloadManager >.GetInstance( out m_DownloadManager );
+		Singleton< JalbeVio.Asset.DownloadManager >.GetInstance( out m_DownloadManager );
 		Singleton< AnalyticsManager >.GetInstance( out m_AnalyticsManager );
 		Singleton< AdsManager >.GetInstance( out m_AdsManager );
 		Singleton< IAPManager >.GetInstance( out m_IAPManager );

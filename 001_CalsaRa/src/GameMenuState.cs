@@ -52,7 +52,7 @@ public abstract class GameMenuState : GameState {
         }
     }
 
-    protected virtual void RegisterElementsAsTouchable(bool b) {
+    protected virtual void RegisterElementsAsTouchable(bool b = true) {
         int count = m_MenuElements.Count;
         for (int i = 0; i < count; ++i) {
             m_MenuElements[i].RegisterTouchable(b);
@@ -108,7 +108,7 @@ public abstract class GameMenuState : GameState {
         m_MenuElements.Add(element);
     }
     
-    protected MenuElement<VisualMenuElementText> CreateMenuElement(GameObject root, string objName, Action onPressed, float width) {
+    protected MenuElement<VisualMenuElementText> CreateMenuElement(GameObject root, string objName, Action onPressed, float width = 400f) {
         MenuElement<VisualMenuElementText> elt = null;
         var textMesh = Finder.FindComponent<tk2dTextMesh>(root, objName);
 

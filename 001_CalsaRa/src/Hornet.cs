@@ -4,8 +4,9 @@
  * among its laser attackers switches its AI to BurnTilDieState. Its height, nibble and depth
  * constants are public so SimpleHornet uses the same values.
  */
-using AI;
+using static AI;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
 
 public sealed class Hornet : EvolvableEnemy<HornetMotherChrysalis>

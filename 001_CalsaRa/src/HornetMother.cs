@@ -3,8 +3,9 @@
  * the body, hides while frozen and animates when eating starts and stops. It turns toward its
  * velocity every frame and returns itself to the HornetMother pool when released.
  */
-using AI;
+using static AI;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
 
 public sealed class HornetMother : Hen<HornetEgg>, IMouth, ICompoundableEnemy

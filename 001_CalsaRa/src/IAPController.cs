@@ -1,7 +1,7 @@
 using System;
 
 using JalbeVio;
-using JalbeVio.IAPManager;
+using static JalbeVio.IAPManager;
 
 /// <summary>
 /// The objects sold with real money.

@@ -3,6 +3,7 @@
  * and a won mission.
  */
 using UnityEngine;
+using CalsaRa;
 
 public interface IMarkerLC
 {

@@ -2,7 +2,7 @@
  * An equipment entry identified by type and per-type index, with a level, unlock state and check,
  * display strings, an Unlock action and a debug relock.
  */
-using Equipment;
+using static Equipment;
 using UnityEngine;
 
 public interface IUnlockableElement

@@ -5,7 +5,6 @@ using CalsaRa.Analytics;
 using JalbeVio;
 using JalbeVio.Asset;
 using JalbeVio.Pause;
-using JalbeVio.Pool;
 using JalbeVio.Sound;
 using JalbeVio.Steering;
 
@@ -214,8 +213,8 @@ public sealed class InGameState : GameState {
         m_DebugModeBtn.Activate(false);
 
         UpgradeSystem us = gameManager.Upgrades;
-        m_NuclearMinDamages = us.GetWeaponData(Weapon.EWeaponType.Nuclear, 1).Damages;
-        m_NuclearMaxDamages = us.GetWeaponData(Weapon.EWeaponType.Nuclear, 3).Damages;
+        m_NuclearMinDamages = us.GetWeaponData(Weapon.EWeaponType.NuclearMissile, 1).Damages;
+        m_NuclearMaxDamages = us.GetWeaponData(Weapon.EWeaponType.NuclearMissile, 3).Damages;
     }
 
     #region [[ Getter ]]
@@ -618,7 +617,7 @@ public sealed class InGameState : GameState {
             m_EnergySystem.OnWagonsStarted();
             m_Owner.PopupI.Activate( false );
 
-            Singleton<SoundManager>.Instance.StopAllSoundsFromGroup(Const.EAudioGroup.UI, true, true);
+            Singleton<SoundManager>.Instance.StopAllSoundsFromGroup(JalbeVio.Sound.Const.EAudioGroup.UI, true, true);
             m_Owner.SoundConfig.PlayMusic(SoundConfig.EAmbient.InGame);
 
             m_ActiveLevel.Initialize();

@@ -39,6 +39,7 @@ public abstract class Laser : Equipment
         , LaserElectricShort
         , LaserGrapnelFlux
         , None = WagonsLasersCount + 5
+        , LaserMirror   // Mirror's own beam (LaserMirror), no wagon slot
     } 
     #endregion
 

@@ -12,7 +12,7 @@ public sealed class LaserBase : LaserWagon
     private static readonly Color c_BoostColor = new Color(0.31f, 1, 0);
 
     public LaserBase()
-      : base(Laser.ELaserType.Base, true, true, true)
+      : base(Laser.ELaserType.LaserBase, true, true, true)
     {
     }
 

@@ -206,12 +206,12 @@ public sealed class LaserGrapnel : LaserWagon
         LaserWagon laser = w.ActiveLaser;
         if (laser != null)
         {
-            LaserWagon transitToLaser = ((Laser)laser).TransitToLaser;
+            LaserWagon transitToLaser = laser.TransitToLaser;
             if (transitToLaser != null && transitToLaser.LaserType != ELaserType.LaserGrapnel) { return; } // Now check if another laser must be loaded after a small transition
             if(nextLaser == null && transitToLaser == null && laser.LaserType != ELaserType.LaserGrapnel) { return;}
         }
 
-        LaserWagon lw = GameManager.Instance.Equipments.GetLaserWagon(ELaserType.LaserMirror, pos);
+        LaserWagon lw = GameManager.Instance.Equipments.GetLaserWagon(ELaserType.LaserBase, pos);
         if (lw != null) { lw.ActivateEquipment(); }
     }
 
@@ -431,7 +431,7 @@ public sealed class LaserGrapnel : LaserWagon
         LaserWagon laser = w.ActiveLaser;
         if (laser != null)
         {
-            LaserWagon transitToLaser = ((Laser)laser).TransitToLaser;
+            LaserWagon transitToLaser = laser.TransitToLaser;
             if (transitToLaser != null && transitToLaser.LaserType == ELaserType.LaserGrapnel) { return false; } // Now check if another laser must be loaded after a small transition
             if(nextLaser == null && transitToLaser == null && laser.LaserType == ELaserType.LaserGrapnel) { return false;}
         }

@@ -5,7 +5,7 @@
  * at the neutral 1.0 and only the listed pairs are changed. Any pair that is not set, and any
  * lookup that falls outside the table, yields 1.0.
  */
-using AI;
+using static AI;
 using UnityEngine;
 using JalbeVio;
 

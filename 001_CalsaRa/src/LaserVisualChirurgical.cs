@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio.Asset;
-using JalbeVio.SpriteEditor;
 
 /// <summary>
 /// Gathers graphic management for chirurgical laser behaviour (Front finger laser).

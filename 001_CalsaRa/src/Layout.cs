@@ -465,7 +465,7 @@ public sealed class Layout : JalbeVio.XKObject
     {
         byte usedEquipMask = (byte)SaveManager.Instance.GetValue(string.Format("EquipAlreadyUsed_{0}", ((byte)XKAssetLink.EType.Weapon).ToString()));
 
-        for (int i = (byte)Weapon.EWeaponType.EquipmentStart; i < (byte)Weapon.EWeaponType.Count; i++)
+        for (int i = (byte)Weapon.EWeaponType.NuclearMissile; i < (byte)Weapon.EWeaponType.Count; i++)
         {
             byte mask = (byte)(1 << i);
             if ((usedEquipMask & mask) == 0)
@@ -486,7 +486,7 @@ public sealed class Layout : JalbeVio.XKObject
        
         byte usedEquipMask = (byte)saveManager.GetValue(string.Format("EquipAlreadyUsed_{0}", ((int)XKAssetLink.EType.Potion).ToString()));
 
-        for (int i = (byte)FieldItem.EFieldItemType.EquipmentStart; i < (byte)FieldItem.EFieldItemType.Count; i++)
+        for (int i = (byte)FieldItem.EFieldItemType.Drone; i < (byte)FieldItem.EFieldItemType.Count; i++)
         {
             byte mask = (byte)(1 << i);
             if ((usedEquipMask & mask) == 0)
@@ -507,11 +507,11 @@ public sealed class Layout : JalbeVio.XKObject
 
         byte usedEquipMask = (byte)saveManager.GetValue(string.Format("EquipAlreadyUsed_{0}", ((byte)XKAssetLink.EType.Laser).ToString()));
 
-        if ((usedEquipMask & ~(1 << (byte)Laser.ELaserType.LaserSpread)) == 0)
+        if ((usedEquipMask & ~(1 << (byte)Laser.ELaserType.LaserBase)) == 0)
         {
-            for (int i = (byte)Laser.RailLaserTypeStart; i < (byte)Laser.RailLaserTypeCount; i++)
+            for (int i = (byte)Laser.ELaserType.LaserBase; i < (byte)Laser.ELaserType.WagonsLasersCount; i++)
             {
-                if (i == (byte)Laser.ELaserType.LaserSpread)
+                if (i == (byte)Laser.ELaserType.LaserBase)
                 {
                     continue;
                 }
@@ -545,7 +545,7 @@ public sealed class Layout : JalbeVio.XKObject
             return;
         }
 
-        bool isReverse = (slotWeapon.Equip.EquipmentIdxForType >= (byte)Weapon.EWeaponType.ReverseStart);
+        bool isReverse = (slotWeapon.Equip.EquipmentIdxForType >= (byte)Weapon.EWeaponType.RepulsiveGaz); // first weapon slot right of the screen middle (Inventory.FillWeapons)
 
         ToolTip.EToolTip fToolTip = isReverse ? ToolTip.EToolTip.WeaponReverse : ToolTip.EToolTip.Weapon;
         m_ToolTips[(byte)fToolTip].Owner = slotWeapon;
@@ -582,7 +582,7 @@ public sealed class Layout : JalbeVio.XKObject
 
                 slot = m_Inventory.GetLaserSlot(lType, Rail.EScreenPos.Bottom);
 
-                bool isReverse = (slot.Equip.EquipmentIdxForType >= (byte)Laser.LaserReverseStart);
+                bool isReverse = (slot.Equip.EquipmentIdxForType >= (byte)Laser.ELaserType.LaserChirurgical); // first bottom laser slot left of the screen middle (Inventory.FillLasers)
 
                 ToolTip.EToolTip lToolTip = isReverse ? ToolTip.EToolTip.LaserBottomReverse : ToolTip.EToolTip.LaserBottom;
                 m_ToolTips[(byte)lToolTip].Owner = slot;

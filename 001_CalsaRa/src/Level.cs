@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 
 using JalbeVio;
+using CalsaRa;
 using JalbeVio.Sound;
 
 using Object = UnityEngine.Object;

@@ -1,9 +1,7 @@
 #define CITY_SIEGE_MAP_IN_GAME
 using System;
 using UnityEngine;
-using tk2dRuntime.TileMap;
 using JalbeVio;
-using JalbeVio.Time;
 
 public sealed class MapInGame : Map
 {

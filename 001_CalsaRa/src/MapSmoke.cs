@@ -1,7 +1,6 @@
 #define CITY_SIEGE_MAP_SMOKE
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Utility;
 
 public sealed class MapSmoke : XKBehaviour, IReleasable
 {

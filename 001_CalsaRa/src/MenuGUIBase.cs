@@ -199,7 +199,7 @@ public abstract class MenuGUIBase : XKBehaviour
     protected virtual bool   CloseButtonEnabled { get { return true; } }
 
     // Default behavior
-    public void ActivateGUI(bool b)
+    public void ActivateGUI(bool b = true)
     {
         if (gameObject.activeSelf == b)
         {
@@ -273,7 +273,7 @@ public abstract class MenuGUIBase : XKBehaviour
         return GUIStaticHelper.Button(label);
     }
 
-    protected bool FieldButton(string label, float scaleHeight)
+    protected bool FieldButton(string label, float scaleHeight = 1)
     {
         return GUILayout.Button(label, GUILayout.Width(200), GUILayout.Height(scaleHeight * 50)); // Sprite scale are size in pixel, not tk2d world unit
     }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using JalbeVio;
 using JalbeVio.Steering;
 
 /// <summary>Move to eat target state.</summary>

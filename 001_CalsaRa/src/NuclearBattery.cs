@@ -7,8 +7,6 @@
 using UnityEngine;
 
 using JalbeVio;
-using JalbeVio.Global;
-using JalbeVio.Lang;
 using JalbeVio.Pause;
 
 public sealed class NuclearBattery : XKObject, ITouchable, IPausable

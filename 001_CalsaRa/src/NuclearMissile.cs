@@ -69,7 +69,7 @@ public sealed class NuclearMissile : MissileIndependant
 		if (s_NuclearMissileFactory == null)
 			s_NuclearMissileFactory = MonoBehaviourPersistantSingleton<GameManager>.Instance.EquipBehFact.GetFactoryOfType<NuclearMissile>();
 
-		m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.Nuclear);
+		m_Weapon = MonoBehaviourPersistantSingleton<GameManager>.Instance.Equipments.GetWeapon(Weapon.EWeaponType.NuclearMissile);
 	}
 
 	protected override void OnUpdate()

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using JalbeVio;
+using CalsaRa;
 
 public sealed class OptionsMenuState : GameMenuState
 {

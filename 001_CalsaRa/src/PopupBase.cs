@@ -50,7 +50,7 @@ public class PopupBase : XKBehaviour
 	}
 	#endregion
 	
-	public virtual void InitializePopup (Vector3 position, string message, Action<string> onPressedBtn, bool blackbg)
+	public virtual void InitializePopup (Vector3 position, string message, Action<string> onPressedBtn = null, bool blackbg = true)
 	{
 		m_MessageTextMesh.SetupTk2dTextMesh (message);
 		InitializePopup (position, onPressedBtn, blackbg);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ITowerOfBabel.IG;
 
 public sealed class PrismReverseRotateState : AIState
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ITowerOfBabel.IG;
 public sealed class PrismRotateState : AIState
 {
 	private const float c_CompletRevolution = 360.0f;

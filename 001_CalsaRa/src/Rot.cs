@@ -4,8 +4,9 @@
  * opposite of that probe. Its mouth sits under the body, hides while frozen and plays eat or
  * no-eat animations from the eating hooks. Released entities go back to the Rot pool.
  */
-using AI;
+using static AI;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using JalbeVio;
 
 public sealed class Rot : Enemy, IMouth, ICompoundableEnemy

@@ -4,7 +4,7 @@
  * fire laser above level 2 sends it to BurnTilDieState. Released entities go back to the
  * SimpleHornet pool.
  */
-using AI;
+using static AI;
 using UnityEngine;
 using JalbeVio;
 

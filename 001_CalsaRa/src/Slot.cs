@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.UI;
-using JalbeVio.Shapes;
 
 public abstract class Slot<T> : XKObject, IToolTipOwner, ISlidable, ITouchable
     where T : Equipment

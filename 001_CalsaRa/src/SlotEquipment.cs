@@ -2,7 +2,6 @@ using UnityEngine;
 using JalbeVio;
 
 using JalbeVio.UI;
-using JalbeVio.Shapes;
 public sealed class SlotEquipment<T> : Slot<T>, IFSMOwner<SlotEquipment<T>>, ISlotEquipment
     where T : Item
 {

@@ -78,8 +78,8 @@ public class SoundConfig : XKObject
 	public static void InitSoundManager(SoundManager soundManager)
 	{
 		// init groups
-		soundManager.AddGroup(Const.EAudioGroup.Music,            null);
-		soundManager.AddGroup(Const.EAudioGroup.Interface,        null);
+		soundManager.AddGroup(JalbeVio.Sound.Const.EAudioGroup.Music,            null);
+		soundManager.AddGroup(JalbeVio.Sound.Const.EAudioGroup.Interface,        null);
 		soundManager.AddGroup(ELCAudioGroup.EnemyFX,      null);
 
 		// init volumes
@@ -111,7 +111,7 @@ public class SoundConfig : XKObject
 
 	public void PlaySound(object clipRef)
 	{
-		PlaySound(clipRef, Const.EAudioGroup.Interface);
+		PlaySound(clipRef, JalbeVio.Sound.Const.EAudioGroup.Interface);
 	}
 	public void PlayEnemySound(object clipRef)
 	{
@@ -141,8 +141,8 @@ public class SoundConfig : XKObject
 			// play new music
 			m_CurrentAmbiantReference = clipRef;
 			m_CurrentMusic = soundManager.Play(clipRef,
-																				clipRef == EAmbient.InGame ? (object)ELCAudioGroup.InGameMusic : (object)Const.EAudioGroup.Music,
-																				Pause.PauseManager.ELayer.Game,
+																				clipRef == EAmbient.InGame ? (object)ELCAudioGroup.InGameMusic : (object)JalbeVio.Sound.Const.EAudioGroup.Music,
+																				JalbeVio.Pause.PauseManager.ELayer.Game,
 																				c_MusicFadeIn,
 																				c_MusicFadeOut,
 																				false,
@@ -172,7 +172,7 @@ public class SoundConfig : XKObject
 		{
 			Singleton<SoundManager>.Instance.Play(clipRef,
 																						groupRef,
-																						Pause.PauseManager.ELayer.Game,
+																						JalbeVio.Pause.PauseManager.ELayer.Game,
 																						0,
 																						0,
 																						c_SFXVol,
@@ -186,10 +186,10 @@ public class SoundConfig : XKObject
 	private static void InitVolumes(SoundManager soundMgr)
 	{
 		soundMgr.MasterVolume = 1f;
-		AudioGroup audioGroup = soundMgr.GetAudioGroup(Const.EAudioGroup.Music);
+		AudioGroup audioGroup = soundMgr.GetAudioGroup(JalbeVio.Sound.Const.EAudioGroup.Music);
 		audioGroup.Volume = c_MusicVol;
 
-		audioGroup = soundMgr.GetAudioGroup(Const.EAudioGroup.Interface);
+		audioGroup = soundMgr.GetAudioGroup(JalbeVio.Sound.Const.EAudioGroup.Interface);
 		audioGroup.Volume = c_SFXVol;
 
 		audioGroup = soundMgr.GetAudioGroup(ELCAudioGroup.EnemyFX);

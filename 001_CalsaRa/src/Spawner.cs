@@ -1,6 +1,7 @@
 using System;
 using JalbeVio;
 using UnityEngine;
+using ITowerOfBabel.IG.AI;
 using System.Collections.Generic;
 public class Spawner : XKObject, IFSMOwner<Spawner>
 {

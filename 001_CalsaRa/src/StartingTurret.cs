@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Init;
 
 public sealed class StartingTurret : AIState
 {

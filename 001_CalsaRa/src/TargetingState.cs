@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ITowerOfBabel.IG;
 using JalbeVio;
 
 public sealed class TargetingState : AIState

@@ -1,7 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Utility;
-using JalbeVio.Utility.Texts;
 
 /// <summary>
 /// Adapts text according to the current language.

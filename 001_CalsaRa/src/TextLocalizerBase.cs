@@ -1,7 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Utility;
-using JalbeVio.Utility.Texts;
 
 /// <summary>
 /// Base class of the text localizer component.

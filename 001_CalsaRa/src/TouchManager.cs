@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using JalbeVio;
-using JalbeVio.Collections;
 
 /// <summary>
 /// A singleton of MonoBehaviourPersistant to manage all touchable objects.

@@ -6,10 +6,9 @@
  * scale and turret, and hands the bullet back to a pooled factory.
  */
 using JalbeVio;
-using JalbeVio.Lang;
-using JalbeVio.Math2D;
 using JalbeVio.Steering;
 using UnityEngine;
+using ITowerOfBabel.IG;
 
 public sealed class TurretBullet : Missile, ITargetSeeker
 {

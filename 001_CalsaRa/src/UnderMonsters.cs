@@ -1,4 +1,4 @@
-using AI;
+using static AI;
 using UnityEngine;
 
 /// <summary>

@@ -1,11 +1,11 @@
 using UnityEngine;
 using JalbeVio;
 using JalbeVio.Asset;
-using Equipment;
-using Laser;
-using Weapon;
-using FieldItem;
-using EnergySystem;
+using static Equipment;
+using static Laser;
+using static Weapon;
+using static FieldItem;
+using static EnergySystem;
 
 using System.Collections.Generic;
 using System.Xml;
@@ -102,7 +102,7 @@ public sealed class UpgradeSystem : XKObject
     }
     private static int GetSpecialLaserIdx(int lIdx, int level)
     {
-        return ((level-1) * (int)ELaserType.Sentinel) + lIdx;
+        return ((level-1) * (int)ELaserType.WagonsLasersCount) + lIdx;
     }
     private static int GetWeaponIdx(EWeaponType wType, int level)
     {
@@ -110,7 +110,7 @@ public sealed class UpgradeSystem : XKObject
     }
     private static int GetWeaponIdx(int wIdx, int level)
     {
-        return ((level - 1) * (int)EWeaponType.Sentinel) + wIdx;
+        return ((level - 1) * (int)EWeaponType.Count) + wIdx;
     }
     private static int GetFieldItemIdx(EFieldItemType fiType, int level)
     {
@@ -118,7 +118,7 @@ public sealed class UpgradeSystem : XKObject
     }
     private static int GetFieldItemIdx(int fiIdx, int level)
     {
-        return ((level - 1) * (int)EFieldItemType.Sentinel) + fiIdx;
+        return ((level - 1) * (int)EFieldItemType.Count) + fiIdx;
     }
     private short GetEnergyStock(int level)
     {
@@ -255,46 +255,46 @@ public sealed class UpgradeSystem : XKObject
                     switch (node.Name)
                     {
                         case "Damage":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Damages = short.Parse(node.Attributes[lType.ToString()].Value);                                
                             } 
                             break;
                         case "SpecialEffect":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].SpecialEffectStrength = float.Parse(node.Attributes[lType.ToString()].Value);
 
                             }
                             break;
                         case "WidthMultiplicator":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Width = float.Parse(node.Attributes[lType.ToString()].Value);
                             }
                             break;
                         case "EnergyEater":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].EnergyEater = float.Parse(node.Attributes[lType.ToString()].Value);
                             }
                             break;
                         case "Spam":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 bool spam = bool.Parse(node.Attributes[lType.ToString()].Value);
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Set(ELaserDataBools.Spam, spam);
                             }
                             break;
                         case "Boost":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 bool boost = bool.Parse(node.Attributes[lType.ToString()].Value);
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Set(ELaserDataBools.Boost, boost);
                             }
                             break;
                         case "Price":
-                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.Sentinel; lType = (ELaserType)((byte)lType + 1))
+                            for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
                                 m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Price = float.Parse(node.Attributes[lType.ToString()].Value);
                             }
@@ -333,43 +333,43 @@ public sealed class UpgradeSystem : XKObject
                     switch (node.Name)
                     {
                         case "EnergyRequired":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].EnergyNeeds = short.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "EnergyDuration":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "Damages":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].Damages = short.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "Radius":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].Radius = short.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "SpecialEffect":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].SpecialEffect = byte.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "ProductionCount":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].ProductionCount = byte.Parse(node.Attributes[wType.ToString()].Value);
                             }
                             break;
                         case "BonusPrice":
-                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                            for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
                                 m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].BonusPrice = byte.Parse(node.Attributes[wType.ToString()].Value);
                             }
@@ -381,7 +381,7 @@ public sealed class UpgradeSystem : XKObject
                 }
                 
                 // Cost per seconds - because EnergyDuration was actually used to compute cost/second
-                for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Sentinel; wType = (EWeaponType)((byte)wType + 1))
+                for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                 {
                     int currentWeaponIdx = GetWeaponIdx(wType, identifier);
                     m_WeaponDatasPerLevel[currentWeaponIdx].EnergyCostPerSeconds *= m_WeaponDatasPerLevel[currentWeaponIdx].EnergyNeeds;
@@ -416,49 +416,49 @@ public sealed class UpgradeSystem : XKObject
                     switch (node.Name)
                     {
                         case "MaxNumberItems":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].MaxCount = byte.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "EnergyRequired":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].EnergyNeeds = short.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "EnergyDuration":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "Life":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].Life = short.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "Radius":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].Radius = short.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "SpecialEffect":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].SpecialEffect = byte.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "ProductionCount":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].ProductionCount = byte.Parse(node.Attributes[fiType.ToString()].Value);
                             }
                             break;
                         case "BonusPrice":
-                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                            for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
                                 m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].BonusPrice = byte.Parse(node.Attributes[fiType.ToString()].Value);
                             }
@@ -470,7 +470,7 @@ public sealed class UpgradeSystem : XKObject
                 }
 
                 // Cost per seconds - because EnergyDuration was actually used to compute cost/second
-                for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Sentinel; fiType = (EFieldItemType)((byte)fiType + 1))
+                for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                 {
                     int currentFieldItemIdx = GetFieldItemIdx(fiType, identifier);
                     m_FieldItemsDatasPerLevel[currentFieldItemIdx].EnergyCostPerSeconds *= m_FieldItemsDatasPerLevel[currentFieldItemIdx].EnergyNeeds;

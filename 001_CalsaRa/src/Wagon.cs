@@ -869,7 +869,7 @@ public sealed class Wagon : XKBehaviour,
 		else
 		{
             Laser equipment;
-            equipment = s_GameManager.Equipments.GetLaserWagon(Laser.ELaserType.Normal, m_ParentRail.ScreenPos);
+            equipment = s_GameManager.Equipments.GetLaserWagon(Laser.ELaserType.LaserBase, m_ParentRail.ScreenPos);
             equipment.ActivateEquipment();
 
             // Display layout

@@ -1,6 +1,6 @@
 namespace CalsaRa
 {
-	using AI;
+	using static AI;
 	using System.Collections;
 	using System.Collections.Generic;
 	using JalbeVio;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ITowerOfBabel.IG.AI;
-using ITowerOfBabel.IG.AI.FSM;
 using JalbeVio;
 
 namespace ITowerOfBabel.IG
@@ -202,11 +201,11 @@ namespace ITowerOfBabel.IG
 			}
 		}
 
-		public override AI.ESpriteType SpriteType
+		public override global::AI.ESpriteType SpriteType
 		{
 			get
 			{
-				return AI.ESpriteType.Prism;
+				return global::AI.ESpriteType.Prism;
 			}
 		}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ITowerOfBabel.IG.AI;
-using ITowerOfBabel.IG.AI.FSM;
 using JalbeVio;
 
 namespace ITowerOfBabel.IG
@@ -36,11 +35,11 @@ namespace ITowerOfBabel.IG
 		}
 
 		// ==========
-		public override AI.ESpriteType SpriteType
+		public override global::AI.ESpriteType SpriteType
 		{
 			get
             {
-				return AI.ESpriteType.Turret;
+				return global::AI.ESpriteType.Turret;
 			}
 		}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalbeVio;
-using ITowerOfBabel.IG.AI.FSM;
 
 namespace ITowerOfBabel.IG.AI
 {
@@ -162,11 +161,11 @@ namespace ITowerOfBabel.IG.AI
 		private const float c_ExplosionScale = 0.3f;
 		public const int c_LaidCount = 10;
 
-		public override AI.ESpriteType SpriteType
+		public override global::AI.ESpriteType SpriteType
 		{
 			get
 			{
-				return AI.ESpriteType.SpawnableEnemiesCount;
+				return global::AI.ESpriteType.SpawnableEnemiesCount;
 			}
 		}
 
@@ -210,11 +209,11 @@ namespace ITowerOfBabel.IG.AI
 	{
 		private const float c_TargetScale = 0.8f;
 
-		public override AI.ESpriteType SpriteType
+		public override global::AI.ESpriteType SpriteType
 		{
 			get
 			{
-				return AI.ESpriteType.HornetMotherChrysalis;
+				return global::AI.ESpriteType.HornetMotherChrysalis;
 			}
 		}
 

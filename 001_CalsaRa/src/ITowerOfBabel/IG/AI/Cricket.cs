@@ -32,11 +32,11 @@ namespace ITowerOfBabel.IG.AI
 		}
 
 		// =========================
-		public override AI.ESpriteType SpriteType
+		public override global::AI.ESpriteType SpriteType
 		{
 			get
 			{
-				return AI.ESpriteType.Cricket;
+				return global::AI.ESpriteType.Cricket;
 			}
 		}
 

@@ -1,0 +1,69 @@
+// The host's part of the game's first scene: the root objects the game finds by name, and the
+// GameManager object with its inspector values. Unity loads these from the scene file; here they are made in code.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace Start
+{
+	public static class Scene
+	{
+		public static readonly string[] CameraNames = { "Camera_Main", "Camera_Map", "Camera_GUI", "Camera_Grab" };
+
+		// The game's Resources folder, found from the program's folder or the current one.
+		public static string FindResourcesFolder()
+		{
+			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+			{
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					string candidate = Path.Combine(dir.FullName, "001_CalsaRa", "Resources");
+					if (Directory.Exists(candidate))
+					{
+						return candidate;
+					}
+				}
+			}
+			return Path.Combine(Directory.GetCurrentDirectory(), "001_CalsaRa", "Resources");
+		}
+
+		public static void SetFolders(string dataFolder)
+		{
+			Resources.RootFolder = FindResourcesFolder();
+			if (dataFolder != null)
+			{
+				Application.HostDataFolder = dataFolder;
+			}
+		}
+
+		// The game's scene: CoreSystems, the four orthographic cameras over the 1024x768 tk2d screen, and GameManager.
+		public static GameManager LoadGame(IDictionary<string, object> inspectorValues)
+		{
+			new GameObject("CoreSystems");
+			foreach (string name in CameraNames)
+			{
+				GameObject go = new GameObject(name);
+				go.transform.position = new Vector3(512f, 384f, -10f);
+				Camera camera = go.AddComponent<Camera>();
+				camera.orthographic = true;
+				camera.orthographicSize = 384f;
+			}
+
+			// Unity sets the serialized values before Awake: the object wakes once they are set.
+			GameObject managerObject = new GameObject("GameManager");
+			managerObject.SetActive(false);
+			GameManager manager = managerObject.AddComponent<GameManager>();
+			if (inspectorValues != null)
+			{
+				foreach (KeyValuePair<string, object> value in inspectorValues)
+				{
+					typeof(GameManager).GetField(value.Key, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(manager, value.Value);
+				}
+			}
+			managerObject.SetActive(true);
+			return manager;
+		}
+	}
+}
