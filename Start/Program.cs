@@ -14,6 +14,7 @@ namespace Start
 		public static int Main(string[] args)
 		{
 			string dataFolder = null;
+			string scene = null;
 			Dictionary<string, object> inspector = new Dictionary<string, object>();
 			for (int i = 0; i < args.Length; ++i)
 			{
@@ -21,12 +22,20 @@ namespace Start
 				{
 					case "--data": dataFolder = args[++i]; break;
 					case "--cheat": inspector["m_CheatAvailable"] = true; break;
+					case "--scene": scene = args[++i]; break;
 					default: Console.Error.WriteLine("Unknown option: " + args[i]); return 2;
 				}
 			}
 
 			Scene.SetFolders(dataFolder);
-			Scene.LoadGame(inspector);
+			if (scene == null)
+			{
+				Scene.LoadGame(inspector);
+			}
+			else
+			{
+				Scene.LoadDeveloperScene(scene);
+			}
 
 			string line;
 			while (!PlayerLoop.QuitRequested && (line = Console.ReadLine()) != null)

@@ -44,11 +44,7 @@ namespace Start
 			new GameObject("CoreSystems");
 			foreach (string name in CameraNames)
 			{
-				GameObject go = new GameObject(name);
-				go.transform.position = new Vector3(512f, 384f, -10f);
-				Camera camera = go.AddComponent<Camera>();
-				camera.orthographic = true;
-				camera.orthographicSize = 384f;
+				AddCamera(name);
 			}
 
 			// Unity sets the serialized values before Awake: the object wakes once they are set.
@@ -64,6 +60,29 @@ namespace Start
 			}
 			managerObject.SetActive(true);
 			return manager;
+		}
+
+		// A developer scene: its one script on its own object ("EatingMap": EatingMapMain, "FireFX": FireFXSetupScript), under a main camera.
+		public static MonoBehaviour LoadDeveloperScene(string scene)
+		{
+			new GameObject("CoreSystems");
+			AddCamera(CameraNames[0]);
+			GameObject go = new GameObject(scene);
+			switch (scene)
+			{
+				case "EatingMap": return go.AddComponent<EatingMapMain>();
+				case "FireFX": return go.AddComponent<FireFXSetupScript>();
+				default: throw new ArgumentException("Unknown scene: " + scene);
+			}
+		}
+
+		private static void AddCamera(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.position = new Vector3(512f, 384f, -10f);
+			Camera camera = go.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = 384f;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Tests
@@ -10,6 +11,8 @@ namespace Tests
 		public static string Fresh()
 		{
 			PlayerLoop.Reset();
+			// The framework's singletons outlive the objects the reset destroyed: start them anew.
+			((System.Collections.Hashtable)typeof(JalbeVio.SingletonConstructor).GetField("s_InstanceTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			string root = Path.Combine(Path.GetTempPath(), "calsara-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(root);
 			Application.HostDataFolder = Path.Combine(root, "data");

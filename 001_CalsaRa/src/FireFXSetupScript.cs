@@ -44,7 +44,7 @@ public sealed class FireFXSetupScript : XKBehaviour
 		new EnemyStatsManager();
 		XKLog.EnableLogType("Error", true);
 		XKLog.EnableLogType("Errors", true);
-		m_Path = System.IO.Directory.GetCurrentDirectory() + "\\Assets\\Resources\\Config\\";
+		m_Path = Application.dataPath + "/Resources/Config/";
 		Tk2dMovableSprite.SetFireFXSetupScript(this);
 		string animatedFXPath = string.Format("{0}AnimatedFX", "Prefabs/Gameplay/FXs/");
 		for (int i = 0; i < c_EnemiesCount; ++i)

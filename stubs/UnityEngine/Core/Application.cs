@@ -20,9 +20,10 @@ namespace UnityEngine
 			get { return EnsureFolder(Path.Combine(HostDataFolder, "persistent")); }
 		}
 
+		// The folder that holds the game's Resources folder, as the project's Assets folder does in the editor.
 		public static string dataPath
 		{
-			get { return EnsureFolder(Path.Combine(HostDataFolder, "data")); }
+			get { return Path.GetDirectoryName(Path.GetFullPath(Resources.RootFolder)); }
 		}
 
 		public static string temporaryCachePath
