@@ -1336,6 +1336,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 					else if( m_InterestZoneAllowed && spawner.Name.Equals( "InterestZone" ) )
 					{
 						// The four corner attributes become MinX, MinY, MaxX and MaxY.
+						izData = new InterestZone.InterestZoneDatas();
 						izData.MinX = short.Parse( spawner.Attributes["izDLX"].Value );
 						izData.MinY = short.Parse( spawner.Attributes["izDLY"].Value );
 						izData.MaxX = short.Parse( spawner.Attributes["izURX"].Value );

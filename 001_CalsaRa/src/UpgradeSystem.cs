@@ -176,7 +176,7 @@ public sealed class UpgradeSystem : XKObject
         // Load equipments saves
         SaveManager saveManager = Singleton<SaveManager>.Instance;
 
-        for (int equipIdx = 0; equipIdx < (int)EEquipmentType.Energy; ++equipIdx)
+        for (int equipIdx = 0; equipIdx < (int)EEquipmentType.EquipmentsCount; ++equipIdx)
         {
             string stringEquipType = ((EEquipmentType)equipIdx).ToString();
             for (int indivEquipIdx = 0; indivEquipIdx < m_EquipmentsDatas[equipIdx].Length; ++indivEquipIdx)
