@@ -195,6 +195,7 @@ public class tk2dSpriteCollectionSize
 /// and keeps a quad mesh of its current sprite's geometry up to date (nothing is drawn).
 /// Serialized fields a prefab may set: collection, _spriteId, _spriteName (resolved by name in the collection), _color, _scale.
 /// </summary>
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
 	[SerializeField] private tk2dSpriteCollectionData collection;

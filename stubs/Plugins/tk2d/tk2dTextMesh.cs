@@ -6,6 +6,7 @@ using UnityEngine;
 /// glyphs c_GlyphWidth wide and c_LineHeight high (times scale), placed by the anchor, so that its bounds can be measured.
 /// Serialized fields a prefab may set: _text, _color, _scale, _anchor, _maxChars, _formatting, _wordWrapWidth, _inlineStyling.
 /// </summary>
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class tk2dTextMesh : MonoBehaviour
 {
 	public const float c_GlyphWidth = 16f;
