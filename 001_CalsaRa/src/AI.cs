@@ -15,12 +15,12 @@ public abstract class AI : DynamicEntity, IFSMOwner<AI>, ISpawnable, IBlinking
 		Cricket,
 		HornetMother,
 
-		SpawnableEnemiesCount,
-		HornetEgg = SpawnableEnemiesCount,
+		HornetEgg,
+		SpawnableEnemiesCount = HornetEgg,
 		HornetMotherChrysalis,
 
-		EnemiesCount,
-		Drone = EnemiesCount,
+		Drone,
+		EnemiesCount = Drone,
 
 		Lure,
 		Prism,
