@@ -86,9 +86,6 @@ namespace JalbeVio
 				s_ScreenshotManager = Singleton<ScreenshotManager>.Instance;
 
 			InitializeFrequencies();
-
-			if(m_IsLocalPlayer && (m_IsServer == false))
-				SendVersion();
 		}
 
 		public override void Update()
@@ -125,7 +122,9 @@ namespace JalbeVio
 
 		public void OnEnter()
 		{
-
+			// once in the game (not at creation, when the controller does not know this player yet)
+			if(m_IsLocalPlayer && (m_IsServer == false))
+				SendVersion();
 		}
 
 		public void OnLeave()
@@ -614,6 +613,8 @@ namespace JalbeVio
 		{
 			int index = 0;
 
+			if(m_FeedbackPlane == null)
+				m_FeedbackPlane = Uninput.NetworkFeedback;
 			if(m_FeedbackPlane == null)
 				return;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Collections;
@@ -32,6 +33,14 @@ namespace JalbeVio.Net
 		{
 			base.Update();
 			
+			byte[] datagram;
+			IPEndPoint from;
+			while(m_BroadCastState.Receive(out datagram, out from))
+			{
+				lock(m_Received)
+					m_Received.Add(datagram);
+			}
+
 			if(m_Received.Count > 0)
 			{
 				lock(m_Received)
@@ -54,14 +63,25 @@ namespace JalbeVio.Net
 			get { return m_Games; }
 		}
 		
+		// Binds a free lobby listen port, where hosts announce their games.
 		public void ListenServer()
 		{
+			if(!m_BroadCastState.IsOpen)
+				m_BroadCastState.Open(NetworkControllerUDP.BindAddress, NetworkControllerUDP.FirstListenPort, NetworkControllerUDP.LastListenPort);
+			m_Port = m_BroadCastState.Port;
 		}
+		// Asks the hosts for their games at once (answered to the listen port) instead of waiting for their next announce.
 		public void FindServer()
 		{
+			m_Games.Clear();
+			IPAddress broadcast = IPAddress.Parse(NetworkControllerUDP.BroadcastAddress);
+			for(int port = NetworkControllerUDP.FirstGamePort; port <= NetworkControllerUDP.LastGamePort; ++port)
+				m_BroadCastState.Send(new byte[] { NetworkControllerUDP.c_DiscoveryQuery }, new IPEndPoint(broadcast, port));
 		}
 		public void StopBroadcastListener()
 		{
+			NetworkControllerUDP.CloseUdpState(m_BroadCastState);
+			m_Port = NetworkControllerUDP.InvalidPort;
 		}
 		
 		GameDataUDP ParseGameData(byte[] raw)

@@ -381,7 +381,7 @@ namespace JalbeVio.Net {
 
         protected virtual void SendData( NetData data ) {
 
-            if( data.RPCMode == ERPCMode.Server )
+            if( data.RPCMode == ERPCMode.Server && data.Target == null ) // a given target wins (e.g. UninputAvatar's answer to a client)
                 data.Target = m_ServerPlayer;
         }
 
@@ -458,9 +458,18 @@ namespace JalbeVio.Net {
             NetworkManager.SpawnError( reason );
         }
 
+        // This machine's IPv4 addresses: loopback only when the transport stays on loopback, else the interfaces' that are up.
         protected static List<string> GetLocalIPAddresses() {
-
-            return new List<string>();
+            List<string> addresses = new List<string>();
+            if( !NetworkControllerUDP.BindAddress.Equals( System.Net.IPAddress.Loopback ) )
+                foreach( var nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces() )
+                    if( nic.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up )
+                        foreach( var unicast in nic.GetIPProperties().UnicastAddresses )
+                            if( unicast.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback( unicast.Address ) )
+                                addresses.Add( unicast.Address.ToString() );
+            if( addresses.Count == 0 )
+                addresses.Add( "127.0.0.1" );
+            return addresses;
         }
 
         private void PlayersAreReady( bool b ) {

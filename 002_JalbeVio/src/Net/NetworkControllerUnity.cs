@@ -26,11 +26,19 @@ namespace JalbeVio.Net
 		// for backward compatibility only
 		public void CreateServer(bool LANOnly, string gameName, string playerName)
 		{
+			GameDataUnity game = new GameDataUnity();
+			game.SetValue((int)GameData.EGameData.Name, gameName);
+			game.SetValue((int)GameData.EGameData.Region, (int)Region);
+			PlayerData playerDatas = new PlayerData();
+			playerDatas.Name = playerName;
+			playerDatas.SkillPoint = NetworkManager.DefaultSkillPoint;
+			CreateServer(LANOnly, game, playerDatas);
 		}
 
 		public void ConnectToServer(GameDataUnity game, PlayerData playerDatas)
 		{
-			OnJoinServerFailed();
+			if(!ConnectToServer((GameDataUDP)game, playerDatas))
+				OnJoinServerFailed();
 		}
 
 		//----------------------------------------------------------------------------------------------

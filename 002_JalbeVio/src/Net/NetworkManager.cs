@@ -249,6 +249,7 @@ namespace JalbeVio.Net
         public static string UniqueGameName
         {
             get { return EnsureUniqueGameName(s_UniqueGameName); }
+            set { s_UniqueGameName = value; }
         }
 
         private static string EnsureUniqueGameName(string uniqueGameName)

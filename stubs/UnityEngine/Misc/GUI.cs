@@ -280,6 +280,16 @@ namespace UnityEngine
 			return typed;
 		}
 
+		// A click (tap) inside a text field gives it the keyboard focus, as in Unity.
+		internal static void FocusOnClick(string name, Rect r)
+		{
+			if (Event.s_Current.type != EventType.MouseDown || !enabled || !ToScreen(r).Contains(Event.s_Current.m_ScreenMousePosition))
+				return;
+			s_FocusedName = name;
+			s_FocusedIndex = name.Length > 0 ? -1 : s_TextFieldIndex - 1;
+			s_FocusSeenThisPass = true;
+		}
+
 		internal static Group CurrentGroup
 		{
 			get
@@ -421,6 +431,7 @@ namespace UnityEngine
 			string name = GUI.TakeControlName();
 			string result = GUI.TakeTyped(name, text, maxLength);
 			Rect r = Place(result.Length > 0 ? result : " ", GUI.skin.textField, options);
+			GUI.FocusOnClick(name, r);
 			HostInput.RecordText("TextField", result, GUI.ToScreen(r), GUI.enabled);
 			return result;
 		}

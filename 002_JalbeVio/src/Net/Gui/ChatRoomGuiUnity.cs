@@ -29,6 +29,7 @@ namespace JalbeVio.Net.Gui
 
         private void OnGUI()
         {
+            if (!m_Controller || m_Controller.Chat == null) return; // the chat was removed (destroyed at the end of the frame)
             GUILayout.BeginArea(s_MainRect, GUI.skin.box);
             GUILayout.BeginHorizontal();
             foreach(int id in m_Controller.Chat.ChannelsIds)
@@ -102,6 +103,7 @@ namespace JalbeVio.Net.Gui
 
         private void AddMessages(ChatMessage[] messages)
         {
+            if (messages == null) return; // the room is not ready yet (its earlier messages are coming)
             for (int i = 0; i < messages.Length; i++)
             {
                 AddMessage(messages[i].ToString(), m_Controller.Chat.GetChannelName(messages[i].Channel));

@@ -72,7 +72,7 @@ namespace JalbeVio.Samples.Net
 		protected override void Update()
 		{
 			base.Update();
-			if (Uninput.PressedKeys.Contains(KeyCode.C))
+			if (m_IsLocalPlayer && Uninput.PressedKeys.Contains(KeyCode.C))
 			{
 				SendRandomBackgroundColor();
 			}

@@ -254,9 +254,9 @@ namespace JalbeVio.Samples.Net
 
 		private void ReceiveAskColor(string reference, byte[] buffer, INetworkable from)
 		{
-			if (m_Colors.ContainsKey(from))
+			if (m_Colors.ContainsKey(this))		// my colour, to the one who asks
 			{
-				Color c = (Color)m_Colors[from];
+				Color c = (Color)m_Colors[this];
 				UpdateColorSending(c, from);
 			}
 			else
