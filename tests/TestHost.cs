@@ -13,6 +13,7 @@ namespace Tests
 		{
 			PlayerLoop.Reset();
 			WWW.ProxyAddress = null; // the game's boot (Start.Scene.SetFolders) sets its stand-in proxy again
+			JalbeVio.Net.NetworkManager.CreateNetworkController = JalbeVio.Net.NetworkManager.DefaultNetworkCtrlCreation; // the game turns networking off
 			// The framework's singletons outlive the objects the reset destroyed: start them anew.
 			((System.Collections.Hashtable)typeof(JalbeVio.SingletonConstructor).GetField("s_InstanceTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			// So are the behaviour singletons (GameManager and the like): forget the destroyed instances.

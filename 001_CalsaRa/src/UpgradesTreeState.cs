@@ -641,7 +641,7 @@ public sealed class UpgradesTreeState : GameMenuState
 		m_EnergyRootGO.SetActive(b);
 		
 		// Disable selection
-		IMenuElement tMenuElement = m_MenuElements[(int)Equipment.EEquipmentType.Energy];
+		IMenuElement tMenuElement = m_MenuElements[(int)Equipment.EEquipmentType.Energy - 1]; // the fourth section button: Energy follows EquipmentsCount in the enum
 		ColorSelection(tMenuElement, !b);
 		
 		for (int tIdx = 0; tIdx < m_MenuUnlockableEnergies.Length; ++tIdx)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 namespace JalbeVio {
+	[System.Serializable]
 	public class XKObject {
 		
 		public static implicit operator bool( XKObject exists ) {

@@ -198,9 +198,8 @@ namespace JalbeVio
         //******************************************************
         private void InitializeUnityAds()
         {
-            if (Advertisement.IsReady()) return;
-
             m_ShowOptions.resultCallback = OnEndAd;
+            if (Advertisement.IsReady()) return;
 
             XKLog.Log(c_Tag, "AdsManager.InitializeUnityAds() - Advertisement.isSupported: " + Advertisement.isSupported);
             if (Advertisement.isSupported)

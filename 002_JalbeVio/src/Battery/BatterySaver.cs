@@ -164,9 +164,6 @@ namespace JalbeVio.Battery
 			EPerfSetting nextSetting = s_PerfSetting;
 			if(s_InputTimer >= 0.0f)
 				nextSetting = EPerfSetting.High;
-			if(s_CurrentPerfSetting == nextSetting)
-				return;
-
 			s_CurrentPerfSetting = nextSetting;
 			QualitySettings.vSyncCount = s_BatteryProfiles[(int)s_BatteryProfile].GetVSync(nextSetting);
 			Application.targetFrameRate = s_BatteryProfiles[(int)s_BatteryProfile].GetFramerate(nextSetting);

@@ -1,5 +1,6 @@
 // MiniJson: JSON text to and from plain collections. Objects decode to Hashtable, arrays to
-// ArrayList, strings to string, numbers to double (highPrecisionNumber) or float, true/false to
+// ArrayList, strings to string, whole numbers to int (as the saves read them back), other numbers
+// to double (highPrecisionNumber) or float, true/false to
 // bool, null to null. The last decode's success and error place are kept for the caller.
 using System;
 using System.Collections;
@@ -253,7 +254,11 @@ namespace JalbeVio.Data
                     Index = start;
                     return false;
                 }
-                value = m_HighPrecision ? (object)number : (object)(float)number;
+                int whole;
+                if (text.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out whole))
+                    value = whole;
+                else
+                    value = m_HighPrecision ? (object)number : (object)(float)number;
                 return true;
             }
         }

@@ -17,7 +17,7 @@ namespace JalbeVio.Steering
         /// <returns>A cohesion vector</returns>
         protected override Vector3 CalculateNeighborContribution(Vehicle other)
         {
-            return other.Position;
+            return other.Position - Vehicle.Position;
         }
     }
 }

@@ -7,6 +7,8 @@ namespace JalbeVio.Samples.Asset
 	public class BundleTester : XKBehaviour
 	{
 		private BundleManager	m_BundleManager;
+		// The bundle server (set in the scene); this machine by default.
+		public string			m_ServerUrl		= "http://127.0.0.1/assetBundles/";
 		
 		#region Engine Methods
 		/// <summary>
@@ -22,9 +24,9 @@ namespace JalbeVio.Samples.Asset
 
 		private void PerformLoadTest()
 		{
-			m_BundleManager.LoadAssetBundle("Test1", "http://192.168.1.1/assetBundles/Unsync/Bundle3.unity3d", OnSuccess);
-			m_BundleManager.LoadAssetBundle("Test2", "http://192.168.1.1/assetBundles/Unsync/Bundle5.unity3d", OnSuccess);
-			m_BundleManager.LoadAssetBundle("Test3", "http://192.168.1.1/assetBundles/Unsync/Bundle6.unity3d", OnSuccess);
+			m_BundleManager.LoadAssetBundle("Test1", m_ServerUrl + "Unsync/Bundle3.unity3d", OnSuccess);
+			m_BundleManager.LoadAssetBundle("Test2", m_ServerUrl + "Unsync/Bundle5.unity3d", OnSuccess);
+			m_BundleManager.LoadAssetBundle("Test3", m_ServerUrl + "Unsync/Bundle6.unity3d", OnSuccess);
 		}
 
 		#region Library Test
@@ -34,7 +36,7 @@ namespace JalbeVio.Samples.Asset
 			string dirBundledAssets = m_BundleManager.GetCachedPath("");
 			if (Directory.Exists(dirBundledAssets) == false)
 				Directory.CreateDirectory(dirBundledAssets);
-			m_BundleManager.SyncUrl = "http://192.168.1.1/assetBundles/SyncLibrary/";
+			m_BundleManager.SyncUrl = m_ServerUrl + "SyncLibrary/";
 			m_BundleManager.RefreshLibrary(OnRefreshSuccess);
 		}		
 
