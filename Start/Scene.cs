@@ -36,6 +36,8 @@ namespace Start
 			{
 				Application.HostDataFolder = dataFolder;
 			}
+			// Google's static-map and geocoding services: the stand-in proxy answers every request of WWW.
+			WWW.ProxyAddress = GoogleMaps.GoogleMapsProxy.Start();
 		}
 
 		// The game's scene: CoreSystems, the four orthographic cameras over the 1024x768 tk2d screen, and GameManager.

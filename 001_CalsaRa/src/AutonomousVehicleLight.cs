@@ -37,6 +37,9 @@ public class AutonomousVehicleLight : Vehicle
 			return;
 
 		m_LastForce = ComputeSteeringForce();
+		// No steer pulls (arrived, eating, waiting): the vehicle stops rather than coast on.
+		if (m_LastForce == Vector3.zero)
+			m_Velocity = Vector3.zero;
 		float mass = m_InternalMass > 0.0f ? m_InternalMass : 1.0f;
 		m_Velocity = ApplyIgnorance(Vector3.ClampMagnitude(m_Velocity + m_LastForce * (deltaTime / mass), MaxSpeed));
 

@@ -57,6 +57,9 @@ public sealed class EarthMapState : GameState
 
     private GPSButton m_GpsButton;
 
+    private const float c_ButtonTouchRadius = 80f;
+    private SingleTouchable m_GoTouchable, m_BackTouchable;
+
     private float m_Increment;
     
     private const string c_MarkerPrefabPath = "Prefabs/Gameplay/GPS/Marker";
@@ -129,6 +132,10 @@ public sealed class EarthMapState : GameState
         gpsTransform.position = c_InitialPosWindows;
         backTransform.position = c_PosBackButton;
 
+        m_GoTouchable = new SingleTouchable(m_GpsButton.ButtonGoSprite.transform, c_ButtonTouchRadius * c_ButtonTouchRadius, ButtonGoTouched);
+        m_BackTouchable = new SingleTouchable(backTransform, c_ButtonTouchRadius * c_ButtonTouchRadius, BackGPSTouched);
+        m_BackTouchable.RegisterAsTouchable(true);
+
         // Camera
         m_Owner.ActivateCamera(GameManager.ECamera.Map, true);
         m_Owner.ActivateCamera(GameManager.ECamera.Main, false);
@@ -198,6 +205,7 @@ public sealed class EarthMapState : GameState
                 m_GpsButton.transform.position = c_FinalPosWindows;
 
                 m_GpsWindowState = EGPSWindowState.Opened;
+                m_GoTouchable.RegisterAsTouchable(true);
             }
             else
             {
@@ -216,6 +224,7 @@ public sealed class EarthMapState : GameState
 
                 m_GpsWindowState = EGPSWindowState.Closed;
                 m_GpsButton.OnClose();
+                m_GoTouchable.RegisterAsTouchable(false);
             }
             else
             {
@@ -239,6 +248,8 @@ public sealed class EarthMapState : GameState
         m_SlippyMap.gameObject.SetActive(false);
         m_HomeMarkers.Clear();
 
+        m_GoTouchable.RegisterAsTouchable(false);
+        m_BackTouchable.RegisterAsTouchable(false);
         GameObject.DestroyImmediate(m_GpsButton.gameObject);
         GameObject.DestroyImmediate(m_BackButton.gameObject);
 

@@ -522,11 +522,13 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 																				// Here we are leaving debug, clean up all debug settings
 																				if( !value )
 																				{
-																					// LoadSaves reads coins, player level and level id
-																					// back from the save manager and reloads home places
+																					// The main save is read back from its file (nothing was
+																					// written meanwhile), then LoadSaves reads coins, player
+																					// level and level id from it and reloads home places
 																					// and upgrades, which replaces values such as a
 																					// cheat level id; the equipment manager is then
 																					// reset.
+																					m_SaveManager.GetSaveFile( m_SaveManager.MainSaveName ).LoadSave();
 																					LoadSaves();
 																					m_EquipmentManager.Reset();
 																				}

@@ -298,12 +298,12 @@ public sealed class LevelRandom : Level
   /// <param name="sequenceId">Index of the sequence in the level</param>
   /// <param name="vortexCount">Number of vortexes spawning enemies in the sequence</param>
   /// <returns>A random number</returns>
-  private static byte ComputePowerFactor(int playerLevel, int sequenceId, int vortexCount)
+  private static short ComputePowerFactor(int playerLevel, int sequenceId, int vortexCount)
   {
     int tmpMinPF = c_MinPowerFactorBase * playerLevel + sequenceId;
     int tmpMaxPF = c_MaxPowerFactorBase * playerLevel * (sequenceId + 1); // seqId always >= 0
 
-    return (byte)(Random.Range(tmpMinPF, tmpMaxPF) / vortexCount);
+    return (short)(Random.Range(tmpMinPF, tmpMaxPF) / vortexCount);
   }
   #endregion // Global methods
   #endregion // Private Methods

@@ -85,7 +85,7 @@ public sealed class TutorialManager : ManagerBase<TutorialManager>, ITouchable
         return true;
     }
 
-    private void HideTuto()
+    public void HideTuto()
     {
         MonoBehaviourPersistantSingleton<TouchManager>.Instance.UnregisterTouchable(this);
 

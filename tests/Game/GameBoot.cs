@@ -11,10 +11,26 @@ namespace Tests.Game
 		public static GameManager Boot(IDictionary<string, object> inspectorValues = null)
 		{
 			TestHost.Fresh();
+			ForgetGameStatics();
 			global::Start.Scene.SetFolders(Application.HostDataFolder);
 			GameManager game = global::Start.Scene.LoadGame(inspectorValues);
 			RunUntil(() => game.IsInitialized, 1200);
 			return game;
+		}
+
+		// The game's classes keep the game, its states, the map, managers and pools in statics (one game per process): forget the last boot's.
+		public static void ForgetGameStatics()
+		{
+			foreach (Type type in typeof(GameManager).Assembly.GetTypes())
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
+				{
+					if (!type.ContainsGenericParameters && !field.IsInitOnly && !field.IsLiteral && (typeof(BaseState<GameManager>).IsAssignableFrom(field.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || typeof(Map).IsAssignableFrom(field.FieldType) || typeof(JalbeVio.XKObject).IsAssignableFrom(field.FieldType)))
+					{
+						field.SetValue(null, null);
+					}
+				}
+			}
 		}
 
 		public static void RunUntil(Func<bool> done, int framesMax)
@@ -27,14 +43,13 @@ namespace Tests.Game
 
 		public static BaseState<GameManager> CurrentState(GameManager game)
 		{
-			object fsm = typeof(GameManager).GetField("m_GameFSM", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-			return ((SimpleFSM<GameManager>)fsm).CurrentState;
+			return game.GetFSM().CurrentState;
 		}
 
 		// Runs frames until the game settles in state S (the fades done).
 		public static bool ReachState<S>(GameManager game, int framesMax = 600) where S : BaseState<GameManager>
 		{
-			RunUntil(() => CurrentState(game) is S && !((SimpleFSM<GameManager>)typeof(GameManager).GetField("m_GameFSM", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game)).ChangingState, framesMax);
+			RunUntil(() => CurrentState(game) is S && !game.GetFSM().ChangingState, framesMax);
 			return CurrentState(game) is S;
 		}
 	}

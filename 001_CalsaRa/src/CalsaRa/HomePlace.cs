@@ -57,8 +57,11 @@ namespace CalsaRa
 					}
 
 					homePlace["Name"]		= AllHomePlaces[i].Name;
-					homePlace["Latitude"]	= AllHomePlaces[i].m_Latitude;
-					homePlace["Longitude"]	= AllHomePlaces[i].m_Longitude;
+					if(AllHomePlaces[i].m_Located)
+					{
+						homePlace["Latitude"]	= AllHomePlaces[i].m_Latitude;
+						homePlace["Longitude"]	= AllHomePlaces[i].m_Longitude;
+					}
 				}
 			}
 
@@ -89,8 +92,9 @@ namespace CalsaRa
 			{
 				Hashtable	homePlace = (Hashtable)homePlaces[i];
 				string		name	  = (string)homePlace["Name"];
-				double		latitude  = (double)homePlace["Latitude"];
-				double		longitude = (double)homePlace["Longitude"];
+				bool		located	  = homePlace.ContainsKey("Latitude");
+				double		latitude  = located ? (double)homePlace["Latitude"] : 0d;
+				double		longitude = located ? (double)homePlace["Longitude"] : 0d;
 
 				if(AllHomePlaces.Count > i)
 				{
@@ -99,11 +103,12 @@ namespace CalsaRa
 					place.Name		= name;
 					place.m_Latitude	= latitude;
 					place.m_Longitude	= longitude;
+					place.m_Located		= located;
 				}
 				else
 				{
 					// Add
-					HomePlace newPlace = new HomePlace(name, latitude, longitude);
+					HomePlace newPlace = located ? new HomePlace(name, latitude, longitude) : new HomePlace(name);
 					AllHomePlaces.Add(newPlace);
 				}
 			}

@@ -4,7 +4,7 @@ namespace CalsaRa
 	using JalbeVio;
 	using UnitySlippyMap;
 
-	public abstract class MarkerLC : Marker, IMarkerLC
+	public abstract class MarkerLC : Marker, IMarkerLC, ITouchable
 	{
 		public enum EBools : byte
 		{
@@ -18,6 +18,7 @@ namespace CalsaRa
 
 		protected void Start()
 		{
+			MonoBehaviourPersistantSingleton<TouchManager>.Instance.RegisterTouchable(this);
 			string	enabledAnimation = EnabledAnimation;
 
 			if(IsEnabled && !string.IsNullOrEmpty(enabledAnimation) )
@@ -27,6 +28,11 @@ namespace CalsaRa
 
 				animator.Play(enabledAnimation);
 			}
+		}
+
+		protected void OnDestroy()
+		{
+			MonoBehaviourPersistantSingleton<TouchManager>.Instance.UnregisterTouchable(this);
 		}
 
 		protected virtual string EnabledAnimation { get { return string.Empty; } }
@@ -59,6 +65,43 @@ namespace CalsaRa
 		{
 			get { return IsBool(EBools.IsEnabled);}
 			set { SetBool(EBools.IsEnabled, value);}
+		}
+
+		#endregion
+
+		#region ITouchable: the marker where the map shows it (its centre in the middle of the screen, a unit a pixel)
+
+		private const float c_TouchRadius = 60f;
+
+		public Vector3 TouchableCenter
+		{
+			get { Vector3 p = transform.localPosition; return new Vector3(Constants.SCREEN_WIDTH_REF_HALF + p.x, Constants.SCREEN_HEIGHT_REF_HALF + p.z, 0f); }
+		}
+		public Vector3 TouchPos { get; set; }
+		public Vector3 Velocity { get; set; }
+		public string TouchableName { get { return name; } }
+		public float TouchedThreshold { get { return c_TouchRadius * c_TouchRadius; } }
+		public bool IsTouched { get; set; }
+		public bool HasTouchMoved { get; set; }
+		public int FingerId { get; set; }
+		public int Priority { get; set; }
+		public bool IsTouchable { get; set; }
+		public bool IsSleeping { get; set; }
+		public bool BeganTouchOutsideEnabled { get { return true; } }
+
+		public void OnBeganTouch()
+		{
+		}
+		public void OnReleaseTouch()
+		{
+		}
+		public void OnTapped()
+		{
+			MonoBehaviourPersistantSingleton<GameManager>.Instance.GetState<EarthMapState>().MarkerTouched(this);
+		}
+		public bool IsMine(ITouchable touchable)
+		{
+			return touchable == (ITouchable)this;
 		}
 
 		#endregion
