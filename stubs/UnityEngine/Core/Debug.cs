@@ -8,9 +8,10 @@ namespace UnityEngine
 		// Where the log goes (the console by default; a host or a test may redirect it).
 		public static Action<string> LogWriter = Console.WriteLine;
 
+		// The game runs here as a release build would on a device.
 		public static bool isDebugBuild
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public static void Log(object message)
