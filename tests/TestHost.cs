@@ -12,6 +12,7 @@ namespace Tests
 		public static string Fresh()
 		{
 			PlayerLoop.Reset();
+			UnityEngine.Random.InitState(0); // each test draws the same numbers, whichever ran before
 			WWW.ProxyAddress = null; // the game's boot (Start.Scene.SetFolders) sets its stand-in proxy again
 			JalbeVio.Net.NetworkManager.CreateNetworkController = JalbeVio.Net.NetworkManager.DefaultNetworkCtrlCreation; // the game turns networking off
 			// The framework's singletons outlive the objects the reset destroyed: start them anew.
