@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -10,14 +9,12 @@ namespace Tests.Framework
 {
 	public static class FrameworkHost
 	{
-		// Runs frames until done() or 10 s of wall time.
+		// Runs frames until done(), at most 600.
 		public static bool RunUntil(Func<bool> done)
 		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done() && watch.Elapsed.TotalSeconds < 10)
+			for (int i = 0; i < 600 && !done(); i++)
 			{
 				PlayerLoop.RunFrame();
-				Thread.Sleep(1);
 			}
 			return done();
 		}

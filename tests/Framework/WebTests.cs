@@ -29,7 +29,7 @@ namespace Tests.Framework
 			using LocalServer server = new LocalServer((c, n) =>
 			{
 				string path = c.Request.Url.AbsolutePath;
-				if (path == "/slow") Thread.Sleep(3000);
+				if (path == "/slow") Thread.Sleep(5000);
 				if (path == "/flaky" && Interlocked.Increment(ref flaky) < 3) { LocalServer.Reply(c, "busy", 500); return; }
 				LocalServer.Reply(c, c.Request.HttpMethod + " " + c.Request.Url.PathAndQuery + " " + c.Request.ContentType + " " + c.Request.Headers["X-Key"] + " " + Body(c));
 			});

@@ -18,13 +18,12 @@ namespace Tests.Game
 				global::Start.Program.Run(line);
 		}
 
-		// Runs frames until the home place window shows this message (the geocoding answers over HTTP, in real time).
+		// Runs frames until the home place window shows this message.
 		private static bool ShowsMessage(string textId, string arg = null)
 		{
 			string text = arg == null ? Localization.GetLocalizedText(textId) : string.Format(Localization.GetLocalizedText(textId), arg);
 			Func<bool> shown = () => HostInput.LastGUITexts.Any(t => t.Kind == "Label" && t.Text == text);
-			for (DateTime end = DateTime.Now.AddSeconds(20); !shown() && DateTime.Now < end; System.Threading.Thread.Sleep(1))
-				PlayerLoop.RunFrame();
+			GameBoot.RunUntil(shown, 600);
 			return shown();
 		}
 
@@ -89,8 +88,7 @@ namespace Tests.Game
 			Run("tap 570 328", "frames 100", "tap 624 134");
 			Assert.True(GameBoot.ReachState<UpgradesTreeState>(game));
 			Run("frames 60", "tap 160 668");
-			for (DateTime end = DateTime.Now.AddSeconds(20); !GameBoot.ReachState<InGameState>(game, 60) && DateTime.Now < end; System.Threading.Thread.Sleep(5)) { } // the map is fetched over HTTP
-			Assert.True(GameBoot.ReachState<InGameState>(game, 1));
+			Assert.True(GameBoot.ReachState<InGameState>(game, 1200));
 			Assert.IsType<LevelRandom>(game.CurrentLevel);
 
 			Run("frames 600", "tap 1000 384", "tap 512 20");

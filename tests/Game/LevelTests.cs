@@ -72,22 +72,28 @@ namespace Tests.Game
 			Type("frames 30", "tap 730 100", "frames 30", "tap 632 274");
 			Assert.True(GameBoot.ReachState<InGameState>(game, 1200));
 			Assert.Equal(0f, inGame.MapInGame.EatenSquaresPercent);
+
+			// The pause button, then Yes, leaves the level for the main menu.
+			Type("tap 20 748", "frames 10", "tap 392 274");
+			Assert.True(GameBoot.ReachState<MainMenuState>(game));
 		}
 
 		[Fact]
-		public void EscapePausesTheLevelNoResumesItAndYesLeavesForTheMainMenu()
+		public void EscapePausesTheLevelWhichStandsStillUntilNoResumesItToItsEnd()
 		{
 			GameManager game = GameBoot.Boot();
-			EnterFirstLevel(game);
+			InGameState inGame = EnterFirstLevel(game);
 
-			Type("key Escape", "frames 10");
+			Type("frames 300", "key Escape", "frames 10");
+			float paused = inGame.LastSessionGameTime;
+			Type("frames 1200");
 			Assert.Contains("text \"Leave the mission?\" at (512,434) [Message]", global::Start.Program.ScreenTexts());
+			Assert.True(GameBoot.CurrentState(game) is InGameState);
+			Assert.Equal(paused, inGame.LastSessionGameTime);
+
 			Type("tap 632 274", "frames 10");
 			Assert.DoesNotContain("text \"Leave the mission?\" at (512,434) [Message]", global::Start.Program.ScreenTexts());
-			Assert.True(GameBoot.CurrentState(game) is InGameState);
-
-			Type("tap 20 748", "frames 10", "tap 392 274");
-			Assert.True(GameBoot.ReachState<MainMenuState>(game));
+			Assert.True(GameBoot.ReachState<EndLevelWinState>(game, 2400));
 		}
 	}
 }

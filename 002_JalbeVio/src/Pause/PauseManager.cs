@@ -17,7 +17,7 @@ namespace JalbeVio.Pause
             Music,       // ambient musics
             GUI,        // graphical window displayed ( menu + game )
             Count,
-            InGame = Game, Gameplay = Game, GamePlay = Game, None = Game, Menu = GUI, _0 = Default, // the game's names
+            InGame = Game, Gameplay = Game, GamePlay = Game, None = Game, Menu = GUI, _0 = Game, // the game's names
         }
 
         #endregion Nested

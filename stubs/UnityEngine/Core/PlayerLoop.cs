@@ -36,6 +36,7 @@ namespace UnityEngine
 
 		public static void RunFrame()
 		{
+			WWW.WaitInFlight();
 			HostInput.BeginFrame();
 			Time.Advance();
 

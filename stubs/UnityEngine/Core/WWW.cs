@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: UnityEngine.WWW (an HTTP request over the .NET HttpClient, run on a task) and WWWForm.
+// Stand-in for Unity's engine: UnityEngine.WWW (an HTTP request over the .NET HttpClient, run on a task; the player loop waits for the requests in flight before each frame) and WWWForm.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,12 +15,16 @@ namespace UnityEngine
 		private static HttpClient s_Client;
 		private static string s_ClientProxy;
 		private static readonly object s_ClientLock = new object();
+		private static readonly List<WWW> s_InFlight = new List<WWW>();
+		private const int c_WaitMilliseconds = 2000;
 
 		// Set by the host: an HTTP proxy ("http://host:port") every request goes through; null = none.
 		public static string ProxyAddress { get; set; }
 
 		private readonly string m_Url;
 		private readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
+		private readonly Task m_Task;
+		private readonly System.Diagnostics.Stopwatch m_Started = System.Diagnostics.Stopwatch.StartNew();
 		private volatile bool m_IsDone;
 		private volatile float m_Progress;
 		private string m_Error;
@@ -49,7 +53,27 @@ namespace UnityEngine
 		private WWW(string url, byte[] postData, Dictionary<string, string> headers, string method)
 		{
 			m_Url = url;
-			Task.Run(() => Run(url, postData, headers, method));
+			m_Task = Task.Run(() => Run(url, postData, headers, method));
+			lock (s_InFlight)
+			{
+				s_InFlight.Add(this);
+			}
+		}
+
+		// Called by the player loop before each frame: waits for the requests in flight, each for at most 2 s after it started, so that
+		// an answer that comes at once is seen on the next frame whatever the machine's load, and a slow one lets the frames run.
+		internal static void WaitInFlight()
+		{
+			WWW[] inFlight;
+			lock (s_InFlight)
+			{
+				s_InFlight.RemoveAll(w => w.m_IsDone || w.m_Started.ElapsedMilliseconds >= c_WaitMilliseconds);
+				inFlight = s_InFlight.ToArray();
+			}
+			foreach (WWW www in inFlight)
+			{
+				www.m_Task.Wait(Math.Max(0, c_WaitMilliseconds - (int)www.m_Started.ElapsedMilliseconds));
+			}
 		}
 
 		public string url
