@@ -40,10 +40,11 @@ namespace Start
 			WWW.ProxyAddress = GoogleMaps.GoogleMapsProxy.Start();
 		}
 
-		// The game's scene: CoreSystems, the four orthographic cameras over the 1024x768 tk2d screen, and GameManager.
+		// The game's scene: CoreSystems, GameAnalytics (the SDK's settings object), the four orthographic cameras over the 1024x768 tk2d screen, and GameManager.
 		public static GameManager LoadGame(IDictionary<string, object> inspectorValues)
 		{
 			new GameObject("CoreSystems");
+			new GameObject("GameAnalytics");
 			foreach (string name in CameraNames)
 			{
 				AddCamera(name);

@@ -58,7 +58,7 @@ public sealed class EarthMapState : GameState
     private GPSButton m_GpsButton;
 
     private const float c_ButtonTouchRadius = 80f;
-    private SingleTouchable m_GoTouchable, m_BackTouchable;
+    private SingleTouchable m_GoTouchable, m_BackTouchable, m_MapTouchable;
 
     private float m_Increment;
     
@@ -135,6 +135,8 @@ public sealed class EarthMapState : GameState
         m_GoTouchable = new SingleTouchable(m_GpsButton.ButtonGoSprite.transform, c_ButtonTouchRadius * c_ButtonTouchRadius, ButtonGoTouched);
         m_BackTouchable = new SingleTouchable(backTransform, c_ButtonTouchRadius * c_ButtonTouchRadius, BackGPSTouched);
         m_BackTouchable.RegisterAsTouchable(true);
+        m_MapTouchable = new SingleTouchable(m_SlippyMap.transform, float.MaxValue, MapTouched);
+        MonoBehaviourPersistantSingleton<TouchManager>.Instance.RegisterTouchable(m_MapTouchable, TouchManager.EPriority.Lower);
 
         // Camera
         m_Owner.ActivateCamera(GameManager.ECamera.Map, true);
@@ -250,6 +252,7 @@ public sealed class EarthMapState : GameState
 
         m_GoTouchable.RegisterAsTouchable(false);
         m_BackTouchable.RegisterAsTouchable(false);
+        m_MapTouchable.RegisterAsTouchable(false);
         GameObject.DestroyImmediate(m_GpsButton.gameObject);
         GameObject.DestroyImmediate(m_BackButton.gameObject);
 

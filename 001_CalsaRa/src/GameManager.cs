@@ -626,6 +626,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 		Singleton< CoroutineManager >.GetInstance( out m_CoroutineManager );
 		Singleton< JalbeVio.Asset.DownloadManager >.GetInstance( out m_DownloadManager );
 		Singleton< AnalyticsManager >.GetInstance( out m_AnalyticsManager );
+		CalsaRa.Analytics.CalsaRaAnalytics.Initialize();
 		Singleton< AdsManager >.GetInstance( out m_AdsManager );
 		Singleton< IAPManager >.GetInstance( out m_IAPManager );
 		m_SoundConfig = new SoundConfig();

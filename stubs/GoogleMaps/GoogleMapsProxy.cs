@@ -103,7 +103,7 @@ namespace GoogleMaps
 			return null;
 		}
 
-		// "lat,lon" → that position; anything else → no result.
+		// "lat,lon" → that position, its coordinates written with a decimal point as the service writes them; anything else → no result.
 		public static string Geocode(string address)
 		{
 			string[] parts = address.Split(',');
@@ -113,7 +113,7 @@ namespace GoogleMaps
 				&& Math.Abs(lat) <= 90d && Math.Abs(lon) <= 180d)
 			{
 				return string.Format(CultureInfo.InvariantCulture,
-					"{{\"results\":[{{\"formatted_address\":\"{0}\",\"geometry\":{{\"location\":{{\"lat\":{1:R},\"lng\":{2:R}}}}}}}],\"status\":\"OK\"}}",
+					"{{\"results\":[{{\"formatted_address\":\"{0}\",\"geometry\":{{\"location\":{{\"lat\":{1:0.0###############},\"lng\":{2:0.0###############}}}}}}}],\"status\":\"OK\"}}",
 					address.Trim(), lat, lon);
 			}
 			return "{\"results\":[],\"status\":\"ZERO_RESULTS\"}";

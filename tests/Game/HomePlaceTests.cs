@@ -61,7 +61,7 @@ namespace Tests.Game
 			BootToConnectMenu(true);
 
 			Run("tap 512 600", "press Give coordinates", "tap 400 565", "type 43.6", "tap 400 511", "type 1.44", "press Use these coordinates", "press Done", "frames 5");
-			Run("tap 512 500", "tap 400 565", "type 48.8566,2.3522", "press Use this address");
+			Run("tap 512 500", "tap 400 565", "type 48,2", "press Use this address");
 			Assert.True(ShowsMessage("AddressSuccess"));
 			Run("type 43.601,1.44", "press Use this address");
 			Assert.True(ShowsMessage("AddressClose"));
@@ -75,7 +75,7 @@ namespace Tests.Game
 			Assert.True(GameBoot.ReachState<ConnectMenuState>(game));
 			List<HomePlace> places = HomePlace.AllHomePlaces;
 			Assert.Equal(new[] { "Home", "Office" }, places.Select(p => p.Name));
-			Assert.Equal(new[] { 43.6, 1.44, 48.8566, 2.3522 }, new[] { places[0].Latitude, places[0].Longitude, places[1].Latitude, places[1].Longitude });
+			Assert.Equal(new[] { 43.6, 1.44, 48.0, 2.0 }, new[] { places[0].Latitude, places[0].Longitude, places[1].Latitude, places[1].Longitude });
 			Assert.Contains(global::Start.Program.ScreenTexts(), t => t.StartsWith("text \"Office\""));
 		}
 

@@ -204,6 +204,7 @@ namespace Tests.Game
 			Assert.Contains("[Analytics] CustomEvent CoinsEarned {Coins=3}", log);
 			Assert.Contains("[Analytics] CustomEvent CoinsUsed {Coins=1}", log);
 			Assert.Contains("[Analytics] CustomEvent EquipUpgrade {Name=LaserFire, Level=1}", log);
+			Assert.Contains("[GameAnalytics] ResourceEvent Source Coins amount=3 itemType= itemId=", log);
 		}
 
 		// ---- Rules ----
