@@ -32,9 +32,10 @@ namespace Start
 			{
 				Scene.LoadGame(inspector);
 			}
-			else
+			else if (Scene.LoadDeveloperScene(scene) == null)
 			{
-				Scene.LoadDeveloperScene(scene);
+				Console.Error.WriteLine("Unknown scene: " + scene);
+				return 2;
 			}
 
 			string line;

@@ -65,7 +65,7 @@ namespace Start
 			return manager;
 		}
 
-		// A developer scene: its one script on its own object ("EatingMap": EatingMapMain, "FireFX": FireFXSetupScript), under a main camera.
+		// A developer scene: its one script on its own object ("EatingMap": EatingMapMain, "FireFX": FireFXSetupScript), under a main camera; null for another name.
 		public static MonoBehaviour LoadDeveloperScene(string scene)
 		{
 			new GameObject("CoreSystems");
@@ -75,7 +75,7 @@ namespace Start
 			{
 				case "EatingMap": return go.AddComponent<EatingMapMain>();
 				case "FireFX": return go.AddComponent<FireFXSetupScript>();
-				default: throw new ArgumentException("Unknown scene: " + scene);
+				default: return null;
 			}
 		}
 

@@ -89,7 +89,7 @@ namespace JalbeVio.Example
 		public List<string> LobbyGames()
 		{
 			List<string> labels = new List<string>();
-			IServerDiscoveryGUI lobby = m_NetworkManager.NetworkConnector as IServerDiscoveryGUI;
+			IServerDiscoveryGUI lobby = m_NetworkManager != null ? m_NetworkManager.NetworkConnector as IServerDiscoveryGUI : null;	// none before Start
 			if (lobby != null)
 				foreach (GameData game in lobby.ComputeAvailableGames(ERegion.Worldwide))
 					labels.Add(game.ToString());
@@ -140,9 +140,11 @@ namespace JalbeVio.Example
 				return;
 			string touches = "";
 			for (int i = 0; i < Uninput.TouchCount; ++i)
-				touches += string.Format(CultureInfo.InvariantCulture, " {0} at ({1:0}, {2:0})", Uninput.Touches[i].Phase, Uninput.Touches[i].Position.x, Uninput.Touches[i].Position.y);
+				touches += string.Format(CultureInfo.InvariantCulture, " touch {0} at ({1:0}, {2:0})", Uninput.Touches[i].Phase, Uninput.Touches[i].Position.x, Uninput.Touches[i].Position.y);
+			foreach (KeyCode key in Uninput.PressedKeys)
+				touches += " key " + key;
 			if (touches != m_ShownTouches && touches.Length > 0)
-				Say("Uninput touch" + touches);
+				Say("Uninput" + touches);
 			m_ShownTouches = touches;
 		}
 

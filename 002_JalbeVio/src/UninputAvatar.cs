@@ -125,6 +125,8 @@ namespace JalbeVio
 			// once in the game (not at creation, when the controller does not know this player yet)
 			if(m_IsLocalPlayer && (m_IsServer == false))
 				SendVersion();
+			else if(m_IsServer == false)
+				Uninput.Overridden = true;	// on the host, a client's input replaces the local one until it leaves
 		}
 
 		public void OnLeave()

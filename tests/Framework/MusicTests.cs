@@ -17,8 +17,6 @@ namespace Tests.Framework
 			sound.AddGroup(EAudioGroup.Music, PauseManager.ELayer.Music);
 			sound.AddClipPath("A", "Music/A");
 			sound.AddClipPath("B", "Music/B");
-			foreach (string path in new[] { "Music/A", "Music/B" })
-				typeof(AudioClip).GetProperty("length").SetValue(Resources.Load<AudioClip>(path), 30f);
 			MusicManager music = Singleton<MusicManager>.Instance;
 			AudioGroup group = sound.GetAudioGroup(EAudioGroup.Music);
 			void Frames(int n) { for (int i = 0; i < n; i++) { PlayerLoop.RunFrame(); sound.Update(); music.Update(); } }

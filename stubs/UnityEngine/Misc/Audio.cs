@@ -6,8 +6,8 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		// Seconds. Clips loaded as blank placeholders have no sound: 0.
-		public float length { get; internal set; }
+		// Seconds. Clips loaded as blank placeholders are 10 s of silence.
+		public float length { get; } = 10f;
 	}
 
 	public class AudioSource : Behaviour
