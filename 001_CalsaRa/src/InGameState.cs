@@ -404,7 +404,7 @@ public sealed class InGameState : GameState {
     public override void OnEscape() {
         TutorialManager tm = Singleton<TutorialManager>.Instance;
         if (tm.TutoDisplayed) {
-            tm.HideTuto();
+            tm.OnTapped();
         } else if (m_InGameTutorial.Activated)
             m_InGameTutorial.OnTapped();
         else

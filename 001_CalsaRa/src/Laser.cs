@@ -39,7 +39,7 @@ public abstract class Laser : Equipment
         , LaserElectricShort
         , LaserGrapnelFlux
         , None = WagonsLasersCount + 5
-        , LaserMirror   // Mirror's own beam (LaserMirror), no wagon slot
+        , LaserMirror = LaserBase   // the base laser's other name (its beam, as the mirror's)
     } 
     #endregion
 

@@ -211,7 +211,7 @@ public sealed class LaserGrapnel : LaserWagon
             if(nextLaser == null && transitToLaser == null && laser.LaserType != ELaserType.LaserGrapnel) { return;}
         }
 
-        LaserWagon lw = GameManager.Instance.Equipments.GetLaserWagon(ELaserType.LaserBase, pos);
+        LaserWagon lw = GameManager.Instance.Equipments.GetLaserWagon(ELaserType.LaserMirror, pos);
         if (lw != null) { lw.ActivateEquipment(); }
     }
 

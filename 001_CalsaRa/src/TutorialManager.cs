@@ -85,7 +85,7 @@ public sealed class TutorialManager : ManagerBase<TutorialManager>, ITouchable
         return true;
     }
 
-    public void HideTuto()
+    private void HideTuto()
     {
         MonoBehaviourPersistantSingleton<TouchManager>.Instance.UnregisterTouchable(this);
 

@@ -147,7 +147,7 @@ namespace Tests.Game
 		}
 
 		[Fact]
-		public void InGameTutorialShowsAPageAndEscapeClosesItFirst()
+		public void InGameTutorialShowsAPageItsBackClosesItThenEscapeLeaves()
 		{
 			Level(false);
 			Input("tap 1000 20", "frames 30", "tap 960 600", "frames 2");
@@ -156,7 +156,7 @@ namespace Tests.Game
 			Input("tap 100 740", "frames 2");
 			Assert.True(TutorialManager.Instance.TutoDisplayed);
 
-			Input("key Escape", "frames 2");
+			Input("tap 512 100", "frames 2");
 			Assert.False(TutorialManager.Instance.TutoDisplayed);
 			Assert.True(TouchManager.Instance.IsTutorialMode);
 

@@ -198,8 +198,9 @@ namespace JalbeVio
         //******************************************************
         private void InitializeUnityAds()
         {
-            m_ShowOptions.resultCallback = OnEndAd;
             if (Advertisement.IsReady()) return;
+
+            m_ShowOptions.resultCallback = OnEndAd;
 
             XKLog.Log(c_Tag, "AdsManager.InitializeUnityAds() - Advertisement.isSupported: " + Advertisement.isSupported);
             if (Advertisement.isSupported)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity Ads service (UnityEngine.Advertisements): always initialized and ready; an ad shows and finishes at once.
+// Stand-in for the Unity Ads service (UnityEngine.Advertisements): initialized from the start; its ad loads when the game first asks and is ready from the next frame; an ad shows and finishes at once.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -17,10 +17,13 @@ namespace UnityEngine.Advertisements
 
 	/// <summary>
 	/// The service is set up by the engine from the project's settings, as the built-in Unity Ads is:
-	/// it is initialized from the start, every placement is ready, and Show calls back Finished before returning.
+	/// it is initialized from the start, its ad starts loading when the game first asks whether it is ready and has loaded by
+	/// the next frame, and Show calls back Finished before returning.
 	/// </summary>
 	public static class Advertisement
 	{
+		private static int s_AskedFrame = -1;
+
 		public static bool isSupported
 		{
 			get { return true; }
@@ -35,12 +38,14 @@ namespace UnityEngine.Advertisements
 
 		public static bool IsReady()
 		{
-			return true;
+			return IsReady(null);
 		}
 
 		public static bool IsReady(string placementId)
 		{
-			return true;
+			if(s_AskedFrame < 0 || Time.frameCount < s_AskedFrame)	// the first ask (a frame count gone back is a new start of the player)
+				s_AskedFrame = Time.frameCount;
+			return Time.frameCount > s_AskedFrame;
 		}
 
 		public static void Show(string placementId, ShowOptions showOptions)
