@@ -1,7 +1,9 @@
-// ConfigManager: the framework's manager for the game's configuration files (Main.RegisterConfigFiles
-// runs once it exists). A singleton made through SingletonConstructor, with its own GameObject.
 namespace JalbeVio
 {
+    /// <summary>
+    /// The framework's manager for the game's configuration files (Main.RegisterConfigFiles runs once it
+    /// exists). A singleton made through SingletonConstructor, with its own GameObject.
+    /// </summary>
     public sealed class ConfigManager : ManagerBase<ConfigManager>
     {
         #region Constructors

@@ -1,8 +1,10 @@
-// ControllerManager: the framework's manager of the network context's controllers (ContextManager
-// gets it when ContextManager.s_UseControllerManager is set). A singleton made through
-// SingletonConstructor, with its own GameObject.
 namespace JalbeVio
 {
+    /// <summary>
+    /// The framework's manager of the network context's controllers (ContextManager gets it when
+    /// ContextManager.s_UseControllerManager is set). A singleton made through SingletonConstructor, with
+    /// its own GameObject.
+    /// </summary>
     public sealed class ControllerManager : ManagerBase<ControllerManager>
     {
         #region Constructors

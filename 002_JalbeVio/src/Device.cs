@@ -1,10 +1,12 @@
-// Device: facts about the device the game runs on. CloudDataPath is the folder whose files the
-// device keeps in its cloud backup; here, where no cloud service exists, the "Cloud" folder under
-// Application.persistentDataPath.
 using UnityEngine;
 
 namespace JalbeVio
 {
+    /// <summary>
+    /// Facts about the device the game runs on. CloudDataPath is the folder whose files the device keeps in
+    /// its cloud backup; here, where no cloud service exists, the "Cloud" folder under
+    /// Application.persistentDataPath.
+    /// </summary>
     public static class Device
     {
         public static string CloudDataPath

@@ -1,6 +1,3 @@
-// The framework's extension methods, in the global namespace so that every file sees them:
-// UnityEngineExtensions (validity checks, finding children, vector and colour helpers) and
-// SystemExtensions (conversions, time spans, collections).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,6 +5,10 @@ using System.Globalization;
 using UnityEngine;
 using JalbeVio;
 
+/// <summary>
+/// The framework's extension methods on Unity's types (validity checks, finding children, vector and colour helpers),
+/// in the global namespace so that every file sees them.
+/// </summary>
 public static class UnityEngineExtensions
 {
     #region Validity
@@ -138,6 +139,9 @@ public static class UnityEngineExtensions
     #endregion
 }
 
+/// <summary>
+/// The framework's extension methods on .NET's types (conversions, time spans, collections), in the global namespace.
+/// </summary>
 public static class SystemExtensions
 {
     private static readonly DateTime s_Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);

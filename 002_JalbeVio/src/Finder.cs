@@ -1,12 +1,14 @@
-// Finder: finds objects of the scene. Roots are named transforms registered with AddRoot (the
-// managers' objects), else scene objects found by name. Under a root, a name is either a path
-// ("A/B/C", from the root) or the name of any descendant (searched depth first). The optional log
-// flag (default true) logs an "Error" when nothing is found.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace JalbeVio
 {
+    /// <summary>
+    /// Finds objects of the scene. Roots are named transforms registered with AddRoot (the managers'
+    /// objects), else scene objects found by name. Under a root, a name is either a path ("A/B/C", from the
+    /// root) or the name of any descendant (searched depth first). The optional log flag (default true)
+    /// logs an "Error" when nothing is found.
+    /// </summary>
     public static class Finder
     {
         private static readonly Dictionary<string, Transform> s_Roots = new Dictionary<string, Transform>();

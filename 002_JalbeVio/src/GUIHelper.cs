@@ -1,12 +1,14 @@
-// GUIHelper: immediate-mode debug GUI laid out on a grid over the screen. SetItemCount chooses the
-// grid (columns x rows, e.g. W06_H15) until RevertItemCount goes back to the previous one; each
-// control takes the cell (x, y), x counted from the left and y from the top.
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
 namespace JalbeVio
 {
+    /// <summary>
+    /// Immediate-mode debug GUI laid out on a grid over the screen. SetItemCount chooses the grid (columns
+    /// x rows, e.g. W06_H15) until RevertItemCount goes back to the previous one; each control takes the
+    /// cell (x, y), x counted from the left and y from the top.
+    /// </summary>
     public static class GUIHelper
     {
         public enum EItemCount

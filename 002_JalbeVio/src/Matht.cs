@@ -1,9 +1,11 @@
-// Matht: the framework's maths helpers (plane XY operations that keep Z, interpolations, 2D segment
-// and shape tests, closest point of approach).
 using UnityEngine;
 
 namespace JalbeVio
 {
+    /// <summary>
+    /// The framework's maths helpers (plane XY operations that keep Z, interpolations, 2D segment and shape
+    /// tests, closest point of approach).
+    /// </summary>
     public static class Matht
     {
         public enum EResult

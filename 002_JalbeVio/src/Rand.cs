@@ -1,8 +1,10 @@
-// Rand: random numbers drawn from UnityEngine.Random (so that a seeded run repeats).
 using UnityEngine;
 
 namespace JalbeVio
 {
+    /// <summary>
+    /// Random numbers drawn from UnityEngine.Random (so that a seeded run repeats).
+    /// </summary>
     public static class Rand
     {
         /// <summary>

@@ -1,7 +1,9 @@
-// StringUtf16: a string that the typed binary serializer writes as UTF-16 (two bytes a character,
-// so any text survives the network), where a plain string is written as single bytes.
 namespace JalbeVio
 {
+    /// <summary>
+    /// A string that the typed binary serializer writes as UTF-16 (two bytes a character, so any text
+    /// survives the network), where a plain string is written as single bytes.
+    /// </summary>
     public class StringUtf16
     {
         private static readonly StringUtf16 s_Empty = new StringUtf16(string.Empty);

@@ -1,5 +1,3 @@
-// XKLog: the framework's tagged log. Each message carries a log type (a tag such as "Error", "Save",
-// "Net"); only the types switched on with EnableLogType are written, through UnityEngine.Debug.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -12,6 +10,10 @@ namespace JalbeVio
         Error,
     }
 
+    /// <summary>
+    /// The framework's tagged log. Each message carries a log type (a tag such as "Error", "Save", "Net");
+    /// only the types switched on with EnableLogType are written, through UnityEngine.Debug.
+    /// </summary>
     public static class XKLog
     {
         private static readonly object s_Lock = new object();

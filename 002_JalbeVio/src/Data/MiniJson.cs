@@ -1,7 +1,3 @@
-// MiniJson: JSON text to and from plain collections. Objects decode to Hashtable, arrays to
-// ArrayList, strings to string, whole numbers to int (as the saves read them back), other numbers
-// to double (highPrecisionNumber) or float, true/false to
-// bool, null to null. The last decode's success and error place are kept for the caller.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -9,6 +5,12 @@ using System.Text;
 
 namespace JalbeVio.Data
 {
+    /// <summary>
+    /// JSON text to and from plain collections. Objects decode to Hashtable, arrays to ArrayList, strings
+    /// to string, whole numbers to int (as the saves read them back), other numbers to double
+    /// (highPrecisionNumber) or float, true/false to bool, null to null. The last decode's success and
+    /// error place are kept for the caller.
+    /// </summary>
     public static class MiniJson
     {
         private const int c_SnippetLength = 40;

@@ -1,7 +1,3 @@
-// SmallXmlParser: a small streaming XML parser. It reads a JalbeVio.Data.Reader and reports to an
-// IContentHandler: elements with their attributes (in document order), text (entities and CDATA
-// decoded), processing instructions, and whitespace. Comments and DOCTYPE are skipped. Malformed
-// XML throws a FormatException giving the line and column.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +5,12 @@ using System.Text;
 
 namespace JalbeVio.Data
 {
+    /// <summary>
+    /// A small streaming XML parser. It reads a JalbeVio.Data.Reader and reports to an IContentHandler:
+    /// elements with their attributes (in document order), text (entities and CDATA decoded), processing
+    /// instructions, and whitespace. Comments and DOCTYPE are skipped. Malformed XML throws a
+    /// FormatException giving the line and column.
+    /// </summary>
     public class SmallXmlParser
     {
         public interface IContentHandler

@@ -1,11 +1,13 @@
-// Str: vectors and rotations as text and back, in one fixed, culture-free form: the components
-// separated by commas, e.g. "1.5,0,-2" for a Vector3 and "0,0,0,1" for a Quaternion (x,y,z,w).
-// Reading also accepts Unity's "(1.5, 0, -2)" and falls back on the given default.
 using System.Globalization;
 using UnityEngine;
 
 namespace JalbeVio.Data
 {
+    /// <summary>
+    /// Vectors and rotations as text and back, in one fixed, culture-free form: the components separated by
+    /// commas, e.g. "1.5,0,-2" for a Vector3 and "0,0,0,1" for a Quaternion (x,y,z,w). Reading also accepts
+    /// Unity's "(1.5, 0, -2)" and falls back on the given default.
+    /// </summary>
     public static class Str
     {
         private const char c_Separator = ',';

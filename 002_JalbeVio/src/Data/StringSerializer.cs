@@ -1,6 +1,3 @@
-// StringSerializer: one value as text and back, for the XML form of CollectionSerializer. Numbers and
-// booleans are written culture-free, Vector3 as Str writes it, an IStringSerializer by its own
-// SerializeS, and a Hashtable as a child XML node (its text is then empty).
 using System;
 using System.Collections;
 using System.Globalization;
@@ -9,6 +6,11 @@ using UnityEngine;
 
 namespace JalbeVio.Data
 {
+    /// <summary>
+    /// One value as text and back, for the XML form of CollectionSerializer. Numbers and booleans are
+    /// written culture-free, Vector3 as Str writes it, an IStringSerializer by its own SerializeS, and a
+    /// Hashtable as a child XML node (its text is then empty).
+    /// </summary>
     public static class StringSerializer
     {
         public static string SerializeS(object value, XmlDocument xmlDoc, XmlNode node)

@@ -1,11 +1,13 @@
-// ShadowScript: the shadow of an object, shown or hidden with DisplayShadow (its renderer is switched
-// on or off). While RecordEventForReplay is set, each change is recorded through the replay system
-// (an EventRecorderShadow), so that a replay shows and hides the shadow at the same times.
 using UnityEngine;
 using JalbeVio.Replay;
 
 namespace JalbeVio.Graphics
 {
+    /// <summary>
+    /// The shadow of an object, shown or hidden with DisplayShadow (its renderer is switched on or off).
+    /// While RecordEventForReplay is set, each change is recorded through the replay system (an
+    /// EventRecorderShadow), so that a replay shows and hides the shadow at the same times.
+    /// </summary>
     public class ShadowScript : XKBehaviour
     {
         [SerializeField]

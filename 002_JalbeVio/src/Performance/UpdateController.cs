@@ -1,9 +1,11 @@
-// UpdateController: tells a component whether to do its update work now, so that costly updates can
-// run at a lower rate: always (None), once every N frames (Frames), or once every N seconds (Seconds).
 using UnityEngine;
 
 namespace JalbeVio.Performance
 {
+    /// <summary>
+    /// Tells a component whether to do its update work now, so that costly updates can run at a lower rate:
+    /// always (None), once every N frames (Frames), or once every N seconds (Seconds).
+    /// </summary>
     [System.Serializable]
     public class UpdateController
     {

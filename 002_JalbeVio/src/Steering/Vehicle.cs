@@ -1,11 +1,13 @@
-// Vehicle: the steering agent that the Steer components of its GameObject register on. Each frame
-// it sums their weighed forces (within MaxForce), turns the sum into an acceleration (force / Mass),
-// adds it to its velocity (within MaxSpeed), and moves its transform.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace JalbeVio.Steering
 {
+    /// <summary>
+    /// The steering agent that the Steer components of its GameObject register on. Each frame it sums their
+    /// weighed forces (within MaxForce), turns the sum into an acceleration (force / Mass), adds it to its
+    /// velocity (within MaxSpeed), and moves its transform.
+    /// </summary>
     [AddComponentMenu("FenmetraTools/Steering/Vehicle")]
     public class Vehicle : XKBehaviour
     {
