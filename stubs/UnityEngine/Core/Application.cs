@@ -26,11 +26,6 @@ namespace UnityEngine
 			get { return Path.GetDirectoryName(Path.GetFullPath(Resources.RootFolder)); }
 		}
 
-		public static string temporaryCachePath
-		{
-			get { return EnsureFolder(Path.Combine(HostDataFolder, "cache")); }
-		}
-
 		public static bool isPlaying
 		{
 			get { return true; }

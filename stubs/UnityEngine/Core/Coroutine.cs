@@ -39,11 +39,6 @@ namespace UnityEngine
 			m_Stack.Push(routine);
 		}
 
-		internal bool WaitsForEndOfFrame
-		{
-			get { return m_Wait is WaitForEndOfFrame; }
-		}
-
 		// Can it go on now? (endOfFrame: the pass after the frame's OnGUI)
 		internal bool IsReady(bool endOfFrame)
 		{

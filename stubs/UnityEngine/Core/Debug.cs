@@ -51,10 +51,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-		{
-		}
-
 		private static void Write(string line)
 		{
 			Action<string> writer = LogWriter;

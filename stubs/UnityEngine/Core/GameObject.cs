@@ -35,11 +35,6 @@ namespace UnityEngine
 			get { return m_Transform; }
 		}
 
-		public GameObject gameObject
-		{
-			get { return this; }
-		}
-
 		public int layer { get; set; }
 
 		public bool activeSelf

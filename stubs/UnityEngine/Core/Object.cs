@@ -31,11 +31,6 @@ namespace UnityEngine
 			m_InstanceId = s_NextInstanceId++;
 		}
 
-		public int GetInstanceID()
-		{
-			return m_InstanceId;
-		}
-
 		public override string ToString()
 		{
 			return m_Destroyed ? "null" : string.Format("{0} ({1})", name, GetType().FullName);
@@ -54,11 +49,6 @@ namespace UnityEngine
 		public override int GetHashCode()
 		{
 			return m_InstanceId;
-		}
-
-		internal bool IsAlive
-		{
-			get { return !m_Destroyed; }
 		}
 
 		private static bool IsNull(Object o)

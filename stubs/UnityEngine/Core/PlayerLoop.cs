@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: the player loop (Unity's runtime part that calls the scripts). Public host-facing calls: RunFrame, RunFrames, Quit, Pause, Reset, QuitRequested.
+// Stand-in for Unity's engine: the player loop (Unity's runtime part that calls the scripts). Public host-facing calls: RunFrame, RunFrames, Quit, Reset, QuitRequested.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,25 +90,6 @@ namespace UnityEngine
 				if (!mb.m_Destroyed && mb.m_Awoken)
 				{
 					Send(mb, "OnApplicationQuit");
-				}
-			}
-		}
-
-		// The application goes to the background (true) or comes back (false).
-		public static void Pause(bool paused)
-		{
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-			{
-				if (!mb.m_Destroyed && mb.m_Awoken)
-				{
-					Send(mb, "OnApplicationFocus", !paused);
-				}
-			}
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-			{
-				if (!mb.m_Destroyed && mb.m_Awoken)
-				{
-					Send(mb, "OnApplicationPause", paused);
 				}
 			}
 		}
@@ -248,11 +229,6 @@ namespace UnityEngine
 				table[message] = found;
 			}
 			return found;
-		}
-
-		internal static bool HasMessage(MonoBehaviour mb, string message)
-		{
-			return FindMessage(mb.GetType(), message, Type.EmptyTypes) != null;
 		}
 
 		// Calls a Unity message on a script; an exception is logged and the loop goes on.

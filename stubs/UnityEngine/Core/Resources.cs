@@ -61,11 +61,6 @@ namespace UnityEngine
 			return LoadPlaceholder(path, type);
 		}
 
-		public static T Load<T>(string path) where T : Object
-		{
-			return Load(path, typeof(T)) as T;
-		}
-
 		public static void UnloadAsset(Object assetToUnload)
 		{
 			if (ReferenceEquals(assetToUnload, null))

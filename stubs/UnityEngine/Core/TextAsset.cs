@@ -13,11 +13,6 @@ namespace UnityEngine
 			m_Bytes = bytes ?? new byte[0];
 		}
 
-		public byte[] bytes
-		{
-			get { return m_Bytes; }
-		}
-
 		public string text
 		{
 			get

@@ -13,11 +13,6 @@ namespace UnityEngine
 			get { return s_InFixedUpdate ? fixedDeltaTime : c_Step * s_TimeScale; }
 		}
 
-		public static float unscaledDeltaTime
-		{
-			get { return c_Step; }
-		}
-
 		public static float time { get; private set; }
 
 		public static float realtimeSinceStartup { get; private set; }

@@ -12,14 +12,9 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		private readonly string m_AddComponentMenu;
-
 		public AddComponentMenu(string menuName)
 		{
-			m_AddComponentMenu = menuName;
 		}
-
-		public string componentMenu { get { return m_AddComponentMenu; } }
 	}
 
 	// AddComponent of the marked class first adds the required components the object lacks.

@@ -28,36 +28,10 @@ namespace UnityEngine
 			m_Height = size.y;
 		}
 
-		private static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
-		{
-			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-		}
-
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
 		public float width { get { return m_Width; } set { m_Width = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
-
-		public Vector2 position
-		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set { m_XMin = value.x; m_YMin = value.y; }
-		}
-
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
-		}
-
-		public Vector2 center
-		{
-			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
-
-		public Vector2 min { get { return new Vector2(xMin, yMin); } }
-		public Vector2 max { get { return new Vector2(xMax, yMax); } }
 
 		// Setting one edge keeps the opposite edge where it is.
 		public float xMin
@@ -89,33 +63,6 @@ namespace UnityEngine
 		{
 			return point.x >= Math.Min(xMin, xMax) && point.x < Math.Max(xMin, xMax)
 				&& point.y >= Math.Min(yMin, yMax) && point.y < Math.Max(yMin, yMax);
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			Rect a = OrderMinMax(this);
-			Rect b = OrderMinMax(other);
-			return b.xMax > a.xMin && b.xMin < a.xMax && b.yMax > a.yMin && b.yMin < a.yMax;
-		}
-
-		private static Rect OrderMinMax(Rect rect)
-		{
-			return MinMaxRect(Math.Min(rect.xMin, rect.xMax), Math.Min(rect.yMin, rect.yMax), Math.Max(rect.xMin, rect.xMax), Math.Max(rect.yMin, rect.yMax));
-		}
-
-		public static bool operator ==(Rect lhs, Rect rhs)
-		{
-			return lhs.Equals(rhs);
-		}
-
-		public static bool operator !=(Rect lhs, Rect rhs)
-		{
-			return !lhs.Equals(rhs);
 		}
 
 		public override bool Equals(object other)

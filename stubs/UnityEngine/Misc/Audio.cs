@@ -22,7 +22,6 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public int priority { get; set; } = 128;
 		public float minDistance { get; set; } = 1f;
@@ -91,15 +90,6 @@ namespace UnityEngine
 			m_Paused = false;
 			m_StartPosition = m_PausedPosition;
 			m_StartTime = Time.time;
-		}
-
-		// A one-shot sound does not change what the source plays.
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
 		}
 
 		private float Position { get { return m_StartPosition + (Time.time - m_StartTime) * Math.Abs(pitch); } }

@@ -10,8 +10,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
 		public CameraClearFlags clearFlags { get; set; }
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
@@ -76,10 +74,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-
-		public int pixelHeight { get { return (int)pixelRect.height; } }
-
 		public float aspect
 		{
 			get
@@ -102,46 +96,15 @@ namespace UnityEngine
 			return new Vector3(0.5f + 0.5f * local.x / halfW, 0.5f + 0.5f * local.y / halfH, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float halfH, halfW;
-			HalfExtents(position.z, out halfW, out halfH);
-			return FromLocal((position.x - 0.5f) * 2f * halfW, (position.y - 0.5f) * 2f * halfH, position.z);
-		}
-
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			return ViewportToScreenPoint(WorldToViewportPoint(position));
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			Rect p = pixelRect;
-			return new Vector3(p.width > 0f ? (position.x - p.x) / p.width : 0f, p.height > 0f ? (position.y - p.y) / p.height : 0f, position.z);
 		}
 
 		public Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect p = pixelRect;
 			return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position)
-		{
-			Transform t = transform;
-			if (orthographic)
-			{
-				Vector3 origin = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-				return new Ray(origin, t.forward);
-			}
-			Vector3 far = ScreenToWorldPoint(new Vector3(position.x, position.y, 1f));
-			Vector3 p = t.position;
-			return new Ray(p, new Vector3(far.x - p.x, far.y - p.y, far.z - p.z));
 		}
 
 		private float TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -167,13 +130,6 @@ namespace UnityEngine
 			Vector3 p = t.position, r = t.right, u = t.up, f = t.forward;
 			float dx = world.x - p.x, dy = world.y - p.y, dz = world.z - p.z;
 			return new Vector3(dx * r.x + dy * r.y + dz * r.z, dx * u.x + dy * u.y + dz * u.z, dx * f.x + dy * f.y + dz * f.z);
-		}
-
-		private Vector3 FromLocal(float x, float y, float z)
-		{
-			Transform t = transform;
-			Vector3 p = t.position, r = t.right, u = t.up, f = t.forward;
-			return new Vector3(p.x + r.x * x + u.x * y + f.x * z, p.y + r.y * x + u.y * y + f.y * z, p.z + r.z * x + u.z * y + f.z * z);
 		}
 	}
 }

@@ -42,19 +42,9 @@ namespace UnityEngine
 
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
 
-		public bool isMouse
-		{
-			get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag; }
-		}
-
 		public Event()
 		{
 			type = EventType.Repaint;
-		}
-
-		public void Use()
-		{
-			type = EventType.Used;
 		}
 	}
 
@@ -151,19 +141,9 @@ namespace UnityEngine
 		{
 		}
 
-		public static void DragWindow()
-		{
-		}
-
 		public static void SetNextControlName(string name)
 		{
 			s_NextControlName = name;
-		}
-
-		public static void FocusControl(string name)
-		{
-			s_FocusedName = name ?? string.Empty;
-			s_FocusedIndex = -1;
 		}
 
 		public static string GetNameOfFocusedControl()

@@ -152,7 +152,6 @@ namespace UnityEngine
 	{
 		public float latitude { get; internal set; }
 		public float longitude { get; internal set; }
-		public float altitude { get; internal set; }
 		public float horizontalAccuracy { get; internal set; }
 		public float verticalAccuracy { get; internal set; }
 		public double timestamp { get; internal set; }
@@ -245,8 +244,6 @@ namespace UnityEngine
 				throw new ArgumentException("Index out of bounds.");
 			return HostInput.s_Touches[index];
 		}
-
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static bool GetKey(KeyCode key)
 		{

@@ -34,22 +34,11 @@ namespace UnityEngine
 		{
 			return m_Sleeping;
 		}
-
-		public void Sleep()
-		{
-			m_Sleeping = true;
-		}
-
-		public void WakeUp()
-		{
-			m_Sleeping = false;
-		}
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 
 		// World bounds: a point at the object's position for a collider of no known shape.
 		public virtual Bounds bounds { get { return new Bounds(transform.position, new Vector3(0f, 0f, 0f)); } }

@@ -12,8 +12,6 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 
-		public int sortingOrder { get; set; }
-
 		public Material sharedMaterial
 		{
 			get { return m_Material != null ? m_Material : m_SharedMaterial; }
@@ -122,8 +120,6 @@ namespace UnityEngine
 
 		public Bounds bounds { get; set; }
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-
 		// Arrays are copied in and out, as in Unity.
 		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
 		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
@@ -131,23 +127,6 @@ namespace UnityEngine
 		public Vector2[] uv2 { get { return (Vector2[])m_UV2.Clone(); } set { m_UV2 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
 		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value != null ? (Color[])value.Clone() : new Color[0]; } }
 		public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = value != null ? (int[])value.Clone() : new int[0]; } }
-
-		public Color32[] colors32
-		{
-			get
-			{
-				Color32[] result = new Color32[m_Colors.Length];
-				for (int i = 0; i < result.Length; i++)
-					result[i] = m_Colors[i];
-				return result;
-			}
-			set
-			{
-				m_Colors = new Color[value != null ? value.Length : 0];
-				for (int i = 0; i < m_Colors.Length; i++)
-					m_Colors[i] = value[i];
-			}
-		}
 
 		public void SetUVs(int channel, List<Vector2> uvs)
 		{
@@ -170,10 +149,6 @@ namespace UnityEngine
 			m_Colors = new Color[0];
 			m_Triangles = new int[0];
 			bounds = new Bounds(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
-		}
-
-		public void MarkDynamic()
-		{
 		}
 
 		public void RecalculateBounds()
@@ -252,12 +227,6 @@ namespace UnityEngine
 		{
 			s_GlobalTextures[name] = value;
 		}
-
-		public static Texture GetGlobalTexture(string name)
-		{
-			Texture value;
-			return s_GlobalTextures.TryGetValue(name, out value) ? value : null;
-		}
 	}
 
 	public class Material : Object
@@ -316,8 +285,6 @@ namespace UnityEngine
 
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
 
 		public Color GetColor(string name)
@@ -327,12 +294,6 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-
-		public float GetFloat(string name)
-		{
-			float value;
-			return m_Floats.TryGetValue(name, out value) ? value : 0f;
-		}
 
 		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
 
@@ -350,19 +311,6 @@ namespace UnityEngine
 			return m_Offsets.TryGetValue(name, out value) ? value : new Vector2(0f, 0f);
 		}
 
-		public void SetTextureScale(string name, Vector2 value) { m_Scales[name] = value; }
-
-		public Vector2 GetTextureScale(string name)
-		{
-			Vector2 value;
-			return m_Scales.TryGetValue(name, out value) ? value : new Vector2(1f, 1f);
-		}
-
-		public bool HasProperty(string name)
-		{
-			return m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name);
-		}
-
 		// Nothing is drawn: the pass is always ready.
 		public bool SetPass(int pass)
 		{
@@ -373,8 +321,6 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = string.Empty;
-		public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-		public TextAnchor anchor { get; set; }
 	}
 
 	// Editor gizmos: never drawn here.
@@ -394,9 +340,6 @@ namespace UnityEngine
 	public static class GL
 	{
 		public const int LINES = 1;
-		public const int LINE_STRIP = 2;
-		public const int TRIANGLES = 4;
-		public const int TRIANGLE_STRIP = 5;
 		public const int QUADS = 7;
 
 		public static void Begin(int mode) { }

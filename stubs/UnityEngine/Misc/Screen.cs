@@ -18,16 +18,6 @@ namespace UnityEngine
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-
-		public static bool fullScreen { get; set; } = true;
-
-		// Also the host's way to set the screen size.
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_Width = Math.Max(1, width);
-			s_Height = Math.Max(1, height);
-			fullScreen = fullscreen;
-		}
 	}
 
 	public static class SleepTimeout
@@ -93,14 +83,6 @@ namespace UnityEngine.Profiling
 		public static bool enabled { get; set; }
 
 		public static long usedHeapSizeLong { get { return GC.GetTotalMemory(false); } }
-
-		public static void BeginSample(string name)
-		{
-		}
-
-		public static void EndSample()
-		{
-		}
 
 		public static long GetMonoHeapSizeLong()
 		{

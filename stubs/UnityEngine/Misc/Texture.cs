@@ -39,25 +39,11 @@ namespace UnityEngine
 
 		public override int height { get { return m_Height; } set { } }
 
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Width == 0 || m_Height == 0)
-				return new Color(0f, 0f, 0f, 0f);
-			x = Math.Max(0, Math.Min(m_Width - 1, x));
-			y = Math.Max(0, Math.Min(m_Height - 1, y));
-			return m_Pixels[y * m_Width + x];
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
 				return;
 			m_Pixels[y * m_Width + x] = color;
-		}
-
-		public Color[] GetPixels()
-		{
-			return (Color[])m_Pixels.Clone();
 		}
 
 		public void SetPixels(Color[] colors)
@@ -87,11 +73,6 @@ namespace UnityEngine
 			for (int y = 0; y < h; y++)
 				for (int x = 0; x < w; x++)
 					SetPixel(destX + x, destY + y, new Color(0f, 0f, 0f, 1f));
-		}
-
-		public void ReadPixels(Rect source, int destX, int destY)
-		{
-			ReadPixels(source, destX, destY, true);
 		}
 
 		// A real PNG of the pixels (8-bit RGBA).
@@ -353,10 +334,6 @@ namespace UnityEngine
 		public bool Create()
 		{
 			return true;
-		}
-
-		public void Release()
-		{
 		}
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)

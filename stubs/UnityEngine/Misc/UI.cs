@@ -28,7 +28,6 @@ namespace UnityEngine.UI
 	public class Text : MonoBehaviour
 	{
 		public string text { get; set; } = string.Empty;
-		public Color color { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
 	}
 
 	public class VerticalLayoutGroup : MonoBehaviour
