@@ -225,7 +225,8 @@ public abstract class LaserWagon : Laser {
             m_VisualBoost.Alpha = 0;
         }
 
-		Equipment.InGame.OnUsedEquipment(this);
+		if (m_LaserGenerator == null)
+			Equipment.InGame.OnUsedEquipment(this);
     }
 
 	public override void UpdateTransitionIn(float time) {
