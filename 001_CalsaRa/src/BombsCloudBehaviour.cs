@@ -28,7 +28,7 @@ public sealed class BombsCloudBehaviour : AirBaseBehaviour
 		base.InitializeBehaviour();
 		m_StrikesPos.Clear();
 		RegisterStrikePos(m_TargetPosition);
-		m_NextBombTime = c_StrikeDelay;
+		m_NextBombTime = 0f;
 		IsStriking = false;
 		m_NextStrikeId = 0;
 	}
