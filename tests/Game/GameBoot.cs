@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -18,10 +19,16 @@ namespace Tests.Game
 			return game;
 		}
 
-		// The game's classes keep the game, its states, the map, managers and pools in statics (one game per process): forget the last boot's.
+		// The game's classes keep the game, its states, the map, managers and pools in statics (one game per process): forget the last boot's,
+		// also those of the closed generic classes the game's classes derive from or hold (Slot<Weapon> keeps the level's state).
 		public static void ForgetGameStatics()
 		{
-			foreach (Type type in typeof(GameManager).Assembly.GetTypes())
+			Type[] types = typeof(GameManager).Assembly.GetTypes();
+			HashSet<Type> closed = new HashSet<Type>();
+			foreach (Type held in types.Concat(types.SelectMany(t => t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)).Select(f => f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType)))
+				for (Type t = held; t != null && t.Assembly == typeof(GameManager).Assembly; t = t.BaseType)
+					closed.Add(t);
+			foreach (Type type in closed)
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
 				{

@@ -19,8 +19,8 @@ namespace Tests.Game
 			return SaveManager.Instance.GetValue(key);
 		}
 
-		// Main menu → world map → the city marker → its Go button → upgrades tree → back to the game → both lasers started.
-		internal static InGameState EnterFirstLevel(GameManager game)
+		// Main menu → world map → the city marker → its Go button → upgrades tree (the taps given there) → back to the game → both lasers started.
+		internal static InGameState EnterFirstLevel(GameManager game, params string[] inTree)
 		{
 			Assert.True(GameBoot.ReachState<MainMenuState>(game));
 			Type("frames 60", "tap 512 520");
@@ -29,7 +29,9 @@ namespace Tests.Game
 			Assert.Contains("text \"Mission 1\\nThe city falls when 15.00% of it is eaten.\" at (624,594) [ContentText]", global::Start.Program.ScreenTexts());
 			Type("tap 624 134");
 			Assert.True(GameBoot.ReachState<UpgradesTreeState>(game));
-			Type("frames 30", "tap 160 668");
+			Type("frames 30");
+			Type(inTree);
+			Type("tap 160 668");
 			Assert.True(GameBoot.ReachState<InGameState>(game, 1200));
 			Type("frames 60", "tap 1000 384", "frames 30", "tap 512 20", "frames 30");
 			return game.GetState<InGameState>();

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Tests.Game.LevelTests;
+
+namespace Tests.Game
+{
+	// The in-level inventory, on typed input as Start reads it: an item produced, selected and used on the map.
+	public class InventoryTests
+	{
+		[Fact]
+		public void AMissileProducedInTheInventoryIsFiredAtTheTappedSpot()
+		{
+			GameManager game = GameBoot.Boot();
+			EnterFirstLevel(game, "tap 160 170", "tap 730 605", "tap 392 274");
+
+			Type("tap 1010 10", "tap 373 680", "frames 660", "tap 373 680");
+			Assert.Contains("text \"Tap to use\" at (398,595) [Text]", global::Start.Program.ScreenTexts());
+
+			Type("tap 300 400");
+			GameBoot.RunUntil(() => Object.FindObjectsOfType(typeof(ExplosionNuclear)).Length > 0, 120);
+			Vector3 blast = ((ExplosionNuclear)Object.FindObjectsOfType(typeof(ExplosionNuclear)).Single()).transform.position;
+			Assert.Equal(new Vector2(300f, 400f), new Vector2(blast.x, blast.y));
+			Assert.Equal(0, game.Equipments.GetWeapon(Weapon.EWeaponType.NuclearMissile).AvailablesCount);
+		}
+
+		[Fact]
+		public void APlacedDroneRepairsEatenSquares()
+		{
+			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
+			game.IsDebug = true;
+			MapInGame map = EnterFirstLevel(game).MapInGame;
+			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+
+			// Nine squares eaten around (300,400); the level 3 drone repairs seven of them.
+			for (int i = 0; i < 9; ++i)
+				map.Eat(new Vector3(275f + 25f * (i % 3), 375f + 25f * (i / 3), 0f));
+			Type("frames 1");
+			float eaten = map.EatenSquaresPercent;
+
+			Type("tap 1010 10", "tap 52 221", "tap 300 400", "frames 600");
+			Assert.Equal(eaten * 2f / 9f, map.EatenSquaresPercent, 5);
+		}
+	}
+}
