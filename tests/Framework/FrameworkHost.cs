@@ -12,10 +12,7 @@ namespace Tests.Framework
 		// Runs frames until done(), at most 600.
 		public static bool RunUntil(Func<bool> done)
 		{
-			for (int i = 0; i < 600 && !done(); i++)
-			{
-				PlayerLoop.RunFrame();
-			}
+			Game.GameBoot.RunUntil(done, 600);
 			return done();
 		}
 	}

@@ -41,10 +41,6 @@ namespace UnityEngine
 									{
 										s_Values[p.Name] = int.Parse(value, CultureInfo.InvariantCulture);
 									}
-									else if (kind == "float")
-									{
-										s_Values[p.Name] = float.Parse(value, CultureInfo.InvariantCulture);
-									}
 									else
 									{
 										s_Values[p.Name] = value;
@@ -96,7 +92,7 @@ namespace UnityEngine
 			Dictionary<string, Dictionary<string, string>> file = new Dictionary<string, Dictionary<string, string>>();
 			foreach (KeyValuePair<string, object> pair in Values)
 			{
-				string kind = pair.Value is int ? "int" : pair.Value is float ? "float" : "string";
+				string kind = pair.Value is int ? "int" : "string";
 				file[pair.Key] = new Dictionary<string, string>
 				{
 					{ "type", kind },

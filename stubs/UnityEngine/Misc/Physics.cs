@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public class Rigidbody : Component
 	{
-		private bool m_Sleeping;
-
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
 		public bool detectCollisions { get; set; } = true;
@@ -32,7 +30,7 @@ namespace UnityEngine
 
 		public bool IsSleeping()
 		{
-			return m_Sleeping;
+			return false;
 		}
 	}
 
