@@ -40,14 +40,21 @@ public class AutonomousVehicleLight : Vehicle
 		// No steer pulls (arrived, eating, waiting): the vehicle stops rather than coast on.
 		if (m_LastForce == Vector3.zero)
 			m_Velocity = Vector3.zero;
-		float mass = m_InternalMass > 0.0f ? m_InternalMass : 1.0f;
-		m_Velocity = ApplyIgnorance(Vector3.ClampMagnitude(m_Velocity + m_LastForce * (deltaTime / mass), MaxSpeed));
+		m_Velocity = ApplyIgnorance(Vector3.ClampMagnitude(m_Velocity + m_LastForce * (deltaTime / StepMass), MaxSpeed));
 
 		if (m_Velocity.sqrMagnitude > 0.000001f)
 		{
 			transform.position += m_Velocity * deltaTime;
 			ComputeNewForward();
 		}
+	}
+
+	/// <summary>
+	/// The internal mass: a force toward a velocity is multiplied by it, the steering weights use Mass.
+	/// </summary>
+	protected override float StepMass
+	{
+		get { return m_InternalMass > 0.0f ? m_InternalMass : 1.0f; }
 	}
 
 	/// <summary>

@@ -42,5 +42,33 @@ namespace Tests.Game
 			Type("tap 1010 10", "tap 52 221", "tap 300 400", "frames 600");
 			Assert.Equal(eaten * 2f / 9f, map.EatenSquaresPercent, 5);
 		}
+
+		[Fact]
+		public void APlacedTurretsBulletThatMissesIsReleasedAtItsTargetPoint()
+		{
+			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
+			game.IsDebug = true;
+			EnterFirstLevel(game);
+			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			Type("drag 1020 384 1020 768", "drag 512 20 0 20", "frames 600", "tap 1010 10", "tap 52 285", "tap 300 450");
+
+			// Ten seconds of fire at the hornets: no bullet flies longer than a second, and those that miss end at their target point.
+			Dictionary<TurretBullet, int> flying = new Dictionary<TurretBullet, int>();
+			int atTarget = 0;
+			for (int frame = 0; frame < 600; ++frame)
+			{
+				Type("frames 1");
+				foreach (TurretBullet bullet in Object.FindObjectsOfType(typeof(TurretBullet)).Cast<TurretBullet>().Where(b => !flying.ContainsKey(b)))
+					flying[bullet] = frame;
+				foreach (TurretBullet bullet in flying.Keys.Where(b => !b.gameObject.activeSelf).ToList())
+				{
+					Vector3 miss = bullet.transform.position - bullet.SteerArrival.Target;
+					atTarget += new Vector2(miss.x, miss.y).magnitude < 10f ? 1 : 0;
+					flying.Remove(bullet);
+				}
+				Assert.DoesNotContain(flying.Values, fired => frame - fired > 60);
+			}
+			Assert.NotEqual(0, atTarget);
+		}
 	}
 }

@@ -112,8 +112,7 @@ namespace JalbeVio.Steering
         protected virtual void UpdateVehicle(float deltaTime)
         {
             m_LastForce = ComputeSteeringForce();
-            float mass = Mass;
-            Vector3 acceleration = mass > 0.0f ? m_LastForce / mass : m_LastForce;
+            Vector3 acceleration = m_LastForce / StepMass;
             m_Velocity = ApplyIgnorance(ClampMagnitude(m_Velocity + acceleration * deltaTime, MaxSpeed));
 
             if (m_DrawForce)
@@ -193,11 +192,20 @@ namespace JalbeVio.Steering
         }
 
         /// <summary>
-        /// Force that brings the current velocity to targetVelocity.
+        /// Force that brings the current velocity to targetVelocity: the velocity change times the
+        /// mass that a step divides the force by, so that a weight of 1 does it in one second.
         /// </summary>
         public Vector3 GetForceToTargetVelocity(Vector3 targetVelocity)
         {
-            return ApplyIgnorance(targetVelocity - m_Velocity);
+            return ApplyIgnorance(targetVelocity - m_Velocity) * StepMass;
+        }
+
+        /// <summary>
+        /// The mass that a step divides the steering force by.
+        /// </summary>
+        protected virtual float StepMass
+        {
+            get { return m_Mass > 0.0f ? m_Mass : 1.0f; }
         }
         #endregion
 
