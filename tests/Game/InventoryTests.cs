@@ -62,8 +62,7 @@ namespace Tests.Game
 					flying[bullet] = frame;
 				foreach (TurretBullet bullet in flying.Keys.Where(b => !b.gameObject.activeSelf).ToList())
 				{
-					Vector3 miss = bullet.transform.position - bullet.SteerArrival.Target;
-					atTarget += new Vector2(miss.x, miss.y).magnitude < 10f ? 1 : 0;
+					atTarget += JalbeVio.Matht.SquareDistXY(bullet.transform.position, bullet.SteerArrival.Target) < 10f * 10f ? 1 : 0;
 					flying.Remove(bullet);
 				}
 				Assert.DoesNotContain(flying.Values, fired => frame - fired > 60);

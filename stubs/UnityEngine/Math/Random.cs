@@ -7,14 +7,12 @@ namespace UnityEngine
 	public static class Random
 	{
 		private static readonly object s_Lock = new object();
-		private static int s_Seed;
 		private static System.Random s_Random = new System.Random(0);
 
 		public static void InitState(int seed)
 		{
 			lock (s_Lock)
 			{
-				s_Seed = seed;
 				s_Random = new System.Random(seed);
 			}
 		}
