@@ -144,7 +144,7 @@ public abstract class AI : DynamicEntity, IFSMOwner<AI>, ISpawnable, IBlinking
 	public bool								IsCondemned							{ get { return this.IsBool(EAIBools.IsCondemned); } set { this.SetBool(EAIBools.IsCondemned, value); } }
 
 	public bool								IsBlinking							{ get { return m_Blinker != null ? m_Blinker.enabled : false; } 
-                                                                                 set { if (value && m_Blinker != null) { m_Blinker.Activate(); } } }
+                                                                                 set { if (m_Blinker != null) { if (value) { m_Blinker.Activate(); } else { m_Blinker.enabled = false; } } } }
 
 	public virtual float					ScaleNibble							{ get { return m_ScaleNibble; } set { m_ScaleNibble = value; } }
 
@@ -228,7 +228,7 @@ public abstract class AI : DynamicEntity, IFSMOwner<AI>, ISpawnable, IBlinking
 
 	protected override void					OnLateUpdate()
 	{
-		base.OnUpdate();
+		base.OnLateUpdate();
 
 		this.UpdateFogOfWar();
 
