@@ -82,6 +82,12 @@ public abstract class AllyGroup<I, G> : XKBehaviour, IAllyGroup where I : Ally w
 				pos.z = 3.1f;
 				transform.position = pos;
 			}
+			else
+			{
+				item.AllyGroup = null;
+				m_Items.Remove(item);
+				ItemFactory.ReleaseElement(item);
+			}
 		}
 		return false;
 	}
