@@ -17,12 +17,14 @@ public sealed class Blinker : XKBehaviour
 	private float m_BlinkTimerPeriod;
 	private float m_BlinkTimer;
 	private bool m_WasBlinkColor;
+	private bool m_Activated;
 
 	protected override void Start()
 	{
 		base.Start();
 
-		this.enabled = false;
+		if (!m_Activated)
+			this.enabled = false;
 	}
 
     protected override void Update()
@@ -65,12 +67,14 @@ public sealed class Blinker : XKBehaviour
 		m_Blinking = blinking;
 		m_BaseColor = baseCol;
 		m_BlinkColor = blinkCol;
+		m_CurrentColor = baseCol;
 		this.m_WasBlinkColor = false;
 	}
 
 	public void Activate()
 	{
 		m_BlinkTimer = Blinker.c_BlinkDuration;
+		m_Activated = true;
         this.enabled = true;
 	}
 }
