@@ -127,7 +127,7 @@ public sealed class BurntModifier : AIModifier
 			}
 			else
 			{
-				m_CurrentDamages		= BurntModifier.c_DamagesBase;
+				m_CurrentDamages		= BurntModifier.c_DamagesBase * m_Sensibility;
 			}
 		}
 	}
