@@ -165,10 +165,11 @@ namespace CalsaRa
 				// unknown enemy 
 				else
 				{
+					insertIndex = 0;
 					for (int j = sortedEnemies.Count-1; j >= 0; j--)
 					{
 						ESpriteType sortedEnemy = sortedEnemies[j];
-						if(gm.IsEnemyKnown(sortedEnemy) || enemyPowerFactor > enemyStats.GetPowerFactorOf(sortedEnemy))
+						if(gm.IsEnemyKnown(sortedEnemy) || enemyPowerFactor <= enemyStats.GetPowerFactorOf(sortedEnemy))
 						{
 							insertIndex = j + 1;
 							break;
