@@ -40,6 +40,11 @@ namespace CalsaRa
 			ArrayList	homePlaces = (ArrayList)Singleton<SaveManager>.Instance.GetValue("HomePlaces");
 			int			i = 0;
 
+			if(homePlaces == null)
+			{
+				homePlaces = new ArrayList();
+			}
+
 			if(AllHomePlaces != null)
 			{
 				for(; i < AllHomePlaces.Count; i++)
