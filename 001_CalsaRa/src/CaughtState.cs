@@ -52,6 +52,7 @@ public sealed class CaughtState : AIState
     {
         base.Enter();
         Enemy e = (Enemy) m_Owner;
+        m_EnemyStartScale = e.Scale;
 
         if(LaserGrapnel.TargetEnemy != e)
         {
@@ -150,7 +151,8 @@ public sealed class CaughtState : AIState
         e.IsBeingCaught = false;
 
         e.Scale = m_EnemyStartScale;
-        LaserGrapnel.TargetEnemy = null;
+        if(LaserGrapnel.TargetEnemy == e)
+            LaserGrapnel.TargetEnemy = null;
 
         ReleaseFx();
     }
