@@ -51,6 +51,12 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
     private double m_CurrentLatitude;
     private double m_CurrentLongitude;
 
+    // Coordinates text being edited
+    private string m_LatitudeText;
+    private string m_LongitudeText;
+    private double m_LatitudeTextValue;
+    private double m_LongitudeTextValue;
+
     // Query data
     private string m_WantedAddress;
 
@@ -100,6 +106,7 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
     protected override void OnActivation()
     {
         m_CurrentLatitude = m_CurrentLongitude = 0;
+        m_LatitudeText = m_LongitudeText = null;
         GameManager.Instance.CreateDefaultHomePlace();
         List<HomePlace> homePlaces = HomePlace.AllHomePlaces;
 
@@ -204,17 +211,33 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
             GUILayout.BeginHorizontal();
 
             FieldLabel(m_Latitude);
-            string latTxt = m_CurrentLatitude.ToString();
-            latTxt = GUIStaticHelper.TextField(latTxt);
-            double.TryParse(latTxt, out m_CurrentLatitude);
+            if (m_LatitudeText == null || m_CurrentLatitude != m_LatitudeTextValue)
+            {
+                m_LatitudeText = m_CurrentLatitude.ToString();
+                m_LatitudeTextValue = m_CurrentLatitude;
+            }
+            m_LatitudeText = GUIStaticHelper.TextField(m_LatitudeText);
+            double lat;
+            if (double.TryParse(m_LatitudeText, out lat))
+            {
+                m_CurrentLatitude = m_LatitudeTextValue = lat;
+            }
 
             GUILayout.EndHorizontal();
             GUILayout.BeginHorizontal();
 
             FieldLabel(m_Longitude);
-            string lonTxt = m_CurrentLongitude.ToString();
-            lonTxt = GUIStaticHelper.TextField(lonTxt);
-            double.TryParse(lonTxt, out m_CurrentLongitude);
+            if (m_LongitudeText == null || m_CurrentLongitude != m_LongitudeTextValue)
+            {
+                m_LongitudeText = m_CurrentLongitude.ToString();
+                m_LongitudeTextValue = m_CurrentLongitude;
+            }
+            m_LongitudeText = GUIStaticHelper.TextField(m_LongitudeText);
+            double lon;
+            if (double.TryParse(m_LongitudeText, out lon))
+            {
+                m_CurrentLongitude = m_LongitudeTextValue = lon;
+            }
 
             GUILayout.EndHorizontal();
             GUILayout.EndVertical();
@@ -302,7 +325,7 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
     }
 
     //--------------------------------------------------------------------------------
-    private static bool IsLocationValid(double latitude, double longitude)
+    private bool IsLocationValid(double latitude, double longitude)
     {
         List<HomePlace> homePlaces = HomePlace.AllHomePlaces;
         double[] posWanted = UnitySlippyMap.GeoHelpers.WGS84ToMeters(longitude, latitude);
@@ -311,7 +334,7 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
         {
             HomePlace homePlace = homePlaces[i];
 
-            if (!homePlace.Located)
+            if (i == m_HomePlaceSelected || !homePlace.Located)
             {
                 continue;
             }
