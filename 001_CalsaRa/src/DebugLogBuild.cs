@@ -25,6 +25,7 @@ public sealed class DebugLogBuild : MonoBehaviour
         {
             GameObject go = new GameObject("DebugLogAndroid");
             go.AddComponent<DebugLogBuild>();
+            DebugLogBuild.s_IsStarted = true;
         }
     }
 
