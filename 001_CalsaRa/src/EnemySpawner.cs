@@ -90,6 +90,7 @@ public sealed class EnemySpawner : XKObject
         base.Shutdown();
         this.UnselectCurrentEnemy(); // release the enemy into the appropriate factory if it still exists
         this.m_CoroutineBehav.StopAllCoroutines();
+        GameObject.Destroy(this.m_RootObj); // also destroys the counter text child
     }
     private void NextEnemy()
     {
@@ -187,6 +188,7 @@ public sealed class EnemySpawner : XKObject
         this.m_SelectedEnemy.ReleaseEntity();
         this.m_SelectedEnemy = null;
         this.m_RootObj.SetActive(false);
+        this.m_IsCoroutineActive = 0x0; // deactivating the root stops the spawn coroutine
     }
 
     private void SpawnCurrentEnemy(Vector3 pos)
