@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using JalbeVio;
@@ -165,15 +166,17 @@ public sealed class EnemyStatsManager : XKObject
                 enemyStats.BaseMaxSpeed = short.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["BaseMaxSpeed"]).Value);
                 enemyStats.HitableRadius = short.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["HitableRadius"]).Value);
                 enemyStats.Damages = short.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["Damages"]).Value);
-                enemyStats.DurationHungry = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["DurationHungry"]).Value);
-                enemyStats.InternalMass = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["InternalMass"]).Value);
+                enemyStats.DurationHungry = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["DurationHungry"]).Value, CultureInfo.InvariantCulture);
+                enemyStats.InternalMass = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["InternalMass"]).Value, CultureInfo.InvariantCulture);
 				enemyStats.Armor = short.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["Armor"]).Value);
 				enemyStats.FieldOfView = short.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["FieldOfView"]).Value);
-				enemyStats.Weight = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["Weight"]).Value);
+				enemyStats.Weight = float.Parse(((XmlAttribute)xmlEnemyInfos.Attributes["Weight"]).Value, CultureInfo.InvariantCulture);
 				if (enemyStats.PowerFactor > m_PowerFactorMax) { m_PowerFactorMax = enemyStats.PowerFactor; }
 				m_EnemiesStats[(byte)enemyType] = enemyStats;
 			}
 		}
+
+		Resources.UnloadAsset(textAsset);
 	}
 
 	//*****************************************************************************
