@@ -655,9 +655,10 @@ public sealed class EnergySystem : XKObject
 			return;
 		}
 		
-		// Supply factor given to every consumer: stock over per-second demand, capped at 1; e.g.
-		// 30 in stock against 60/s of demand gives 0.5, although one frame at 1/60 s draws only 1.
-		float consumptionFactor = m_CurrentEnergy/needs;
+		// Supply factor given to every consumer: stock over this frame's draw, capped at 1; e.g.
+		// 30 in stock against 60/s of demand gives 1, because one frame at 1/60 s draws only 1.
+		float frameDraw = needs * dt;
+		float consumptionFactor = (m_CurrentEnergy >= frameDraw) ? 1.0f : m_CurrentEnergy/frameDraw;
 		if(consumptionFactor > 1.0f)
 		{
 			consumptionFactor = 1.0f;
