@@ -342,7 +342,7 @@ public abstract class Equipment : XKObject, IFSMOwner<Equipment>, IEnergyConsume
     /// </summary>
     public virtual void     OnUseEquipment()            
     {
-        --AvailablesCount;
+        if( m_AvailablesCount > 0 ) --AvailablesCount;
         AlreadyUsed = true;
 
         InGame.OnUsedEquipment(this);
