@@ -277,6 +277,8 @@ public sealed class EvolutionSystem : XKObject
         if (elementsCount != expectedEquipLvlsCount)
         {
             XKLog.Log("Error", string.Format("There are {0} elements in the upgrades tree list, but we should have {1} elements! Check errors...", unlockableElements.Count.ToString(), expectedEquipLvlsCount.ToString()));
+            m_UnlockableElements = new CUnlockableElement[0];
+            Resources.UnloadAsset(xmlDoc);
             return;
         }
 
