@@ -41,6 +41,7 @@ public sealed class ExchangeTable : XKObject
     //-----------
     public void GetValue<K,V>(K key, out V value)
     {
-        value = (V)GetValue<K>(key);
+        object found = GetValue<K>(key);
+        value = (found == null) ? default(V) : (V)found;
     }
 }
