@@ -32,6 +32,10 @@ public sealed class ExplosionNuclear : Explosion
 
     private byte m_CurrentNuclearMissileLevel;
 
+    private bool m_IsShaking;
+    private static int s_ShakeCount;
+    private static Vector3 s_CameraOriginalPos;
+
     public override void StartAnimation(bool selfRelease, string clipName, float scale = 1.0f)
     {
         base.StartAnimation(selfRelease, clipName, scale);
@@ -146,8 +150,16 @@ public sealed class ExplosionNuclear : Explosion
     private IEnumerator ShakeScreen()
     {
         Transform camTr = Camera.main.transform;
-        Vector3 originalPos = camTr.position;
-        Vector3 randomPos = originalPos;
+        if (!m_IsShaking)
+        {
+            if (s_ShakeCount == 0)
+            {
+                s_CameraOriginalPos = camTr.position;
+            }
+            s_ShakeCount++;
+            m_IsShaking = true;
+        }
+        Vector3 randomPos = s_CameraOriginalPos;
 		
 		m_CurrentShakeForce = c_ShakeForceMax * m_CurrentNuclearMissileLevel;
 		while (m_CurrentTime > c_StopShakeTime)
@@ -165,6 +177,11 @@ public sealed class ExplosionNuclear : Explosion
             yield return null;
         }
 
-        camTr.position = originalPos;
+        m_IsShaking = false;
+        s_ShakeCount--;
+        if (s_ShakeCount == 0)
+        {
+            camTr.position = s_CameraOriginalPos;
+        }
     }
 }
