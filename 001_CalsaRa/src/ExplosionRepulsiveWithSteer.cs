@@ -4,6 +4,7 @@ using JalbeVio;
 public sealed class ExplosionRepulsiveWithSteer : ExplosionRepulsive
 {
 	private const float c_TimeOutRepulsive = 0.02f;
+	private bool m_ImpactApplied;
 
 	/// <summary>
     /// initialize parameters explosion with steer
@@ -11,6 +12,7 @@ public sealed class ExplosionRepulsiveWithSteer : ExplosionRepulsive
     public override void StartAnimation(bool selfRelease, string clipName, float scale = 1.0f)
     {
         m_Sprite.transform.Rotate(0,0, Random.Range(0.0f, 50.0f)); // shuffle initial rotation
+        m_ImpactApplied = false;
 
         base.StartAnimation(selfRelease, clipName, scale);
     }
@@ -19,8 +21,9 @@ public sealed class ExplosionRepulsiveWithSteer : ExplosionRepulsive
     {
         base.Update();
 
-        if (m_TimeRepulsiveIncrement < c_TimeOutRepulsive)
+        if (!m_ImpactApplied)
         {
+            m_ImpactApplied = true;
             InGame.RadiusRepulsiveAtImpact(transform.position, Radius);
             m_TimeRepulsiveIncrement = c_TimeOutRepulsive;
 
