@@ -90,8 +90,14 @@ public class FactoryBase<T> : XKObject,IFactoryBase where T : Component
     {
         if(newCapacity < Capacity)
         {
-            this.m_FreeElements.RemoveRange(newCapacity,this.m_Capacity-newCapacity);
-            this.m_Capacity = newCapacity;
+            int removeCount = Mathf.Min(this.m_Capacity-newCapacity,this.m_FreeElements.Count);
+            int start = this.m_FreeElements.Count-removeCount;
+            for(int i = start ; i < this.m_FreeElements.Count ; ++i)
+            {
+                GameObject.Destroy(this.m_FreeElements[i].gameObject);
+            }
+            this.m_FreeElements.RemoveRange(start,removeCount);
+            this.m_Capacity -= removeCount;
         }
         else if(newCapacity > Capacity)
         {
