@@ -11,6 +11,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using UnityEngine;
@@ -1187,6 +1188,11 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 	private Transform CreateRootForFactory( string factoryName )
 	{
 		// All factories share the same root
+		if( m_FactoriesRoot == null )
+		{
+			m_FactoriesRoot = new GameObject( "Factories" ).transform;
+			m_FactoriesRoot.parent = this.transform;
+		}
 		return m_FactoriesRoot;
 	}
 	
@@ -1234,8 +1240,8 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 				// reading its Value throws.
 				id = node.Attributes["id"].Value;
 
-				double latitude = double.Parse( node.Attributes["latitude"].Value );
-				double longitude = double.Parse( node.Attributes["longitude"].Value );
+				double latitude = double.Parse( node.Attributes["latitude"].Value, CultureInfo.InvariantCulture );
+				double longitude = double.Parse( node.Attributes["longitude"].Value, CultureInfo.InvariantCulture );
 				byte zoom = byte.Parse( node.Attributes["zoom"].Value );
 
 				// A repeated world id makes Dictionary.Add throw.
@@ -1261,9 +1267,9 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 				}
 				
 				City city = m_Cities[ id ];
-				float timeBtwSequences = float.Parse( node.Attributes["timeBtwSequences"].Value );
-				float eatenPercentDefeat = float.Parse( node.Attributes["eatenPercentDefeat"].Value );
-				float healthBasePerSquare = float.Parse( node.Attributes["healthBasePerSquare"].Value );
+				float timeBtwSequences = float.Parse( node.Attributes["timeBtwSequences"].Value, CultureInfo.InvariantCulture );
+				float eatenPercentDefeat = float.Parse( node.Attributes["eatenPercentDefeat"].Value, CultureInfo.InvariantCulture );
+				float healthBasePerSquare = float.Parse( node.Attributes["healthBasePerSquare"].Value, CultureInfo.InvariantCulture );
 
 				Level level = new Level( levelId, city, timeBtwSequences, eatenPercentDefeat, healthBasePerSquare, c_LevelScore, c_LevelCredits );
 
@@ -1285,12 +1291,12 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 						for( int k = 0; k < errrrhh.Count; k++ )
 						{
 							XmlNode spawn = errrrhh[ k ];
-							float delayAfterSeq = float.Parse( spawn.Attributes["delayAfterSeq"].Value );
+							float delayAfterSeq = float.Parse( spawn.Attributes["delayAfterSeq"].Value, CultureInfo.InvariantCulture );
 							byte fp = byte.Parse( spawn.Attributes["fp"].Value );
-							float delayBtwSpawns = float.Parse( spawn.Attributes["delayBtwSpawns"].Value );
+							float delayBtwSpawns = float.Parse( spawn.Attributes["delayBtwSpawns"].Value, CultureInfo.InvariantCulture );
 							int spawnerType = int.Parse( spawn.Attributes["spawnerType"].Value );
-							float posX = float.Parse( spawn.Attributes["posX"].Value );
-							float posY = float.Parse( spawn.Attributes["posY"].Value );
+							float posX = float.Parse( spawn.Attributes["posX"].Value, CultureInfo.InvariantCulture );
+							float posY = float.Parse( spawn.Attributes["posY"].Value, CultureInfo.InvariantCulture );
 							// A comma-separated list whose entries look like Name[3]:2, where the
 							// bracketed count and the colon modifier are both optional.
 							string[] enemiesDatas = spawn.Attributes["minEnemiesCount"].Value.Split(',');
@@ -1344,7 +1350,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 						izData.MinY = short.Parse( spawner.Attributes["izDLY"].Value );
 						izData.MaxX = short.Parse( spawner.Attributes["izURX"].Value );
 						izData.MaxY = short.Parse( spawner.Attributes["izURY"].Value );
-						izData.HealthPerSquare = float.Parse( spawner.Attributes["healthPerSquare"].Value );
+						izData.HealthPerSquare = float.Parse( spawner.Attributes["healthPerSquare"].Value, CultureInfo.InvariantCulture );
 						izData.SpriteName = spawner.Attributes["spriteName"].Value;
 						
 						izDatas.Add( izData );
@@ -1545,9 +1551,9 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 		m_PlayerLevel = (byte)m_SaveManager.GetValue( "PlayerLevel" );
 		m_CurrentLevelId = (byte)m_SaveManager.GetValue( "CurrentLevelId" );
 		
-		// A saved id that equals m_Levels.Length, as after the last level is finished, also fails
-		// this check and restarts at 0.
-		if( m_CurrentLevelId >= m_Levels.Length )
+		// A saved id that equals m_Levels.Length, as after the last level is finished, passes
+		// this check and is kept.
+		if( m_CurrentLevelId > m_Levels.Length )
 		{
 			XKLog.Log( "Error", string.Format("GameManager :: LoadSaves -> The loaded next world id ({0}) is out of range - there are only {1} levels", m_CurrentLevelId.ToString(), m_Levels.Length.ToString() ) );
 			m_CurrentLevelId = 0;
