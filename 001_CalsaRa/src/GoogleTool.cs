@@ -91,7 +91,7 @@ public sealed class GoogleTool : MonoBehaviourManagerBase<GoogleTool>
         XKLog.Log(c_Tag,string.Format("Convert to GPS : {0}", address));
         
         //------
-        address = address.Replace(' ', '+');
+        address = System.Uri.EscapeDataString(address);
         
         //------
         string url = string.Format(c_ConvertUrl, address);
@@ -194,11 +194,15 @@ public sealed class GoogleTool : MonoBehaviourManagerBase<GoogleTool>
         //-----
         if(map.EncodeToPNG().Length > c_MapTexSizeThreshold){
             
+            if(m_MapDownloaded != null && m_MapDownloaded != map){
+                Destroy(m_MapDownloaded);
+            }
             m_MapDownloaded = map;
             
             this.CallEndDownloadingMap(EResponse.Success);
         }
         else{
+            Destroy(map);
             this.CallEndDownloadingMap(EResponse.ErrorNotFound);
         }
     }
@@ -237,9 +241,9 @@ public sealed class GoogleTool : MonoBehaviourManagerBase<GoogleTool>
         XKLog.Log(c_Tag, string.Format("GoogleTool Result : {0}", result));
         
         // Parse
-        Hashtable json = (Hashtable)JalbeVio.Data.MiniJson.JsonDecode(result, true);
+        Hashtable json = JalbeVio.Data.MiniJson.JsonDecode(result, true) as Hashtable;
                 
-        if(!json.ContainsKey("results")){
+        if(json == null || !json.ContainsKey("results")){
             OnConvertFailed(JalbeVio.Web.EError.NetworkError, parameters);
             return;
         }
