@@ -516,6 +516,16 @@ public sealed class Inventory : XKObject, ITouchable
             return;
         }
 
+        if(m_SelectedItem != null && item != null)
+        {
+            m_SelectedItem.OnDeselectEquipment();
+            SetBool(EBools.WasProcessingTouchEquipment, false);
+
+            // Unselect the previous equipment before selecting the new one
+            UnselectEquipmentInternal();
+            MonoBehaviourPersistantSingleton<TouchManager>.Instance.UnregisterTouchable(this);
+        }
+
         if(m_SelectedItem == null && item != null)
         {
             MonoBehaviourPersistantSingleton<TouchManager>.Instance.RegisterTouchable(this);
