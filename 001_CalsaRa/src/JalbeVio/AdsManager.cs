@@ -79,7 +79,8 @@ namespace JalbeVio
         {
             base.Update();
 
-            if(!Advertisement.isInitialized && Application.internetReachability != NetworkReachability.NotReachable)
+            if(!Advertisement.isInitialized && Application.internetReachability != NetworkReachability.NotReachable
+                && m_InterstitialImageEndLoading && m_InterstitialVideoEndLoading)
             {
                 PrepareAds();
             }
@@ -233,6 +234,7 @@ namespace JalbeVio
                         break;
 
                     case UnityEngine.Advertisements.ShowResult.Failed:
+                        AdEndedEvent(EAdResult.None);
                         break;
 
                     default:
@@ -275,6 +277,7 @@ namespace JalbeVio
             if(ad != null && ad.IsLoaded()) return;
 
             XKLog.Log(c_Tag, string.Format("Initialize Interstitial {0}", id));
+            if(ad != null && ad != m_InterstitialShown) ad.Destroy();
             ad = new InterstitialAd(id);
 
             ad.OnAdLoaded += loadedCallback;
