@@ -206,6 +206,7 @@ public abstract class LaserBowBase : Laser
                 if (m_Visual.Sprite == null)
                 {
                     StartLaser();
+                    return;
                 }
 
                 break;
