@@ -546,7 +546,7 @@ public abstract class LaserWagon : Laser {
                     if ((m_BoostState == EBoostState.Preparing && m_TimerNotTouch > c_DurationNotTouchPreparing) 
                         || (m_BoostState == EBoostState.BoostMaxReady && m_TimerNotTouch > c_DurationNotTouchBoostMax) 
                         || (m_BoostState == EBoostState.BoostFix && m_TimerNotTouch > c_DurationNotTouchBoostFix) 
-                        || (m_BoostState == EBoostState.WaitingBoost && m_TimerNotTouch > c_DurationNotTouchBoostFix) 
+                        || (m_BoostState == EBoostState.WaitingBoost && m_TimerNotTouch > c_DurationNotTouchWait) 
                         || (m_BoostState == EBoostState.BoostFixMax && m_TimerNotTouch > c_DurationNotTouchBoostFix)) {
                         ReleaseBoost();
                         m_TimerNotTouch = 0;
