@@ -279,7 +279,7 @@ public sealed class Layout : JalbeVio.XKObject
                 case Equipment.EEquipmentType.Weapon:
                 {
                     SlotEquipment<Weapon> wSlot = GetSlotWeaponToolTipCandidate();
-                    if ((bool)wSlot != (bool)slot)
+                    if ((object)wSlot != (object)slot)
                     {
                         SetWeaponToolTip(wSlot);
                     }
@@ -288,7 +288,7 @@ public sealed class Layout : JalbeVio.XKObject
                 case Equipment.EEquipmentType.FieldItem:
                 {
                     SlotEquipment<FieldItem> fiSlot = GetSlotFieldItemToolTipCandidate();
-                    if ((bool)fiSlot != (bool)slot)
+                    if ((object)fiSlot != (object)slot)
                     {
                         SetFieldItemToolTip(fiSlot);
                     }
@@ -533,6 +533,10 @@ public sealed class Layout : JalbeVio.XKObject
         if (wSlot != null)
         {
             SetWeaponToolTip(wSlot);
+        }
+        else
+        {
+            SetWeaponToolTip(null);
         }
     }
     private void SetWeaponToolTip(SlotEquipment<Weapon> slotWeapon)
