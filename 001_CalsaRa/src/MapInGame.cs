@@ -25,7 +25,8 @@ public sealed class MapInGame : Map
 
 		IsReady						= 1 << 0,
 		ForceFreeCollections		= 1 << 1,
-		Downloaded					= 1 << 2
+		Downloaded					= 1 << 2,
+		UserGPS						= 1 << 3
 	}
 	#endregion
 
@@ -69,7 +70,13 @@ public sealed class MapInGame : Map
 		if (response == GoogleTool.EResponse.ErrorNotFound)
 		{
 			--m_Zoom;
-			DownloadMap(m_Latitude, m_Longitude, m_Zoom);
+			if (IsBool(EBools.UserGPS))
+			{
+				SetBool(EBools.Downloaded, false);
+				GoogleTool.DownloadMap(OnEndDownloadCityTexture, m_GameFSM.Fader.UpdateProgressBarPercent, m_Zoom);
+			}
+			else
+				DownloadMap(m_Latitude, m_Longitude, m_Zoom);
 			return;
 		}
 
@@ -80,6 +87,7 @@ public sealed class MapInGame : Map
 			m_Latitude	= c_DefaultLatitude;
 			m_Longitude	= c_DefaultLongitude;
 			m_Zoom		= (byte)c_DefaultZoom;
+			SetBool(EBools.UserGPS, false);
 
 			string msg	= string.Format("{0}\n{1}", Localization.GetLocalizedText("Failure"), Localization.GetLocalizedText("LoadingDefaultMapPosition"));
 			m_GameFSM.Fader.UpdateAdditionalText(msg);
@@ -168,6 +176,8 @@ public sealed class MapInGame : Map
 				case GameManager.EKindGPS.UserGPSPosition:
 				{
 					fader.UpdateAdditionalText(Localization.GetLocalizedText("LoadingUserGPSPosition"));
+					m_Zoom = (byte)c_DefaultZoom;
+					SetBool(EBools.UserGPS, true);
 					fader.ButtonAction = () => OnEndDownloadCityTexture(GoogleTool.EResponse.Canceled);
 					DownloadMap();
 					break;
@@ -177,6 +187,7 @@ public sealed class MapInGame : Map
 				case GameManager.EKindGPS.GivenGPSPosition:
 				{
 					fader.UpdateAdditionalText(Localization.GetLocalizedText("LoadingGivenGPSPosition"));
+					SetBool(EBools.UserGPS, false);
 					fader.ButtonAction = () => OnEndDownloadCityTexture(GoogleTool.EResponse.Canceled);
 					DownloadMap(m_Latitude, m_Longitude, m_Zoom);
 					break;
