@@ -34,7 +34,7 @@ public class ModifiersComponent<O> : XKObject where O : XKBehaviour {
 			if (modifier.CurrentThreshold < 0) {
 				m_ActiveModifiers.Remove(modifierInfo);
 				modifier.OnStopModifier();
-				return;
+				continue;
 			}
 			
 			modifierInfo.CurrentDeltaThreshold = -time;
