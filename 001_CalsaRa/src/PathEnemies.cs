@@ -45,8 +45,8 @@ public sealed class PathEnemies : XKObject
             else
             {
                 Vector3 point;
-                point.x = float.Parse(data[0]);
-                point.y = -float.Parse(data[1]);
+                point.x = float.Parse(data[0], System.Globalization.CultureInfo.InvariantCulture);
+                point.y = -float.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture);
                 point.z = 0f;
 
                 // A point before the first header gives index -1 and a negative slot. A 101st
