@@ -195,8 +195,7 @@ public sealed class Rail : XKObject
 	public override void					Shutdown()
 	{
 		base.Shutdown();
-		if (IsActive() == false ||
-			HasWagons() == false)
+		if (HasWagons() == false)
 			return;
 
 		GameManager gm = GameManager.Instance;
