@@ -256,6 +256,10 @@ public abstract class Slot<T> : XKObject, IToolTipOwner, ISlidable, ITouchable
 
         Equip.Release();
         
+        if (IsBool(EBools.AddedToHighlighter))
+        {
+            MonoBehaviourPersistantSingleton<GameManager>.Instance.GetHighlighter().Remove(m_BGHighlight);
+        }
         SetBool(EBools.Count, false);
     }
 
