@@ -128,7 +128,7 @@ public class Spawner : XKObject, IFSMOwner<Spawner>
                 }
             }
             int pass = 0;
-            while (pass < list.Count && powerFactor > 0)
+            while (list.Count > 0 && powerFactor > 0)
             {
                 int index = list[UnityEngine.Random.Range(0, list.Count)];
                 list.Remove(index);
@@ -225,7 +225,7 @@ public class Spawner : XKObject, IFSMOwner<Spawner>
     }
     private void NextSpawnable()
     {
-        m_SpawnableIdx = (byte)UnityEngine.Random.Range(0, m_Spawnables.Count - 1);
+        m_SpawnableIdx = (byte)UnityEngine.Random.Range(0, m_Spawnables.Count);
     }
     private static int GetMaxCountFromFactory<T>(AIFactory aiFactory, int wantedCount)
         where T : Enemy
