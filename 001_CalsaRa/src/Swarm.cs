@@ -204,7 +204,7 @@ public sealed class Swarm<T> : XKObject, ISpawnable, ISwarm
     private Vector3[] CreateTabPointForPath(Transform t, float scale)
     {
         PathEnemies path = MonoBehaviourPersistantSingleton<GameManager>.Instance.GetPath();
-        m_CurrentCurve = (byte)UnityEngine.Random.Range(0, path.CurveCount - 1);
+        m_CurrentCurve = (byte)UnityEngine.Random.Range(0, path.CurveCount);
         Vector3[] points = new Vector3[c_EndOfPath];
         Vector3 offset = m_OriginPath - t.position;
         for (int i = 0; i < c_EndOfPath; i++)
