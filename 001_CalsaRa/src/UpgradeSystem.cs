@@ -9,6 +9,7 @@ using static EnergySystem;
 
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public sealed class UpgradeSystem : XKObject
 {
@@ -263,20 +264,20 @@ public sealed class UpgradeSystem : XKObject
                         case "SpecialEffect":
                             for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
-                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].SpecialEffectStrength = float.Parse(node.Attributes[lType.ToString()].Value);
+                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].SpecialEffectStrength = float.Parse(node.Attributes[lType.ToString()].Value, CultureInfo.InvariantCulture);
 
                             }
                             break;
                         case "WidthMultiplicator":
                             for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
-                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Width = float.Parse(node.Attributes[lType.ToString()].Value);
+                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Width = float.Parse(node.Attributes[lType.ToString()].Value, CultureInfo.InvariantCulture);
                             }
                             break;
                         case "EnergyEater":
                             for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
-                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].EnergyEater = float.Parse(node.Attributes[lType.ToString()].Value);
+                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].EnergyEater = float.Parse(node.Attributes[lType.ToString()].Value, CultureInfo.InvariantCulture);
                             }
                             break;
                         case "Spam":
@@ -296,7 +297,7 @@ public sealed class UpgradeSystem : XKObject
                         case "Price":
                             for (ELaserType lType = ELaserType.LaserBase; lType < ELaserType.WagonsLasersCount; lType = (ELaserType)((byte)lType + 1))
                             {
-                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Price = float.Parse(node.Attributes[lType.ToString()].Value);
+                                m_LaserDatasPerLevel[GetSpecialLaserIdx(lType, identifier)].Price = float.Parse(node.Attributes[lType.ToString()].Value, CultureInfo.InvariantCulture);
                             }
                             break;
                         default:
@@ -341,7 +342,7 @@ public sealed class UpgradeSystem : XKObject
                         case "EnergyDuration":
                             for (EWeaponType wType = EWeaponType.NuclearMissile; wType < EWeaponType.Count; wType = (EWeaponType)((byte)wType + 1))
                             {
-                                m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[wType.ToString()].Value);
+                                m_WeaponDatasPerLevel[GetWeaponIdx(wType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[wType.ToString()].Value, CultureInfo.InvariantCulture);
                             }
                             break;
                         case "Damages":
@@ -430,7 +431,7 @@ public sealed class UpgradeSystem : XKObject
                         case "EnergyDuration":
                             for (EFieldItemType fiType = EFieldItemType.Drone; fiType < EFieldItemType.Count; fiType = (EFieldItemType)((byte)fiType + 1))
                             {
-                                m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[fiType.ToString()].Value);
+                                m_FieldItemsDatasPerLevel[GetFieldItemIdx(fiType, identifier)].EnergyCostPerSeconds = 1 / float.Parse(node.Attributes[fiType.ToString()].Value, CultureInfo.InvariantCulture);
                             }
                             break;
                         case "Life":
@@ -498,7 +499,7 @@ public sealed class UpgradeSystem : XKObject
                 int identifier = int.Parse(level.Attributes["id"].Value) - 1;  // identifier start at 1
 
                 m_EnergyStockPerLevel[identifier] = short.Parse(level.Attributes["MaxLimit"].Value);
-                m_DefaultEnergyProducedPerLevel[identifier] = float.Parse(level.Attributes["EnergyRefill"].Value);
+                m_DefaultEnergyProducedPerLevel[identifier] = float.Parse(level.Attributes["EnergyRefill"].Value, CultureInfo.InvariantCulture);
             }
         }
         m_EnergyDatas = new SEnergyDatas();
