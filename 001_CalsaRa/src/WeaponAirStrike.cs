@@ -140,7 +140,10 @@ public sealed class WeaponAirStrike : Weapon
     {
         base.Release();
         if (m_AirBaseBehaviour != null)
-        { m_AirBaseBehaviour.Release(); }
+        {
+            m_AirBaseBehaviour.Release();
+            m_AirBaseBehaviour = null;
+        }
 	}
 
     #endregion
