@@ -75,6 +75,8 @@ public sealed class WeaponFingerGod : Weapon
     public override bool UseEquipment(Vector3 target)
     {
         base.UseEquipment(target);
+        if (m_FingerGodBaseBehaviour == null)
+        { return false; }
         return m_FingerGodBaseBehaviour.CrushAt(target);
     }
 
