@@ -378,6 +378,11 @@ namespace JalbeVio.AdvancedFSM
 				m_StateStack[i].State.SetStackIndex(i, m_StateStack[0].State);
 			}
 
+			if (m_StateStack.Count == 0)
+			{
+				m_TopState = null;
+			}
+
 			if ((m_StateStack.Count > 0) && (!m_StateStack[0].State.Equals(m_TopState)))
 			{
 				FSMState oldTopState = m_TopState;
