@@ -196,7 +196,8 @@ namespace JalbeVio.Anim
 				for (int j = 0; j < animatorClipInfos.Length; ++j)
 				{
 					AnimationClip animationClip = animatorClipInfos[j].clip;
-					m_PlayingAnimsBuffer.Add(animationClip, new IntPair(i, (int)animatorStateInfo.normalizedTime));
+					if (!m_PlayingAnimsBuffer.ContainsKey(animationClip))
+						m_PlayingAnimsBuffer.Add(animationClip, new IntPair(i, (int)animatorStateInfo.normalizedTime));
 				}
 			}
 
