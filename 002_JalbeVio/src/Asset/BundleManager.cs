@@ -150,7 +150,7 @@ namespace JalbeVio.Asset
 				UnityEngine.Object res = b.LoadAsset(objName);		
 
 				if (res.IsValid(reference.ToString()))
-					res = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(res);
+					res = UnityEngine.Object.Instantiate(res);
 				else
 					XKLog.Log("Error", "InstantiateObjectFromBundle - Bundle '" + reference + "' does not contains '" + objName + "'");
 				
@@ -419,6 +419,7 @@ namespace JalbeVio.Asset
 					{
 						yield return m_CoroutineManager.StartCoroutine(LoadFromCache(localPath, binfo, (WWW res, bool b) => 
 						{
+							if (www != null && www != res)	www.Dispose();
 							www		= res;
 							valid	= b;
 						}));
@@ -441,6 +442,7 @@ namespace JalbeVio.Asset
 					{
 						yield return m_CoroutineManager.StartCoroutine(LoadFromNet(uri, limitToWifi, binfo, (WWW res, bool b) =>
 						{
+							if (www != null && www != res)	www.Dispose();
 							www			= res;
 							valid		= b;
 							saveFile	= b;
@@ -584,7 +586,7 @@ namespace JalbeVio.Asset
 			binfo.Error	= error;
 
 			if (!string.IsNullOrEmpty(error))
-				XKLog.Log(c_Tag, "BundleManager.LoadFromNet - Load fail: " + www.error);
+				XKLog.Log(c_Tag, "BundleManager.LoadFromNet - Load fail: " + error);
 			else if (www.assetBundle == null)
 				XKLog.Log(c_Tag, "BundleManager.LoadFromNet - Load fail: assetBundle is null");
 
@@ -638,7 +640,7 @@ namespace JalbeVio.Asset
 		{
 			XKLog.Log(c_Tag, "BundleManager.ProcessDownloadLibrary");
 			
-			foreach (BundleInfo binfo in m_Library.Values)
+			foreach (BundleInfo binfo in new List<BundleInfo>(m_Library.Values))
 			{
 				if (binfo.State != BundleInfo.EState.Downloading)
 				{
