@@ -431,7 +431,6 @@ namespace JalbeVio.Context
             if (m_WaitingForUsers && UsersAreReady())
             {
                 OnReadyUsers();
-                NetworkManager.SpawnError(EDisconnectionReason.LobbyMemberLeft);
             }
         }
         private bool UsersAreReady()
