@@ -116,7 +116,7 @@ namespace JalbeVio.Context.Message
         public static T UncastEnum<T>(object obj)
         {
             int val = UncastEnumAsInt(obj);
-            if (val < -1)
+            if (val == -1)
             {
                 return default(T);
             }
