@@ -93,6 +93,8 @@ namespace JalbeVio.Data
 
         private static void XMLWrite(IDictionaryEnumerator pair, XmlDocument xmlDoc, XmlNode tableNode)
         {
+            if (pair.Value == null)
+                return;
             var pairNode = (XmlElement)xmlDoc.CreateElement("Pair");
             tableNode.AppendChild(pairNode);
 
