@@ -98,7 +98,7 @@ namespace JalbeVio.Data
                     IO.LoadFile(path, out data);
                     if (data != null)
                     {
-                        content = Encoding.ASCII.GetString(data);
+                        content = Encoding.UTF8.GetString(data);
                     }
                     break;
             }
@@ -119,7 +119,7 @@ namespace JalbeVio.Data
             case RuntimePlatform.XboxOne:
                 string name;
                 IO.LoadFile(path, out name);
-                content = Encoding.ASCII.GetBytes(name);
+                content = IO.StringToBytes(name);
                 return;
             }
 
@@ -148,7 +148,7 @@ namespace JalbeVio.Data
                 case RuntimePlatform.WebGLPlayer:
                 case RuntimePlatform.PS4:
                 case RuntimePlatform.XboxOne:
-                    IO.SaveFile(path, fileName, System.Text.Encoding.ASCII.GetString(content));
+                    IO.SaveFile(path, fileName, IO.BytesToString(content));
                     return;
             }
             
@@ -164,7 +164,21 @@ namespace JalbeVio.Data
                     Singleton<SaveManager>.Instance.SetSaveDataValue(path + "/" + fileName, content);
                     return;
             }
-            IO.SaveFile(path, fileName, System.Text.Encoding.ASCII.GetBytes(content), SeekOrigin.Begin);
+            IO.SaveFile(path, fileName, System.Text.Encoding.UTF8.GetBytes(content), SeekOrigin.Begin);
+        }
+        private static string BytesToString(byte[] bytes)
+        {
+            var chars = new char[bytes.Length];
+            for (int i = 0; i < bytes.Length; i++)
+                chars[i] = (char)bytes[i];
+            return new string(chars);
+        }
+        private static byte[] StringToBytes(string str)
+        {
+            var bytes = new byte[str.Length];
+            for (int i = 0; i < str.Length; i++)
+                bytes[i] = (byte)str[i];
+            return bytes;
         }
         public static void SaveFile(string path, string fileName, byte[] content, SeekOrigin seek)
         {
