@@ -626,7 +626,12 @@ namespace JalbeVio.Data
 			int index = 0;
 			bool error = false;
 			// ---
-			object result = ParseBinary( data, ref index, out error );
+			object result = ( data.Length == 0 ) ? ParseBinaryHashtable( data, ref index, out error ) : ParseBinary( data, ref index, out error );
+			if( error )
+			{
+				XKLog.Log( "Error", "Binary file error: data could not be parsed" );
+				return( null );
+			}
 			if( result is Hashtable )
 			{
 				return( (Hashtable) result );
@@ -1380,6 +1385,13 @@ namespace JalbeVio.Data
 			int count = ParseBinaryInt( data, typed, ref index, out error );
 			if( error )
 			{
+				return( result );
+			}
+			// ---
+			if( count < 0 || count > data.Length - index )
+			{
+				XKLog.Log( "Error", "ParseBinaryHashtable: invalid entry count "+count );
+				error = true;
 				return( result );
 			}
 			// ---
