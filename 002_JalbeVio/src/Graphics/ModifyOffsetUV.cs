@@ -1,7 +1,7 @@
 /*
  * Scrolls a texture offset on the renderer's own material instance every frame, in one of three
- * motions, and stops while the Game pause layer is paused. Start copies the material's main
- * texture offset and registers with the PauseManager singleton, whose Pause and Resume calls
+ * motions, and stops while the Game pause layer is paused. Start copies the material's offset
+ * for m_TextureName and registers with the PauseManager singleton, whose Pause and Resume calls
  * toggle m_IsPaused. OnDestroy unregisters. Update advances m_CurrentOffset and writes it to the
  * texture property named m_TextureName.
  */
@@ -41,9 +41,8 @@ namespace JalbeVio.Graphics
 			if(GetComponent<Renderer>().IsValid(name + ".renderer"))
 			{
 				m_Material = GetComponent<Renderer>().material;
-				// The start value is read from the main texture offset even when m_TextureName
-				// names another property.
-				m_CurrentOffset = m_Material.mainTextureOffset;
+				// The start value is read from the texture property named by m_TextureName.
+				m_CurrentOffset = m_Material.GetTextureOffset(m_TextureName);
 
 				Register (PauseManager.ELayer.Game);
 			}
@@ -81,6 +80,9 @@ namespace JalbeVio.Graphics
 			base.OnDestroy();
 			
 			Unregister();
+
+			if (m_Material != null)
+				Destroy(m_Material);
 		}
 
 		#region IPausable
