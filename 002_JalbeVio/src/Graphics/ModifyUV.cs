@@ -136,12 +136,14 @@ namespace JalbeVio.Graphics
 		protected override void OnDestroy ()
 		{
 			base.OnDestroy();
+			if(m_Mesh != null)
+				s_MeshesModified.Remove(m_Mesh);
 			// The per-object copies that MeshFilter.mesh makes carry "Instance" in their name, so
 			// shared mesh assets are not destroyed here.
 			if(m_Mesh != null && m_Mesh.name.Contains("Instance"))
 				Destroy(m_Mesh);
 			if(m_OriginalMesh != null && m_OriginalMesh.name.Contains("Instance"))
-				Destroy(m_Mesh);
+				Destroy(m_OriginalMesh);
 			m_Mesh = null;
 			m_OriginalMesh = null;
 		}
@@ -222,6 +224,7 @@ namespace JalbeVio.Graphics
 		{
 			m_OverridenSheetName = sheetName;
 			m_SheetName	= ComputeSheetName();
+			m_AtlasType = GetClassFromName ( m_SheetName );
 
 			SetName(spriteName, reverseX, reverseY, modifyUVs);
 		}
@@ -465,8 +468,8 @@ namespace JalbeVio.Graphics
 
 				if (t == null)
 					XKLog.LogWithContext ("Error", "Unable to transform '" + str + "' to a type", transform);
-
-				s_AtlasTable.Add ( str, t );
+				else
+					s_AtlasTable.Add ( str, t );
 			}
 
 			return (System.Type)s_AtlasTable[str];
@@ -515,8 +518,11 @@ namespace JalbeVio.Graphics
 			else if(GetComponent<Renderer>() != null)
 			{
 				if(GetComponent<Renderer>().sharedMaterial != null)
-					sheetName = GetComponent<Renderer>().sharedMaterial.mainTexture.name;
-				else if (GetComponent<Renderer>().material != null)
+				{
+					if(GetComponent<Renderer>().sharedMaterial.mainTexture != null)
+						sheetName = GetComponent<Renderer>().sharedMaterial.mainTexture.name;
+				}
+				else if (GetComponent<Renderer>().material != null && GetComponent<Renderer>().material.mainTexture != null)
 					sheetName = GetComponent<Renderer>().material.mainTexture.name;
 			}
 
@@ -589,16 +595,17 @@ namespace JalbeVio.Graphics
 			else
 			{
 				UVData cachedData = (UVData)s_MeshesModified[m_Mesh];
-				// Only the rectangle is compared, and a match returns false without touching the
-				// UVs.
+				// The rectangle and the flips are compared, and a match returns false without
+				// touching the UVs.
 				if( pos == cachedData.UVPos &&
-					size == cachedData.UVSize )
+					size == cachedData.UVSize &&
+					m_ReverseX == m_ReversedX && m_ReverseY == m_ReversedY )
 					return false;
 				
-				// RevertUVs re-enters ApplyUVs with the identity rectangle and fromReverse true,
+				// This re-enters ApplyUVs with the identity rectangle and fromReverse true,
 				// which stops further nesting.
 				if(!fromReverse)
-					RevertUVs();
+					ApplyUVs( new Vector2( 0, 0 ), new Vector2( 1, 1 ), true );
 
 				s_MeshesModified[m_Mesh] = data;
 			}
