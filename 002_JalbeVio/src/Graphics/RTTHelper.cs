@@ -58,6 +58,23 @@ namespace JalbeVio.Graphics
 			m_Active = b;
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			for(int i=0; i<Camera.allCamerasCount; ++i)
+			{
+				Camera cam = Camera.allCameras[i];
+				if(cam.targetTexture == m_RenderTexture)
+					cam.targetTexture = null;
+			}
+			if(m_RenderTexture != null)
+			{
+				Destroy(m_RenderTexture);
+			}
+			if(m_Material != null)
+				Destroy(m_Material);
+		}
+
 		public void Toggle()
 		{
 			Activate(!m_Active);
