@@ -537,7 +537,7 @@ namespace JalbeVio
 
         public static bool IsArabic(char c)
         {
-			return (c >= (char)0x600 && c < (char)0x1D00);
+			return (c >= (char)0x600 && c < (char)0x700) || (c >= (char)0x750 && c < (char)0x780) || (c >= (char)0x8A0 && c < (char)0x900);
         }
 
         public static bool LoadLanguage(SystemLanguage language)
@@ -719,6 +719,10 @@ namespace JalbeVio
 				}
                 else
                 {
+					if (currcharacter == '\0')
+					{
+						continue;
+					}
 					if(IsDiacritic(nextChar) == false)
                     {
 						diacriticString += "⌂";
@@ -726,10 +730,7 @@ namespace JalbeVio
                     }
 					if (currcharacter == (char)1604)
 					{
-						bool isLamAlefIsolated = (nextNextCharacter == ' '
-						                          || nextNextCharacter == '\n'
-						                          || nextNextCharacter == 0
-						                          || prevprevCharacter == ' '
+						bool isLamAlefIsolated = (prevprevCharacter == ' '
 						                          || prevprevCharacter == '\n'
 						                          || prevprevCharacter == 0);
 						switch(nextCharacter)
@@ -738,25 +739,25 @@ namespace JalbeVio
 							convertedString += LamAlef((char)65275, IsLastChar(prevprevCharacter)
 							                           || isLamAlefIsolated || char.IsWhiteSpace(prevprevCharacter)).ToString(); // ﻻ
 							chars[nextCharacterIndex] = '\0';
-							++i;
+							if (nextCharacterIndex == i + 1) { ++i; }
 							continue;
 						case (char)1573: // Alef alif
 							convertedString += LamAlef((char)65273, IsLastChar(prevprevCharacter)
 							                           || isLamAlefIsolated || char.IsWhiteSpace(prevprevCharacter)).ToString(); // ﻹ
 							chars[nextCharacterIndex] = '\0';
-							++i;
+							if (nextCharacterIndex == i + 1) { ++i; }
 							continue;
 						case (char)1571: // Alef fatha
 							convertedString += LamAlef((char)65271, IsLastChar(prevprevCharacter)
 							                           || isLamAlefIsolated || char.IsWhiteSpace(prevprevCharacter)).ToString(); // ﻷ
 							chars[nextCharacterIndex] = '\0';
-							++i;
+							if (nextCharacterIndex == i + 1) { ++i; }
 							continue;
 						case (char)1570: // Alef dam
 							convertedString += LamAlef((char)65269, IsLastChar(prevprevCharacter)
 							                           || isLamAlefIsolated || char.IsWhiteSpace(prevprevCharacter)).ToString(); // ﻵ
 							chars[nextCharacterIndex] = '\0';
-							++i;
+							if (nextCharacterIndex == i + 1) { ++i; }
 							continue;
 						}
 					}
