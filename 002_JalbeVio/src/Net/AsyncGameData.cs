@@ -336,7 +336,7 @@ namespace JalbeVio.Net
 				XKLog.Log("Error", "AsyncGameData.AddStoredDatas - StoredDatas are not initialized yet!");
 				return false;
 			} else {
-				h[guid] = new System.Collections.ArrayList();
+				h[guid.ToString()] = new System.Collections.ArrayList();
 				m_State = m_DefaultModifiedState;
 				return true;
 			}
@@ -359,6 +359,7 @@ namespace JalbeVio.Net
 			else 
 			{
 				System.Collections.ArrayList msgs = null;
+				guid = guid.ToString();
 				if (h.Contains(guid)) 
 				{
 					msgs = (System.Collections.ArrayList)h[guid];
@@ -413,7 +414,7 @@ namespace JalbeVio.Net
 			else 
 			{
 				System.Collections.ArrayList al = RoundPlayerInfos;
-				if (al == null) 
+				if (al == null || al.Count == 0) 
 				{
 					XKLog.Log("Error", "AsyncGameData.UpdateRoundPlayerInfos - RoundPlayerInfos are not initialized yet!");
 					return false;
