@@ -109,7 +109,7 @@ namespace JalbeVio.Net
 			}
 			if(bParseError == true)
 			{
-                XKLog.Log("Warning", "ParseGameData - Invalid prefix, expected " + m_NetworkController.GamePrefix + ", got: " + Encoding.ASCII.GetString(raw, 0, gamePrefix.Length));
+                XKLog.Log("Warning", "ParseGameData - Invalid prefix, expected " + m_NetworkController.GamePrefix + ", got: " + Encoding.ASCII.GetString(raw, 0, Math.Min(raw.Length, gamePrefix.Length)));
                 return null;
 			}
 			
