@@ -142,6 +142,8 @@ namespace JalbeVio.Net.Gui
 
         protected virtual void DrawWaitClientWindowAdditionnalInfos()
         {
+            if (m_Owner.CurrentGame == null)
+                return;
             if (!m_Owner.CurrentGame.Locked)
             {
                 if (GUILayoutButton("Lock Game"))
