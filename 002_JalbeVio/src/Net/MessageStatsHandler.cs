@@ -203,8 +203,10 @@ namespace JalbeVio.Net
         {
             SNetworkTrafficStats stats = ComputeStats();
             List<KeyValuePair<Type, MessageStatsEntry>> sortedList = Dictionary2List(stats.Data);
+            ESortOrder previousSortType = m_SortType;
             m_SortType = ESortOrder.Descending;
             RefreshSort(sortedList, ESortCategory.TotalBandwidth);
+            m_SortType = previousSortType;
 
             StringBuilder str = new StringBuilder();
             int messageCount = stats.SentMessageCount + stats.ReceivedMessageCount;
