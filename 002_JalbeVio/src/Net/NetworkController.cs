@@ -611,6 +611,7 @@ namespace JalbeVio.Net {
             }
 
             XKLog.Log( NetworkManager.Tag, string.Format( "OnServerReceiveAskExistingPlayers - guid: {0} - user: {1} - m_GuidToINetworkable.Count: {2}", guid, playerDatas, m_GuidToINetworkable.Count ) );
+            bool countsForWaiting = m_WaitingGuids.Contains( guid ) && !m_WaitingGuidsToPlayerDatas.ContainsKey( guid );
             if( m_WaitingGuidsToPlayerDatas.ContainsKey( guid ) )
                 XKLog.Log( "Warning", "m_WaitingGuidsToPlayerDatas already contains " + guid );
 
@@ -630,8 +631,9 @@ namespace JalbeVio.Net {
                 }
             }
 
-            --m_PlayersToWait;
-            if( m_PlayersToWait == 0 ) {
+            if( countsForWaiting )
+                --m_PlayersToWait;
+            if( countsForWaiting && m_PlayersToWait == 0 ) {
 
                 var waitingPlayers = new ArrayList( m_WaitingGuids );
                 for( int i = 0; i < waitingPlayers.Count; ++i ) {
@@ -1074,10 +1076,10 @@ namespace JalbeVio.Net {
                 if( m_DataToSendWithLatency.Count > 0 ) {
                     float time = GetFakeTime();
                     while( m_DataToSendWithLatency.Count > 0 && m_DataToSendWithLatency[ 0 ].B <= time ) {
-                        if( m_DataToSendWithLatency[ 0 ].A != null )
-                            m_DataToSendWithLatency[ 0 ].A();
-                        if( m_DataToSendWithLatency.Count > 0 )
-                            m_DataToSendWithLatency.RemoveAt( 0 );
+                        NetworkEventDlg action = m_DataToSendWithLatency[ 0 ].A;
+                        m_DataToSendWithLatency.RemoveAt( 0 );
+                        if( action != null )
+                            action();
                     }
                 }
 
@@ -1085,10 +1087,10 @@ namespace JalbeVio.Net {
                     float time = GetFakeTime();
                     while( m_DataToReceiveWithLatency.Count > 0 && m_DataToReceiveWithLatency[ 0 ].B <= time ) {
 
-                        if( m_DataToReceiveWithLatency[ 0 ].A != null )
-                            m_DataToReceiveWithLatency[ 0 ].A();
-                        if( m_DataToReceiveWithLatency.Count > 0 )
-                            m_DataToReceiveWithLatency.RemoveAt( 0 );
+                        NetworkEventDlg action = m_DataToReceiveWithLatency[ 0 ].A;
+                        m_DataToReceiveWithLatency.RemoveAt( 0 );
+                        if( action != null )
+                            action();
                     }
                 }
 
