@@ -489,6 +489,7 @@ namespace JalbeVio.Net
 		{
 			int length = buffer.Length;
 			Buffer.BlockCopy(buffer, idx, buffer, 0, length - idx);
+			Array.Resize(ref buffer, length - idx);
 		}
 
 		protected void CheckGameData()
