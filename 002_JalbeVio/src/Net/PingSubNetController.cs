@@ -159,7 +159,7 @@ namespace JalbeVio.Net
 
             if (m_NetworkControllerBase.LocalPlayer.IsServer)
             {
-                if(!from.PlayerDatas.ReachLastPingCount)
+                if(!dest.PlayerDatas.ReachLastPingCount)
                     AskPingUpdate();
                 else
                 {
