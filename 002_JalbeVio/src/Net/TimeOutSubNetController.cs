@@ -281,9 +281,13 @@ namespace JalbeVio.Net
             }
             else
             {
-                XKLog.Log("Error", "Server TimeOut detected - playerName: " + players[0].PlayerDatas.Name);
-                m_NetworkController.Disconnect();
-                NetworkManager.SpawnError(EDisconnectionReason.TimeOut);
+                INetworkable server = players.Find(p => p.IsServer);
+                if (server != null)
+                {
+                    XKLog.Log("Error", "Server TimeOut detected - playerName: " + server.PlayerDatas.Name);
+                    m_NetworkController.Disconnect();
+                    NetworkManager.SpawnError(EDisconnectionReason.TimeOut);
+                }
             }
         }
 
