@@ -150,7 +150,7 @@ namespace JalbeVio.Pause
                 if (obj != null)
                 {
                     m_PausedObjects.Add(obj);
-                    m_SavedParameters[obj] = obj.Pause(layer);
+                    m_SavedParameters[new KeyValuePair<object, object>(layer, obj)] = obj.Pause(layer);
                 }
             }
         }
@@ -167,6 +167,10 @@ namespace JalbeVio.Pause
             {
                 return;
             }
+            if (!IsLayerPaused(layer))
+            {
+                return;
+            }
             int lastContollerIdx = m_PauseControllerIds.Count - 1; // dont remove lastmost (main pause id)
             if(lastContollerIdx > 0)
             {
@@ -178,8 +182,8 @@ namespace JalbeVio.Pause
                 IPausable obj = lst[i];
                 if (obj != null)
                 {
-                    object[] param = (object[])m_SavedParameters[obj];
-                    m_SavedParameters.Remove(obj);
+                    object[] param = (object[])m_SavedParameters[new KeyValuePair<object, object>(layer, obj)];
+                    m_SavedParameters.Remove(new KeyValuePair<object, object>(layer, obj));
                     m_PausedObjects.Remove(obj);
                     obj.Resume(param, layer);
                 }
