@@ -186,7 +186,7 @@ namespace JalbeVio
 		{
 			XKLog.Log("Physic", "PhysicManager.ResumePhysic: " + (m_PauseCounter - 1));
 			
-			m_Paused = false;
+			m_Paused = m_PauseCounter > 1;
 
 			if(--m_PauseCounter == 0 && m_RigidbodiesProps != null)
 			{
@@ -326,6 +326,17 @@ namespace JalbeVio
 			base.Clear();
 
 			m_PauseCounter = 0;
+			m_Paused = false;
+
+			foreach (object key in m_RigidbodiesProps.Keys)
+			{
+				PhysicProps props = (PhysicProps)m_RigidbodiesProps[key];
+				
+				if(props != null && props.Rigidbody != null)
+				{
+					RevertPhysicProps(props);
+				}
+			}
 
 			m_RigidbodiesProps.Clear();
         }
