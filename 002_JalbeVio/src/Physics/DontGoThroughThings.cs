@@ -67,7 +67,7 @@ namespace JalbeVio.Physics
 					float impactDist = (impactVector - rayStart).magnitude;
 					// then when will impact happen?
 					m_FramesBeforeCollision = (int)(impactDist / travelDist);
-					if(m_CCD && travelDist > m_MinimumExtent)
+					if(m_CCD && travelDist > m_MinimumExtent && impactDist <= travelDist)
 					{
 						impactVector -= extentVector;
 						// offset: don't put the point at hit location if about to "hug" a surface
