@@ -132,7 +132,7 @@ namespace JalbeVio.Physics
 		}
 		public bool YUnderOriginY(Vector3 position, Vector3 velocity, float timeElapsed)
 		{
-			if(position.y <= m_InitialPosition.y)
+			if(position.y < m_InitialPosition.y)
 			{
 				return true;
 			}
@@ -239,6 +239,12 @@ namespace JalbeVio.Physics
 				case EDefaultEndCondition.FromTimeToTime:
 					PredictPhysic(transform.position, m_WantedVelocity, m_StartDefinedTime, new ConditionCheck(this.DefinedTimedElapsed));
 					break;
+				case EDefaultEndCondition.Custom:
+					if(m_ConditionCheck != null)
+					{
+						PredictPhysic(transform.position, m_WantedVelocity, m_ConditionCheck);
+					}
+					break;
 				case EDefaultEndCondition.XAfterTargetPosX:
 					PredictPhysic(transform.position, m_WantedVelocity, new ConditionCheck(this.XAfterTargetPosX));
 					break;
@@ -270,12 +276,13 @@ namespace JalbeVio.Physics
 		// Private methods
 		private Vector3 PredictPhysicForVelocityPrediction(Vector3 position, Vector3 velocity, ConditionCheck ConditionCheck)
 		{
+			m_InitialPosition = position;
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
 			float tSqrt = t*t;
 			int i = 0;
 			
-			while(!ConditionCheck(position,velocity,i*Time.fixedDeltaTime) && i < m_MaxFrameCount ) 
+			while(!ConditionCheck(position,velocity,i*Time.fixedDeltaTime) && i < m_TrajectoryPos.Length ) 
 			{
 				Vector3 g = gravity;
 				Vector3 a = velocity * t;
@@ -288,7 +295,7 @@ namespace JalbeVio.Physics
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
-			while(i < m_MaxFrameCount)
+			while(i < m_TrajectoryPos.Length)
 			{
 				m_TrajectoryPos[i] = position;
 				++i;
@@ -330,6 +337,7 @@ namespace JalbeVio.Physics
 		// PredictPhysic With border == CustomMethod
 		public void PredictPhysic(Vector3 position, Vector3 velocity, ConditionCheck conditionCheck)
 		{
+			m_InitialPosition = position;
 			Vector3 gravity = UnityEngine.Physics.gravity; 
 			float t = Time.deltaTime;
 			float tSqrt = t*t;
@@ -359,6 +367,7 @@ namespace JalbeVio.Physics
 		// PredictPhysic with delay
 		public void PredictPhysic(Vector3 position, Vector3 velocity, float delay, ConditionCheck conditionCheck)
 		{
+			m_InitialPosition = position;
 			int Frame = Mathf.RoundToInt(delay/Time.fixedDeltaTime);
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
