@@ -173,16 +173,16 @@ namespace JalbeVio.Replay
 		public T GetEvent<T>() where T : RecordedEventBase, new()
 		{
 			T recordedEvent = default(T);
-			if (m_ManageMemory && m_EventRecycling[typeof(T)] is List<T>)
+			if (m_ManageMemory && m_EventRecycling[typeof(T)] is List<RecordedEventBase>)
 			{
-				List<T> recycled = (List<T>)m_EventRecycling[typeof(T)];
+				List<RecordedEventBase> recycled = (List<RecordedEventBase>)m_EventRecycling[typeof(T)];
 				if (recycled != null && recycled.Count > 0)
 				{
 					int index = recycled.Count - 1;
-					while (index > 0 && recordedEvent == null)
+					while (index >= 0 && recordedEvent == null)
 					{
 						if (recycled[index])
-							recordedEvent = recycled[index];
+							recordedEvent = recycled[index] as T;
 						else
 							index--;
 					}
