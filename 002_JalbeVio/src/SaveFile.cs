@@ -90,18 +90,23 @@ namespace JalbeVio
 
 			CreateSaveTable();
 
+			// In Binary Mode, the Editor defaults to Json for inspection.
+			// Json save has priority before Binary
+			if ( m_AllowModifyExtension && UnityEngine.Application.isEditor
+				&& m_OutputMode == EOutputMode.Binary )
+			{
+				m_OutputMode = EOutputMode.Json;
+
+				if ( !IO.FileExists( GetFilePath( true ) ) )
+				{
+					m_OutputMode = EOutputMode.Binary;
+				}
+			}
+
 			if ( IO.FileExists( GetFilePath( true ) ) )
 			{
 				try
 				{
-					// In Binary Mode, the Editor defaults to Json for inspection.
-					// Json save has priority before Binary
-					if ( m_AllowModifyExtension && UnityEngine.Application.isEditor
-						&& m_OutputMode == EOutputMode.Binary )
-					{
-						m_OutputMode = EOutputMode.Json;
-					}
-
 					LoadSave();
 				}
 				catch ( System.Exception e )
