@@ -91,7 +91,7 @@ namespace JalbeVio.SimpleMoves
                 return;
             }
 
-            transform.position = m_TransformToFollow.position + m_OffsetPosition;
+            transform.position = m_TransformToFollow.TransformPoint(m_OffsetPosition);
             transform.rotation = m_TransformToFollow.rotation * m_OffsetRotation;
         }
     }
