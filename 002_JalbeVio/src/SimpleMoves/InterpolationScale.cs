@@ -37,21 +37,22 @@ namespace JalbeVio.SimpleMoves
                 transform.localScale = ScaleA;
             else
             {
-                // World mode rewrites each component of both fields in place as the current world
-                // scale divided by it, so lossyScale.x 2 and ScaleA.x 4 give 0.5. The new ScaleA
+                // World mode treats both fields as world scales and divides each component by the
+                // parent's world scale, so parent lossyScale.x 2 and ScaleA.x 4 give 2. The result
                 // is then used as the local scale.
-                ScaleA.x = transform.lossyScale.x / ScaleA.x;
-                ScaleA.y = transform.lossyScale.y / ScaleA.y;
-                ScaleA.z = transform.lossyScale.z / ScaleA.z;
-                ScaleB.x = transform.lossyScale.x / ScaleB.x;
-                ScaleB.y = transform.lossyScale.y / ScaleB.y;
-                ScaleB.z = transform.lossyScale.z / ScaleB.z;
-                transform.localScale = ScaleA;
+                transform.localScale = ToLocal(ScaleA);
             }
 
             m_IsON = true;
             if (RandomizeStart) m_Timer = Random.Range(0f, InterpolationTime);
             else m_Timer = 0;
+        }
+
+        Vector3 ToLocal(Vector3 scale)
+        {
+            if (SpaceOfOperation == Space.Self || transform.parent == null) return scale;
+            var p = transform.parent.lossyScale;
+            return new Vector3(scale.x / p.x, scale.y / p.y, scale.z / p.z);
         }
 
         protected override void FixedUpdate()
@@ -94,7 +95,7 @@ namespace JalbeVio.SimpleMoves
                 if (!Repeat && m_Timer > InterpolationTime)
                 {
                     m_Timer = 0;
-                    transform.localScale = ScaleA;
+                    transform.localScale = ToLocal(ScaleA);
                     enabled = false;
                     return;
                 }
@@ -138,7 +139,7 @@ namespace JalbeVio.SimpleMoves
 
             // Vector3.Lerp clamps the factor to 0..1, so a timer outside one leg holds the nearest
             // endpoint.
-            transform.localScale = Vector3.Lerp(ScaleA, ScaleB, coef);
+            transform.localScale = Vector3.Lerp(ToLocal(ScaleA), ToLocal(ScaleB), coef);
         }
     }
 }
