@@ -23,9 +23,9 @@ namespace JalbeVio.SimpleMoves
 
             if (SpaceOfOperation == Space.World)
             {
-                Speed.x = (transform.lossyScale.x) / Speed.x;
-                Speed.y = (transform.lossyScale.y) / Speed.y;
-                Speed.z = (transform.lossyScale.z) / Speed.z;
+                Speed.x = Speed.x / (transform.parent != null ? transform.parent.lossyScale.x : 1f);
+                Speed.y = Speed.y / (transform.parent != null ? transform.parent.lossyScale.y : 1f);
+                Speed.z = Speed.z / (transform.parent != null ? transform.parent.lossyScale.z : 1f);
             }
         }
 
