@@ -62,6 +62,7 @@ namespace JalbeVio
             }
             else
             {
+                s_CreatorTable[t] = ctr;
                 if (s_Log)
                 {
                     XKLog.Log("Info", "SingletonConstructor : '" + t + "' constructor updated.");
@@ -105,7 +106,11 @@ namespace JalbeVio
             if (!s_InstanceTable.Contains(t))
             {
                 CreateInstanceTable(t);
-                (s_InstanceTable[t] as XKObject).Initialize();
+                XKObject created = s_InstanceTable[t] as XKObject;
+                if (created != null)
+                {
+                    created.Initialize();
+                }
             }
 
             return s_InstanceTable[t] as XKObject;
