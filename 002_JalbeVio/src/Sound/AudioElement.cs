@@ -90,8 +90,8 @@ namespace JalbeVio.Sound
 			m_Source.rolloffMode = rolloffMode;
 			m_Source.clip = clip;
 
-			m_FadeInDuration = fadeIn;
-			m_FadeOutDuration = fadeOut;
+			FadeInDuration = fadeIn;
+			FadeOutDuration = fadeOut;
 			m_PauseLayer = pauseLayer;
 
 			SourceVolume = AbsoluteVolume;
