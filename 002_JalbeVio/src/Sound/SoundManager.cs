@@ -978,7 +978,8 @@ namespace JalbeVio.Sound
 					if (!m_FreeAudioElements.ContainsKey(clip))
 						m_FreeAudioElements.Add(clip, new List<AudioElement>());
 
-					m_FreeAudioElements[clip].Add(element);
+					if (!m_FreeAudioElements[clip].Contains(element))
+						m_FreeAudioElements[clip].Add(element);
 				}
 			}
 
@@ -1075,7 +1076,8 @@ namespace JalbeVio.Sound
 			RemoveFromFadeOut(element);
 			RemoveFromChangeVolume(element);
 
-			m_MustFadeIn.Add(element);
+			if (!m_MustFadeIn.Contains(element))
+				m_MustFadeIn.Add(element);
 
 			element.FadeTimer = 0;
 			element.FadeOnceDuration = fadeInDuration;
@@ -1102,7 +1104,8 @@ namespace JalbeVio.Sound
 			RemoveFromFadeIn(element);
 			RemoveFromChangeVolume(element);
             
-			m_MustFadeOut.Add(element);
+			if (!m_MustFadeOut.Contains(element))
+				m_MustFadeOut.Add(element);
 
 			element.FadeTimer = 0;
 			element.FadeOnceDuration = fadeOutDuration;
@@ -1131,7 +1134,8 @@ namespace JalbeVio.Sound
 			RemoveFromFadeOut(element);
 
 			element.SettingForVolumeChanged(newVolume, changeDuration);
-			m_MustChangeVolume.Add(element);
+			if (!m_MustChangeVolume.Contains(element))
+				m_MustChangeVolume.Add(element);
 
 			if (m_ElementsRecorders.ContainsKey(element))
 			{
