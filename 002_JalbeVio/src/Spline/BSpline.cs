@@ -221,7 +221,7 @@ namespace JalbeVio.Spline
             if (m_DisplayOnOffMode && !Application.isPlaying || m_DisplayOnRuntime && Application.isPlaying)
             {
                 InitializeControlPoints();
-                if( m_ControlPoints.Count == 0)
+                if( m_ControlPoints.Count == 0 || !m_CanCompute)
                 {
                     return;
                 }
@@ -397,6 +397,7 @@ namespace JalbeVio.Spline
             // compute B-Spline vertices
             Vector3 targetPos = Vector3.zero;
             Vector3 targetRot = Vector3.zero;
+            Vector3 refRot = Vector3.zero;
             int targetSegment;
             float coeff;
 
@@ -429,7 +430,11 @@ namespace JalbeVio.Spline
                 targetPos += m_ControlPoints[targetSegment] * coeff;
                 if (m_UseInheritedRotation)
                 {
-                    targetRot += m_ControlPointRotation[targetSegment] * coeff;
+                    if (j == segment)
+                    {
+                        refRot = m_ControlPointRotation[targetSegment];
+                    }
+                    targetRot += UnwrapAngles(m_ControlPointRotation[targetSegment], refRot) * coeff;
                 }
             }
             m_ResultingVertices.Add(targetPos);
@@ -515,7 +520,7 @@ namespace JalbeVio.Spline
             }
 
             // if distance run is maximum, don't go any further !
-            if (vertexIndex == m_ResultingVertices.Count-1 && totalTraveledLength == m_CurveLength)
+            if (vertexIndex == m_ResultingVertices.Count && lengthTraveled >= m_CurveLength)
             {
                 return m_CurveLength;
             }
@@ -527,7 +532,7 @@ namespace JalbeVio.Spline
             // ROTATION COMPUTATION //
             if( m_UseInheritedRotation)
             {
-                resultingRotation = m_ResultingRotations[startIndex] + m_ResultingRotations[endIndex];
+                resultingRotation = (m_ResultingRotations[startIndex] + UnwrapAngles(m_ResultingRotations[endIndex], m_ResultingRotations[startIndex])) * 0.5f;
             }
 
             // trajectory determines rotation which does not depend on control points.
@@ -556,7 +561,7 @@ namespace JalbeVio.Spline
             while (totalTraveledLength != m_CurveLength && lengthTraveled + (nextSegment*speed).magnitude > totalTraveledLength)
             {
                 // check if it goes not further than it can, and if it is further than the traveled segment.
-                if (targetPos.magnitude > nextSegment.magnitude && vertexIndex !=  m_ResultingVertices.Count - 1)
+                if ((targetPos - currStartPos).magnitude > nextSegment.magnitude && vertexIndex !=  m_ResultingVertices.Count - 1)
                 {
                     endIndex++;
                     currEndPos = m_ResultingVertices[endIndex];
@@ -568,7 +573,7 @@ namespace JalbeVio.Spline
                     // ROTATION COMPUTATION //
                     if( m_UseInheritedRotation)
                     {
-                        resultingRotation = m_ResultingRotations[startIndex] + m_ResultingRotations[endIndex];
+                        resultingRotation = (m_ResultingRotations[startIndex] + UnwrapAngles(m_ResultingRotations[endIndex], m_ResultingRotations[startIndex])) * 0.5f;
                     }
                     if (m_UseTrajectoryRotation)
                     {
@@ -610,10 +615,7 @@ namespace JalbeVio.Spline
             }
 
             // interpolate rotation considering the set smoothing 
-            targetRot.w = Mathf.Lerp(movingItem.rotation.w, targetRot.w, smoothRotation);
-            targetRot.x = Mathf.Lerp(movingItem.rotation.x, targetRot.x, smoothRotation);
-            targetRot.y = Mathf.Lerp(movingItem.rotation.y, targetRot.y, smoothRotation);
-            targetRot.z = Mathf.Lerp(movingItem.rotation.z, targetRot.z, smoothRotation);
+            targetRot = Quaternion.Slerp(movingItem.rotation, targetRot, smoothRotation);
 
             movingItem.position = targetPos;
             movingItem.rotation = targetRot;
@@ -650,6 +652,16 @@ namespace JalbeVio.Spline
                 bFunction += Mathf.Pow(-1, k) * (numerator / denominator);
             }
             return (m + 1) * bFunction;
+        }
+
+        /// <summary>
+        /// Returns angles expressed within 180 degrees of the reference angles.
+        /// </summary>
+        private static Vector3 UnwrapAngles(Vector3 angles, Vector3 reference)
+        {
+            return new Vector3(reference.x + Mathf.Repeat(angles.x - reference.x + 180f, 360f) - 180f,
+                reference.y + Mathf.Repeat(angles.y - reference.y + 180f, 360f) - 180f,
+                reference.z + Mathf.Repeat(angles.z - reference.z + 180f, 360f) - 180f);
         }
 
         // CHECKING FUNCTIONS ////////
