@@ -60,7 +60,7 @@ namespace JalbeVio.Steering
             {
                 Gizmos.color = Color.blue;
                 DesiredVelocity -= DesiredVelocity.normalized * m_StartBrakeDistance;
-                Gizmos.DrawLine(Vehicle.Position, Vehicle.Position + DesiredVelocity - DesiredVelocity.normalized * m_StartBrakeDistance);
+                Gizmos.DrawLine(Vehicle.Position, Vehicle.Position + DesiredVelocity);
 
                 Gizmos.color = Color.cyan + Color.gray;
                 Gizmos.DrawLine(Target, Target - DesiredVelocity.normalized * m_StartBrakeDistance);
