@@ -21,16 +21,18 @@ namespace JalbeVio.Steering
 		protected override Vector3 CalculateForce() {
             Vector3 pos = Vehicle.PredictFuturePosition(m_PredictionTime);
 			Vector3 posHack = Vector3.zero;
+			bool inZone = pos.x > (m_MinBounds.x - m_Margin) && pos.x < (m_MaxBounds.x + m_Margin)
+				&& pos.z > (m_MinBounds.y - m_Margin) && pos.z < (m_MaxBounds.y + m_Margin);
 			
-			if (pos.x > (m_MinBounds.x - m_Margin)	&& Vehicle.Position.x < (m_MaxBounds.x + m_Margin) )
+			if (inZone && pos.x > (m_MinBounds.x - m_Margin)	&& Vehicle.Position.x < (m_MaxBounds.x + m_Margin) )
 				return Vehicle.GetSeekForce(new Vector3(m_MinBounds.x - m_Margin, pos.y, pos.z), float.MinValue);			
-			if (pos.x < (m_MaxBounds.x + m_Margin)	&& Vehicle.Position.x > (m_MinBounds.x - m_Margin))	
+			if (inZone && pos.x < (m_MaxBounds.x + m_Margin)	&& Vehicle.Position.x > (m_MinBounds.x - m_Margin))	
 				return Vehicle.GetSeekForce(new Vector3(m_MaxBounds.x + m_Margin, pos.y, pos.z), float.MinValue);	
 			
 			
-			if (pos.z > (m_MinBounds.y - m_Margin)	&& Vehicle.Position.z < (m_MaxBounds.y + m_Margin) )
+			if (inZone && pos.z > (m_MinBounds.y - m_Margin)	&& Vehicle.Position.z < (m_MaxBounds.y + m_Margin) )
 				return Vehicle.GetSeekForce(new Vector3(pos.x, pos.y, m_MinBounds.y - m_Margin), float.MinValue);
-			if (pos.z < (m_MaxBounds.y + m_Margin)	&& Vehicle.Position.z > (m_MinBounds.y - m_Margin))	
+			if (inZone && pos.z < (m_MaxBounds.y + m_Margin)	&& Vehicle.Position.z > (m_MinBounds.y - m_Margin))	
 				return Vehicle.GetSeekForce(new Vector3(pos.x, pos.y, m_MaxBounds.y + m_Margin), float.MinValue);
 			
 			
