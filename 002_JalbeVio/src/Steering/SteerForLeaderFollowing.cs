@@ -18,7 +18,7 @@ namespace JalbeVio.Steering
         {
             Vector3 followDir = Vector3.zero;
             bool followBehind = true;
-            Vector3 localPos = m_Leader.transform.worldToLocalMatrix * Vehicle.Position;
+            Vector3 localPos = m_Leader.transform.worldToLocalMatrix.MultiplyPoint(Vehicle.Position);
             if (localPos.z > 0 && localPos.z < m_Leader.MaxSpeed)
             {
                 localPos.z = 0;
