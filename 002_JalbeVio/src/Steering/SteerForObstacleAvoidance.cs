@@ -20,7 +20,7 @@ namespace JalbeVio.Steering
             RaycastHit rayHit;
             if (UnityEngine.Physics.SphereCast(new Ray(Vehicle.Position, transform.forward), Vehicle.Radius, out rayHit, m_PredictionDistance, m_TestedLayers))
             {
-                localPos = transform.worldToLocalMatrix * rayHit.transform.position;
+                localPos = transform.worldToLocalMatrix.MultiplyPoint(rayHit.transform.position);
                 localPos.z = 0;
                 localPos = transform.localToWorldMatrix * (-localPos) * Vehicle.MaxSpeed;
             }
