@@ -84,7 +84,7 @@ namespace JalbeVio.UI
                 {
                     m_CurrentScale.y = 0.0f;
                     m_Container.localScale = m_CurrentScale;
-                    m_Container.gameObject.SetActive(false);
+                    m_Container.gameObject.SetActive(m_CurrentState == EDropState.Opening);
                 }
             }
 
@@ -231,6 +231,11 @@ namespace JalbeVio.UI
             m_CurrentScale.y = immediate ?
                 target :
                 Mathf.Lerp(m_CurrentScale.y, target, Time.deltaTime * 12.0f);
+
+            if (Mathf.Approximately(m_CurrentScale.y, target) == true)
+            {
+                m_CurrentScale.y = target;
+            }
 
             if (m_Container != null)
             {
