@@ -540,7 +540,8 @@ namespace JalbeVio
 			if (Application.platform != RuntimePlatform.WindowsEditor     &&
 				Application.platform != RuntimePlatform.WindowsPlayer  &&
 				Application.platform != RuntimePlatform.OSXEditor 		  &&
-				Application.platform != RuntimePlatform.OSXPlayer)
+				Application.platform != RuntimePlatform.OSXPlayer     &&
+				m_KeyboardItemID != "")
 			{
 				if (OnKeyboardEnded != null)
 					OnKeyboardEnded (m_KeyboardItemID, "");
@@ -975,14 +976,15 @@ namespace JalbeVio
 		public static float ContinuousFingerTolerance { set{ Singleton<Uninput>.Instance.m_ContinuousFingerTolerance = value; } }
 		public static void InvalidateTouch (int i)
 		{
-			if (Singleton<Uninput>.Instance.m_Touches[i].Phase == EPhase.Leave)
+			int slot = Singleton<Uninput>.Instance.m_FinalTouches[i].FingerID;
+			if (Singleton<Uninput>.Instance.m_FinalTouches[i].Phase == EPhase.Leave)
 			{
-				Singleton<Uninput>.Instance.m_Touches[i].Phase = EPhase.InvalidLeave;	
+				Singleton<Uninput>.Instance.m_Touches[slot].Phase = EPhase.InvalidLeave;	
 				Singleton<Uninput>.Instance.m_FinalTouches[i].Phase = EPhase.InvalidLeave;	
 			}
 			else 
 			{
-				Singleton<Uninput>.Instance.m_Touches[i].Phase = EPhase.Invalid;
+				Singleton<Uninput>.Instance.m_Touches[slot].Phase = EPhase.Invalid;
 				Singleton<Uninput>.Instance.m_FinalTouches[i].Phase = EPhase.Invalid;
 			}
 		}
