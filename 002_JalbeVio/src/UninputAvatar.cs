@@ -212,6 +212,10 @@ namespace JalbeVio
 						case c_RefScreenOrientation:
 							UnserializeScreenOrientation(reference, list, from, ref index);
 							break;
+						case c_RefMotion:
+							Uninput.DeviceOrientation = (DeviceOrientation)((int)list[index++]);
+							Uninput.Acceleration = new Vector3((float)list[index++], (float)list[index++], (float)list[index++]);
+							break;
 					}
 				}
 			}
@@ -810,7 +814,8 @@ namespace JalbeVio
 		// Local updates
 		public void OnScreenOrientationChanged(ScreenOrientation from, ScreenOrientation to)
 		{
-			Uninput.Avatar.ShouldRecomputeGUI = true;
+			if(Uninput.Avatar != null)
+				Uninput.Avatar.ShouldRecomputeGUI = true;
 		}
 
 		private void ComputeScreenChange()
