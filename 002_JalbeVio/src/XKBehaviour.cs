@@ -110,17 +110,17 @@ namespace JalbeVio
 
         protected static string CleanObjectName(string str)
         {
-            if (str.Contains(" (Instance)"))
+            if (str.EndsWith(" (Instance)"))
             {
                 str = str.Remove(str.Length - " (Instance)".Length);
             }
 
-            if (str.Contains("(Clone)"))
+            if (str.EndsWith("(Clone)"))
             {
                 str = str.Remove(str.Length - "(Clone)".Length);
             }
 
-            if (str.Contains("_iDevice"))
+            if (str.EndsWith("_iDevice"))
             {
                 str = str.Remove(str.Length - "_iDevice".Length);
             }
