@@ -92,7 +92,7 @@ namespace JalbeVio
             }
             else
             {
-                xkBehaviour.IsValid(coroutine.ToString());
+                XKLog.Log("Error", "CoroutineManager.StartCoroutine: no behaviour available for coroutine");
             }
 
             return null;
