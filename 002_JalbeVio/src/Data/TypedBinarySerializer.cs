@@ -265,8 +265,8 @@ namespace JalbeVio.Data
 			byte[] tab = null;
 			if( string.IsNullOrEmpty(obj) == false )
 			{
-				// ASCII: 1 byte = 1 char
-				tab = Encoding.ASCII.GetBytes( obj );
+				// UTF-8: 1 byte = 1 char for ASCII text
+				tab = Encoding.UTF8.GetBytes( obj );
 			}
 			// ---
 			binList.AddRange( ToBinary( (tab!=null)?tab.Length:0, typed ) );
@@ -1009,7 +1009,7 @@ namespace JalbeVio.Data
 				return( "" );
 			}
 			// ---
-			string result = Encoding.ASCII.GetString( data, index, length );
+			string result = Encoding.UTF8.GetString( data, index, length );
 			index += length;
 			// ---
 			return( result );
