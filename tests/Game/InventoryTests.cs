@@ -26,6 +26,22 @@ namespace Tests.Game
 		}
 
 		[Fact]
+		public void TwoNuclearBlastsInARowLeaveTheCameraWhereItWas()
+		{
+			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
+			game.IsDebug = true;
+			EnterFirstLevel(game);
+			Vector3 camera = Camera.main.transform.position;
+
+			// The second missile explodes while the first blast still shakes the screen.
+			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			Type("tap 1010 10", "tap 373 680", "tap 300 400", "frames 40");
+			Type("key Escape", "frames 2", "press Produce all items", "tap 1010 10", "tap 373 680", "tap 700 400", "frames 300");
+			Assert.Empty(Object.FindObjectsOfType(typeof(ExplosionNuclear)));
+			Assert.Equal(camera, Camera.main.transform.position);
+		}
+
+		[Fact]
 		public void APlacedDroneRepairsEatenSquares()
 		{
 			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
