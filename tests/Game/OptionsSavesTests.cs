@@ -183,6 +183,29 @@ namespace Tests.Game
 		}
 
 		[Fact]
+		public void EveryLevelWonIsKeptAfterQuitAndANewStart()
+		{
+			GameManager game = GameBoot.Boot();
+			Reach<MainMenuState>(game);
+			string data = Application.HostDataFolder;
+			for (int i = 0; i < game.LevelsCount; ++i)
+			{
+				game.SelectCity(game.CurrentLevel.LevelCity.MarkerDatas.CityId);
+				Assert.True(game.OnLevelFinished());
+			}
+			Assert.True(game.HasFinishedAllLevels);
+			PlayerLoop.Quit();
+
+			TestHost.Fresh();
+			global::Start.Scene.SetFolders(data);
+			game = global::Start.Scene.LoadGame(null);
+			GameBoot.RunUntil(() => game.IsInitialized, 1200);
+
+			Assert.True(game.HasFinishedAllLevels);
+			Assert.Equal((byte)game.LevelsCount, LevelId(game));
+		}
+
+		[Fact]
 		public void AnalyticsEventsReachTheService()
 		{
 			List<string> log = new List<string>();
