@@ -37,6 +37,19 @@ namespace Tests.Framework
 			Assert.Equal("Ada", second.GetValue("Name"));
 		}
 
+		[Theory]
+		[InlineData(SaveFile.EOutputMode.Json)]
+		[InlineData(SaveFile.EOutputMode.Binary)]
+		public void SavedTextKeepsItsAccents(SaveFile.EOutputMode mode)
+		{
+			TestHost.Fresh();
+			SaveManager first = NewSaveManager(mode);
+			first.SetValue("Name", "Zo\u00eb \u00c5ngstr\u00f6m");
+			first.WriteSaves();
+
+			Assert.Equal("Zo\u00eb \u00c5ngstr\u00f6m", NewSaveManager(mode).GetValue("Name"));
+		}
+
 		[Fact]
 		public void LocalizationReadsTextsById()
 		{
