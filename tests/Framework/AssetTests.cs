@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -57,6 +58,26 @@ namespace Tests.Framework
 			Assert.Equal(server.Url + "lib/Hero.unity3d", again.Library["Hero.unity3d"].Url);
 			Assert.Equal(BundleManager.EProcessOrder.CacheOnly, Load(again, server.Url + "lib/Hero.unity3d"));
 			Assert.Equal(requests, server.Count);
+		}
+
+		[Fact]
+		public void LibraryDownloadGoesOnWhenABundleIsAskedMeanwhile()
+		{
+			TestHost.Fresh();
+			byte[] bundle = Bundle("Config.txt", "hello");
+			using LocalServer server = new LocalServer((c, n) => c.Response.OutputStream.Write(bundle, 0, bundle.Length));
+			BundleManager bundles = Singleton<BundleManager>.Instance;
+			List<object> loaded = new List<object>();
+			bundles.LoadAssetBundle(null, server.Url + "Hero.unity3d", args => loaded.Add(args[0]));
+			bundles.LoadAssetBundle(null, server.Url + "Villain.unity3d", args => loaded.Add(args[0]));
+			Assert.True(FrameworkHost.RunUntil(() => loaded.Count == 2));
+
+			loaded.Clear();
+			bundles.DownloadLibrary(args => loaded.Add(args[0]));
+			bundles.LoadAssetBundle(null, server.Url + "Extra.unity3d", args => loaded.Add(args[0]));
+
+			Assert.True(FrameworkHost.RunUntil(() => loaded.Count == 3));
+			Assert.Equal(new object[] { "Extra.unity3d", "Hero.unity3d", "Villain.unity3d" }, loaded.OrderBy(r => r).ToArray());
 		}
 	}
 }
