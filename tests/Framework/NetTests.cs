@@ -227,5 +227,31 @@ namespace Tests.Framework
 				NetworkController.DisconnectedPlayer -= onLeft;
 			}
 		}
+
+		[Fact]
+		public void OtherClientStaysWhenAClientTimesOut()
+		{
+			NetworkManager.s_TimeOutValue = 2f;
+			HostAndJoin();
+			NetworkControllerUnity second = new GameObject("Client2").AddComponent<NetworkControllerUnity>();
+			try
+			{
+				PlayerData datas = new PlayerData();
+				datas.Name = "Second";
+				second.ConnectToServer((GameDataUnity)m_Host.CurrentGame, datas);
+				Assert.True(RunUntil(() => m_Host.PlayerCount == 3 && m_Client.PlayerCount == 3 && second.NetState == ENetState.Playing), "the second client did not join");
+
+				// the second client stops answering: the host times it out and tells the first client
+				second.Socket.Close();
+				second.enabled = false;
+				Assert.True(RunUntil(() => m_Host.PlayerCount == 2 && m_Client.PlayerCount == 2, 10), "the silent client was not dropped");
+				Assert.Equal(ENetState.Playing, m_Client.NetState);
+				Assert.Equal(new[] { "Host", "Client" }, m_Client.GetOrdererUsers().Select(u => u.PlayerDatas.Name));
+			}
+			finally
+			{
+				second.Socket.Close();
+			}
+		}
 	}
 }
