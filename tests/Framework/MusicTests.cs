@@ -45,5 +45,32 @@ namespace Tests.Framework
 			Frames(70);
 			Assert.DoesNotContain(group.GetElements(), e => e.IsPlaying);
 		}
+
+		[Fact]
+		public void SoundsStoppedTwiceOrFadedTwiceStayApart()
+		{
+			TestHost.Fresh();
+			SoundManager sound = Singleton<SoundManager>.Instance;
+			sound.AddGroup(EAudioGroup.SFX, null);
+			sound.AddClipPath("Shot", "Sounds/Shot");
+			AudioElement Shoot() { return sound.Play("Shot", EAudioGroup.SFX, PauseManager.ELayer.Game, 0, 0, false, false, false); }
+
+			// A stopped sound is stopped again when its whole group is stopped.
+			AudioElement first = Shoot();
+			sound.Stop(first);
+			sound.StopAllSoundsFromGroup(EAudioGroup.SFX, false, false);
+			AudioElement a = Shoot();
+			AudioElement b = Shoot();
+			Assert.NotSame(a, b);
+			Assert.True(a.IsPlaying && b.IsPlaying);
+
+			// Asked twice, a one-second fade out still takes one second.
+			sound.FadeOut(a, 1f);
+			sound.FadeOut(a, 1f);
+			for (int i = 0; i < 45; i++) { PlayerLoop.RunFrame(); sound.Update(); }
+			Assert.True(a.IsPlaying);
+			for (int i = 0; i < 20; i++) { PlayerLoop.RunFrame(); sound.Update(); }
+			Assert.False(a.IsPlaying);
+		}
 	}
 }
