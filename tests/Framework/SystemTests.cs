@@ -5,7 +5,9 @@ using JalbeVio.Battery;
 using JalbeVio.Graphics;
 using JalbeVio.Pause;
 using JalbeVio.Stats;
+using JalbeVio.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Framework
@@ -95,6 +97,25 @@ namespace Tests.Framework
 			Assert.Equal(new Vector3(-1.5f, 0f, -1f), mesh.vertices[0]);
 			Assert.Equal(new Vector3(1.5f, 0f, 1f), mesh.vertices[3]);
 			Assert.Equal(new Vector3(3f, 0f, 2f), mesh.bounds.size);
+		}
+
+		[Fact]
+		public void DropdownOpenedBeforeItsFirstFrameOpensAndThenClosesFully()
+		{
+			TestHost.Fresh();
+			GameObject menu = new GameObject("Menu");
+			GameObject list = new GameObject("List");
+			list.transform.SetParent(menu.transform);
+			list.AddComponent<VerticalLayoutGroup>();
+			XKDropdown dropdown = menu.AddComponent<XKDropdown>();
+			dropdown.Open();
+			PlayerLoop.RunFrame();
+
+			Assert.True(FrameworkHost.RunUntil(() => list.transform.localScale.y == 1f));
+			Assert.True(list.activeSelf);
+			dropdown.Close();
+			Assert.True(FrameworkHost.RunUntil(() => !list.activeSelf));
+			Assert.Equal(0f, list.transform.localScale.y);
 		}
 	}
 }
