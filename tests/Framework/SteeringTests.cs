@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JalbeVio.Physics;
 using JalbeVio.SimpleMoves;
 using JalbeVio.Spline;
 using JalbeVio.Steering;
@@ -87,6 +88,36 @@ namespace Tests.Framework
 			Assert.InRange(Vector3.Distance(looped ? (points[3] + points[0]) / 2f : points[0], spline.GetStartingPoint()), 0f, 0.01f);
 			Assert.InRange(Vector3.Distance(item.position, looped ? spline.GetStartingPoint() : points[3]), 0f, 0.3f);
 			Assert.Contains(path, p => Vector3.Distance(p, new Vector3(3.5f, 0f, 2f)) < 0.6f);
+		}
+
+		[Fact]
+		public void MoveAlongSplineStopsAtItsEndTurnedAsItsPoints()
+		{
+			TestHost.Fresh();
+			List<Vector3> points = new List<Vector3> { new Vector3(0f, 0f, 0f), new Vector3(4f, 0f, 0f), new Vector3(4f, 0f, 4f), new Vector3(0f, 0f, 4f) };
+			List<Vector3> turns = new List<Vector3> { new Vector3(0f, 90f, 0f), new Vector3(0f, 90f, 0f), new Vector3(0f, 90f, 0f), new Vector3(0f, 90f, 0f) };
+			BSpline spline = BSpline.CreateBSpline(new GameObject("Curve"), points, 10, turns, false, false, true);
+			Transform item = new GameObject("Item").transform;
+			item.position = spline.GetStartingPoint();
+			float length = 0f;
+			for (int i = 0; i < 300; i++)
+				length = spline.MoveAlongSpline(item, Vector3.zero, length, 0.5f, 1f);
+
+			Assert.InRange(Vector3.Distance(item.position, points[3]), 0f, 0.3f);
+			Assert.Equal(90f, item.eulerAngles.y, 1);
+		}
+
+		[Fact]
+		public void PredictVelocityNeededLandsOnARaisedTarget()
+		{
+			TestHost.Fresh();
+			PhysicPredictionComponent cannon = new GameObject("Cannon").AddComponent<PhysicPredictionComponent>();
+			cannon.ConditionToCheck = cannon.YUnderOriginY;
+			cannon.TargetPosition = new Vector3(20f, 3f, 0f);
+			cannon.PredictVelocityNeeded(new Vector3(0f, 3f, 0f), new Vector3(1f, 1f, 0f).normalized);
+
+			cannon.PredictPhysic(new Vector3(0f, 3f, 0f), cannon.ComputedVelocity, cannon.YUnderOriginY);
+			Assert.Contains(cannon.TrajectoryPos, p => Vector3.Distance(p, new Vector3(20f, 3f, 0f)) < 0.5f);
 		}
 
 		[Fact]
