@@ -127,7 +127,6 @@ public class Spawner : XKObject, IFSMOwner<Spawner>
                     list.Add(i);
                 }
             }
-            int pass = 0;
             while (list.Count > 0 && powerFactor > 0)
             {
                 int index = list[UnityEngine.Random.Range(0, list.Count)];
@@ -139,7 +138,6 @@ public class Spawner : XKObject, IFSMOwner<Spawner>
                 {
                     AddSpawnable(randomSwarmDatas.EnemyType, aiFactory, randomSwarmDatas.Count, randomSwarmDatas.EnemyType == AI.ESpriteType.Rot, ref powerFactor);
                 }
-                pass++;
             }
         }
         for (int j = 0; j < m_SpawnerDatas.SwarmDatas.Length; j++)

@@ -670,7 +670,6 @@ namespace JalbeVio
 				char nextChar = '\0';
 				char currcharacter = chars[i];
 				char nextCharacter = '\0';
-				char nextNextCharacter = '\0';
 				char prevprevCharacter = '\0';
 				int nextCharacterIndex = -1;
 				bool hasNextChar = false;
@@ -683,12 +682,6 @@ namespace JalbeVio
 					hasNextChar = !IsPunctuation(chars[ j ]);
 					nextCharacter = chars[ j ];
 					nextCharacterIndex = j;
-				}
-				j++;
-				while (j < chars.Length && IsDiacritic(chars[j])) { j++; }
-				if (j < chars.Length)
-				{
-					nextNextCharacter = chars[ j];
 				}
 				while (k >= 0 && IsDiacritic(chars[k])) { k-- ;}
 				if (k >= 0)
