@@ -136,7 +136,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 	private SoundManager						m_SoundManager = null;
 	private PauseManager						m_PauseManager = null;
 	private CoroutineManager					m_CoroutineManager;
-	private JalbeVio.Asset.DownloadManager				m_DownloadManager;
+	private DownloadManager				m_DownloadManager;
 	private AnalyticsManager					m_AnalyticsManager;
 	private AdsManager							m_AdsManager;
 	private IAPManager							m_IAPManager;
@@ -625,7 +625,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 		Singleton< PauseManager >.GetInstance( out m_PauseManager );
 		Singleton< SoundManager >.GetInstance( out m_SoundManager );
 		Singleton< CoroutineManager >.GetInstance( out m_CoroutineManager );
-		Singleton< JalbeVio.Asset.DownloadManager >.GetInstance( out m_DownloadManager );
+		Singleton< DownloadManager >.GetInstance( out m_DownloadManager );
 		Singleton< AnalyticsManager >.GetInstance( out m_AnalyticsManager );
 		CalsaRa.Analytics.CalsaRaAnalytics.Initialize();
 		Singleton< AdsManager >.GetInstance( out m_AdsManager );
@@ -664,7 +664,7 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 		}
 
 
-		XKLog.Log("Error", 		"HG14".ToString() );
+		XKLog.Log("Error", 		CalsaRa.Svn.SvnVersion.c_Revision );
 	}
 	
 	

@@ -307,7 +307,7 @@ public class LaserVisual
     {
         Vector3 start = m_LaserBehaviour != null ? m_LaserBehaviour.transform.position : m_Laser.StartPos;
         Vector3 direction = Direction;
-        float along = Mathf.Clamp(Vector2.Dot((Vector2)(position - start), (Vector2)direction), 0f, VisualLength);
+        float along = Mathf.Clamp(Vector2.Dot(position - start, direction), 0f, VisualLength);
         Vector3 result = start + direction * along;
         result.z = start.z;
         return result;

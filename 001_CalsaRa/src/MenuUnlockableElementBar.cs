@@ -134,8 +134,7 @@ public sealed class MenuUnlockableElementBar<T> : MenuUnlockableElement<T> where
 		}
 		
 		// Update bar
-		float temp = (float)level * c_MaxLevelReverse;
-		BarScaleX = m_MaxSizeX * temp;
+		BarScaleX = m_MaxSizeX * (level * c_MaxLevelReverse);
 
 		// Update text
 		string str = string.Format ("{0} {1} / {2}", m_LevelTxtBase, level.ToString (), 10.ToString ());

@@ -100,7 +100,7 @@ public sealed class OptionsMenuState : GameMenuState
         if (m_VersionNumber.IsValid("Version"))
         {
             var textMesh = m_VersionNumber.GetComponent<tk2dTextMesh>();
-            textMesh.SetupTk2dTextMesh("HG14".ToString());
+            textMesh.SetupTk2dTextMesh(CalsaRa.Svn.SvnVersion.c_Revision);
             m_VersionNumber.SetActive(m_Owner.ShouldDisplayVersionNumber);
         }
 

@@ -142,7 +142,7 @@ public class SoundConfig : XKObject
 			m_CurrentAmbiantReference = clipRef;
 			m_CurrentMusic = soundManager.Play(clipRef,
 																				clipRef == EAmbient.InGame ? (object)ELCAudioGroup.InGameMusic : (object)JalbeVio.Sound.Const.EAudioGroup.Music,
-																				JalbeVio.Pause.PauseManager.ELayer.Game,
+																				PauseManager.ELayer.Game,
 																				c_MusicFadeIn,
 																				c_MusicFadeOut,
 																				false,
@@ -172,7 +172,7 @@ public class SoundConfig : XKObject
 		{
 			Singleton<SoundManager>.Instance.Play(clipRef,
 																						groupRef,
-																						JalbeVio.Pause.PauseManager.ELayer.Game,
+																						PauseManager.ELayer.Game,
 																						0,
 																						0,
 																						c_SFXVol,

@@ -4,7 +4,7 @@ namespace JalbeVio
 {
     /// <summary>
     /// Facts about the device the game runs on. CloudDataPath is the folder whose files the device keeps in
-    /// its cloud backup; here, where no cloud service exists, the "Cloud" folder under
+    /// its cloud backup: the "Cloud" folder under
     /// Application.persistentDataPath.
     /// </summary>
     public static class Device

@@ -109,15 +109,15 @@ namespace JalbeVio
         return new WWW(url, (wwwData as WWWDataForm).Form);
       if (wwwData is WWWDataHeader)
       {
-        var curRwwwData = wwwData as WWWDataHeader;
+        var headerData = wwwData as WWWDataHeader;
 
-        if (curRwwwData.Header == null)
-          return new WWW(url, curRwwwData.Datas);
+        if (headerData.Header == null)
+          return new WWW(url, headerData.Datas);
 
         var headers = new System.Collections.Generic.Dictionary<string, string>();
-        foreach (DictionaryEntry item in curRwwwData.Header)
+        foreach (DictionaryEntry item in headerData.Header)
           headers.Add((string)item.Key, (string)item.Value);
-        return new WWW(url, curRwwwData.Datas, headers);
+        return new WWW(url, headerData.Datas, headers);
       }
       throw new System.NotSupportedException(wwwData.GetType() + " unknown");
     }

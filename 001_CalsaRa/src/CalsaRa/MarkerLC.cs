@@ -101,7 +101,7 @@ namespace CalsaRa
 		}
 		public bool IsMine(ITouchable touchable)
 		{
-			return touchable == (ITouchable)this;
+			return touchable == this;
 		}
 
 		#endregion

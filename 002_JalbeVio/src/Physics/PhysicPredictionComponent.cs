@@ -279,19 +279,18 @@ namespace JalbeVio.Physics
 			m_InitialPosition = position;
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
-			float tSqrt = t*t;
+			float tSquared = t*t;
 			int i = 0;
 			
 			while(!ConditionCheck(position,velocity,i*Time.fixedDeltaTime) && i < m_TrajectoryPos.Length ) 
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 				
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
@@ -310,20 +309,19 @@ namespace JalbeVio.Physics
 		{
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
-			float tSqrt = t*t;
+			float tSquared = t*t;
 			int i = 0;
 			int maxFrameCount = m_TrajectoryPos.Length;
 			
 			while( i < frameCount && i < maxFrameCount) 
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 				
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
@@ -340,20 +338,19 @@ namespace JalbeVio.Physics
 			m_InitialPosition = position;
 			Vector3 gravity = UnityEngine.Physics.gravity; 
 			float t = Time.deltaTime;
-			float tSqrt = t*t;
+			float tSquared = t*t;
 			int i = 0;
 			int maxFrameCount = m_TrajectoryPos.Length;
 
 			while( !conditionCheck(position, velocity, i*Time.fixedDeltaTime) && i < maxFrameCount ) 
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
@@ -371,34 +368,32 @@ namespace JalbeVio.Physics
 			int Frame = Mathf.RoundToInt(delay/Time.fixedDeltaTime);
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
-			float tSqrt = t*t;
+			float tSquared = t*t;
 			int i = 0;
 			int maxFrameCount = m_TrajectoryPos.Length;
 
 			// Predict the target position during the laps of time
 			for(i = 0; i < Frame; ++i)
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 			}
 			// Then the trajectory
 			i = 0;
 			while( !conditionCheck(position, velocity, i*Time.fixedDeltaTime) && i < maxFrameCount ) 
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 				
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
@@ -415,7 +410,7 @@ namespace JalbeVio.Physics
 			int Frame = Mathf.RoundToInt(timeInSeconds/Time.fixedDeltaTime);
 			Vector3 gravity = UnityEngine.Physics.gravity;
 			float t = Time.deltaTime;
-			float tSqrt = t*t;
+			float tSquared = t*t;
 			int i = 0;
 			int maxFrameCount = m_TrajectoryPos.Length;
 			
@@ -423,14 +418,13 @@ namespace JalbeVio.Physics
 			i = 0;
 			while( i < Frame && i < maxFrameCount ) 
 			{
-				Vector3 g = gravity;
 				Vector3 a = velocity * t;
-				Vector3 b = g * tSqrt;
+				Vector3 b = gravity * tSquared;
 				b *= 0.5f;
 				a += b;
 				
 				position += a;
-				velocity += g * t;
+				velocity += gravity * t;
 				m_TrajectoryPos[i] = position;
 				++i;
 			}
