@@ -1285,12 +1285,12 @@ public sealed class GameManager : MonoBehaviourManagerBase<GameManager>, IFSMOwn
 	
 						Sequence sequence = new Sequence( endThreshold );
 	
-						XmlNodeList errrrhh = spawner.ChildNodes;
-						Spawner.SSpawnerDatas[] spawnerDatas = new Spawner.SSpawnerDatas[ errrrhh.Count ];
+						XmlNodeList spawns = spawner.ChildNodes;
+						Spawner.SSpawnerDatas[] spawnerDatas = new Spawner.SSpawnerDatas[ spawns.Count ];
 						
-						for( int k = 0; k < errrrhh.Count; k++ )
+						for( int k = 0; k < spawns.Count; k++ )
 						{
-							XmlNode spawn = errrrhh[ k ];
+							XmlNode spawn = spawns[ k ];
 							float delayAfterSeq = float.Parse( spawn.Attributes["delayAfterSeq"].Value, CultureInfo.InvariantCulture );
 							byte fp = byte.Parse( spawn.Attributes["fp"].Value );
 							float delayBtwSpawns = float.Parse( spawn.Attributes["delayBtwSpawns"].Value, CultureInfo.InvariantCulture );
