@@ -22,32 +22,20 @@ namespace Tests.Framework
 
 		[Theory]
 		[InlineData(SaveFile.EOutputMode.Xml)]
+		[InlineData(SaveFile.EOutputMode.Json)]
 		[InlineData(SaveFile.EOutputMode.Binary)]
 		public void SaveWrittenBySaveManagerIsReadBackFromItsFile(SaveFile.EOutputMode mode)
 		{
 			TestHost.Fresh();
 			SaveManager first = NewSaveManager(mode);
 			first.SetValue("Coins", 42);
-			first.SetValue("Name", "Ada");
+			first.SetValue("Name", "Zo\u00eb \u00c5ngstr\u00f6m");
 			first.WriteSaves();
 
 			SaveManager second = NewSaveManager(mode);
 
 			Assert.Equal(42, second.GetValue("Coins"));
-			Assert.Equal("Ada", second.GetValue("Name"));
-		}
-
-		[Theory]
-		[InlineData(SaveFile.EOutputMode.Json)]
-		[InlineData(SaveFile.EOutputMode.Binary)]
-		public void SavedTextKeepsItsAccents(SaveFile.EOutputMode mode)
-		{
-			TestHost.Fresh();
-			SaveManager first = NewSaveManager(mode);
-			first.SetValue("Name", "Zo\u00eb \u00c5ngstr\u00f6m");
-			first.WriteSaves();
-
-			Assert.Equal("Zo\u00eb \u00c5ngstr\u00f6m", NewSaveManager(mode).GetValue("Name"));
+			Assert.Equal("Zo\u00eb \u00c5ngstr\u00f6m", second.GetValue("Name"));
 		}
 
 		[Fact]
