@@ -211,33 +211,13 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
             GUILayout.BeginHorizontal();
 
             FieldLabel(m_Latitude);
-            if (m_LatitudeText == null || m_CurrentLatitude != m_LatitudeTextValue)
-            {
-                m_LatitudeText = m_CurrentLatitude.ToString();
-                m_LatitudeTextValue = m_CurrentLatitude;
-            }
-            m_LatitudeText = GUIStaticHelper.TextField(m_LatitudeText);
-            double lat;
-            if (double.TryParse(m_LatitudeText, out lat))
-            {
-                m_CurrentLatitude = m_LatitudeTextValue = lat;
-            }
+            CoordinateField(ref m_CurrentLatitude, ref m_LatitudeText, ref m_LatitudeTextValue);
 
             GUILayout.EndHorizontal();
             GUILayout.BeginHorizontal();
 
             FieldLabel(m_Longitude);
-            if (m_LongitudeText == null || m_CurrentLongitude != m_LongitudeTextValue)
-            {
-                m_LongitudeText = m_CurrentLongitude.ToString();
-                m_LongitudeTextValue = m_CurrentLongitude;
-            }
-            m_LongitudeText = GUIStaticHelper.TextField(m_LongitudeText);
-            double lon;
-            if (double.TryParse(m_LongitudeText, out lon))
-            {
-                m_CurrentLongitude = m_LongitudeTextValue = lon;
-            }
+            CoordinateField(ref m_CurrentLongitude, ref m_LongitudeText, ref m_LongitudeTextValue);
 
             GUILayout.EndHorizontal();
             GUILayout.EndVertical();
@@ -322,6 +302,24 @@ public sealed class ChooseHomeLocationGUI : ScrollingMenuGUI
         homePlace.SetPosition(m_CurrentLatitude, m_CurrentLongitude);
 
         HomePlace.Save();
+    }
+
+    //--------------------------------------------------------------------------------
+    // A coordinate's text field: the typed text is kept while it reads as the current value,
+    // and written again from the value once something else changes it.
+    private static void CoordinateField(ref double value, ref string text, ref double textValue)
+    {
+        if (text == null || value != textValue)
+        {
+            text = value.ToString();
+            textValue = value;
+        }
+        text = GUIStaticHelper.TextField(text);
+        double typed;
+        if (double.TryParse(text, out typed))
+        {
+            value = textValue = typed;
+        }
     }
 
     //--------------------------------------------------------------------------------
