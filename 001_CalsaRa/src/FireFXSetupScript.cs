@@ -139,12 +139,12 @@ public sealed class FireFXSetupScript : XKBehaviour
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Scale X");
 			GUILayout.FlexibleSpace();
-			scaleY = Mathf.Max(0f, ChangeLevelZone(scaleY));
+			scaleX = Mathf.Max(0f, ChangeLevelZone(scaleX));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Scale Y");
 			GUILayout.FlexibleSpace();
-			scaleX = Mathf.Max(0f, ChangeLevelZone(scaleX));
+			scaleY = Mathf.Max(0f, ChangeLevelZone(scaleY));
 			GUILayout.EndHorizontal();
 			m_Selection.Sprite.scale = new Vector3(scaleX, scaleY, 1f);
 		}

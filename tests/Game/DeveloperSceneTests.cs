@@ -27,14 +27,14 @@ namespace Tests.Game
 
 			HostInput.Tap(30f, 200f);   // the Hornet's fire sprite: selected
 			PlayerLoop.RunFrames(3);
-			HostInput.Press("+");
+			HostInput.Press("+");   // beside Scale X
 			PlayerLoop.RunFrames(3);
 			HostInput.Press("Save parameters");
 			PlayerLoop.RunFrames(3);
 
 			Vector3 after = new EnemyStatsManager().GetBurnScale(AI.ESpriteType.Hornet);
-			Assert.Equal(before.y + 0.1f, after.y, 4);
-			Assert.Equal(before.x, after.x, 4);
+			Assert.Equal(before.x + 0.1f, after.x, 4);
+			Assert.Equal(before.y, after.y, 4);
 			Assert.Contains("HornetEgg;", File.ReadAllText(Path.Combine(resources, "Config", "FxConfig.txt")));
 		}
 	}
