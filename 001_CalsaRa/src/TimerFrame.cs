@@ -67,12 +67,11 @@ public sealed class TimerFrame : XKBehaviour
         if (!m_Sprite.CurrentSprite.name.Equals(c_TimerFrameSpriteName))
         { // just to be sure of the animation
             m_Sprite.SetSprite(c_TimerFrameSpriteName);
-            m_BG.enabled = true;
-            m_Counter.GetComponent<Renderer>().enabled = true;
-
-            enabled = false;
         }
-        
+        m_BG.enabled = true;
+        m_Counter.GetComponent<Renderer>().enabled = true;
+
+        enabled = false;
     }
     #endregion
 }

@@ -42,6 +42,21 @@ namespace Tests.Game
 		}
 
 		[Fact]
+		public void AWeaponsTimerShowsItsCounterEachTimeTheWeaponIsSelected()
+		{
+			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
+			game.IsDebug = true;
+			EnterFirstLevel(game);
+			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+
+			// The finger of god, selected, then unselected as the inventory closes, then selected again.
+			Type("tap 1010 10", "frames 10", "tap 693 680", "frames 60");
+			Assert.Contains("text \"05\" at (754,788) [Counter]", global::Start.Program.ScreenTexts());
+			Type("tap 1010 10", "frames 10", "tap 1010 10", "frames 10", "tap 693 680", "frames 60");
+			Assert.Contains("text \"05\" at (754,788) [Counter]", global::Start.Program.ScreenTexts());
+		}
+
+		[Fact]
 		public void APlacedDroneRepairsEatenSquares()
 		{
 			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
