@@ -121,6 +121,23 @@ namespace Tests.Framework
 		}
 
 		[Fact]
+		public void TrajectoryFromTimeToTimeRunsItsDefinedTimeFromItsStartTime()
+		{
+			TestHost.Fresh();
+			GameObject go = new GameObject("Cannon");
+			go.SetActive(false);
+			PhysicPredictionComponent cannon = go.AddComponent<PhysicPredictionComponent>();
+			cannon.DefaultEndCondition = PhysicPredictionComponent.EDefaultEndCondition.FromTimeToTime;
+			cannon.WantedVelocity = new Vector3(10f, 0f, 0f);
+			cannon.Predict = true;
+			go.SetActive(true);   // Awake: from 20 s to 10 s later, as the inspector's defaults set it
+			PlayerLoop.RunFrames(2);
+
+			Assert.Equal(200f, cannon.TrajectoryPos[0].x, 0);
+			Assert.Equal(300f, cannon.TrajectoryPos[cannon.TrajectoryPos.Length - 1].x, 0);
+		}
+
+		[Fact]
 		public void SimpleMovesRotateTranslateInterpolateAndDestroy()
 		{
 			TestHost.Fresh();

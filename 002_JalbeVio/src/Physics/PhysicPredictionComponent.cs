@@ -211,7 +211,6 @@ namespace JalbeVio.Physics
 
 			case EDefaultEndCondition.FromTimeToTime:
 				int frameCount2 = Mathf.RoundToInt((m_DefinedTime / Time.fixedDeltaTime));
-				frameCount2 -= Mathf.RoundToInt((m_StartDefinedTime / Time.fixedDeltaTime));
 				m_TrajectoryPos = new Vector3[frameCount2+1];
 				break;
 
