@@ -9,6 +9,16 @@ namespace Tests.Game
 	// The in-level inventory, on typed input as Start reads it: an item produced, selected and used on the map.
 	public class InventoryTests
 	{
+		// The first level in cheat mode, with every upgrade at its top and every item produced from the debug screen.
+		private static InGameState EnterFirstLevelWithEveryItem()
+		{
+			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
+			game.IsDebug = true;
+			InGameState level = EnterFirstLevel(game);
+			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			return level;
+		}
+
 		[Fact]
 		public void AMissileProducedInTheInventoryIsFiredAtTheTappedSpot()
 		{
@@ -28,13 +38,10 @@ namespace Tests.Game
 		[Fact]
 		public void TwoNuclearBlastsInARowLeaveTheCameraWhereItWas()
 		{
-			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
-			game.IsDebug = true;
-			EnterFirstLevel(game);
+			EnterFirstLevelWithEveryItem();
 			Vector3 camera = Camera.main.transform.position;
 
 			// The second missile explodes while the first blast still shakes the screen.
-			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
 			Type("tap 1010 10", "tap 373 680", "tap 300 400", "frames 40");
 			Type("key Escape", "frames 2", "press Produce all items", "tap 1010 10", "tap 373 680", "tap 700 400", "frames 300");
 			Assert.Empty(Object.FindObjectsOfType(typeof(ExplosionNuclear)));
@@ -44,10 +51,7 @@ namespace Tests.Game
 		[Fact]
 		public void AWeaponsTimerShowsItsCounterEachTimeTheWeaponIsSelected()
 		{
-			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
-			game.IsDebug = true;
-			EnterFirstLevel(game);
-			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			EnterFirstLevelWithEveryItem();
 
 			// The finger of god, selected, then unselected as the inventory closes, then selected again.
 			Type("tap 1010 10", "frames 10", "tap 693 680", "frames 60");
@@ -59,10 +63,7 @@ namespace Tests.Game
 		[Fact]
 		public void APlacedDroneRepairsEatenSquares()
 		{
-			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
-			game.IsDebug = true;
-			MapInGame map = EnterFirstLevel(game).MapInGame;
-			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			MapInGame map = EnterFirstLevelWithEveryItem().MapInGame;
 
 			// Nine squares eaten around (300,400); the level 3 drone repairs seven of them.
 			for (int i = 0; i < 9; ++i)
@@ -77,10 +78,7 @@ namespace Tests.Game
 		[Fact]
 		public void APlacedTurretsBulletThatMissesIsReleasedAtItsTargetPoint()
 		{
-			GameManager game = GameBoot.Boot(new Dictionary<string, object> { { "m_CheatAvailable", true } });
-			game.IsDebug = true;
-			EnterFirstLevel(game);
-			Type("key Escape", "frames 2", "press Set all upgrades to max", "press Produce all items");
+			EnterFirstLevelWithEveryItem();
 			Type("drag 1020 384 1020 768", "drag 512 20 0 20", "frames 600", "tap 1010 10", "tap 52 285", "tap 300 450");
 
 			// Ten seconds of fire at the hornets: no bullet flies longer than a second, and those that miss end at their target point.
